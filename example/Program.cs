@@ -1,0 +1,19 @@
+using System;
+using System.IO;
+
+/// <summary>
+/// Starts the game as a device would: the boot scene, or the scene named on the command line, then
+/// the commands read from standard input.
+/// </summary>
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+		if (string.IsNullOrEmpty(dataPath))
+			dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "spell-duel");
+		Host.Start(dataPath, args.Length > 0 ? args[0] : Host.BootScene);
+		new Shell(Console.Out).Run(Console.In);
+		return 0;
+	}
+}

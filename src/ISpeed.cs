@@ -1,0 +1,6 @@
+/// <summary>
+/// Something that moves, with its current speed.
+/// </summary>
+public interface ISpeed {
+	float speed { get; }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+public static class ListExtension {
+
+	/// <summary>
+	/// Shuffles the list in place.
+	/// </summary>
+	public static void Shuffle<T>(this IList<T> list) {
+		for (int i = list.Count - 1; i > 0; i--) {
+			int j = UnityEngine.Random.Range(0, i + 1);
+			T swap = list[i];
+			list[i] = list[j];
+			list[j] = swap;
+		}
+	}
+}
