@@ -36,14 +36,59 @@ public class Shell
 			case "show":
 				Show();
 				break;
+			case "tap":
+				Finger.Tap(Point(words[1]));
+				break;
+			case "drag":
+				Vector2[] points = new Vector2[words.Length - 1];
+				for (int i = 1; i < words.Length; i++) points[i - 1] = Point(words[i]);
+				Finger.Drag(points);
+				break;
+			case "key":
+				Finger.Key(words[1]);
+				break;
 			default:
 				output.WriteLine("Unknown command: " + line);
 				break;
 		}
 	}
 
+	/// <summary>"X,Y" in pixels, or the screen position of the active object whose name or path ends with the word.</summary>
+	public static Vector2 Point(string word)
+	{
+		string[] xy = word.Split(',');
+		float x, y;
+		if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+			&& float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+			return new Vector2(x, y);
+		GameObject go = Find(word);
+		if (go == null) throw new ArgumentException("No active object named " + word);
+		return Camera.main.WorldToScreenPoint(go.transform.position);
+	}
+
+	/// <summary>The active object whose name, or path from its root, ends with the given text.</summary>
+	public static GameObject Find(string name)
+	{
+		foreach (GameObject go in Engine.ActiveObjects())
+			if (("/" + PathOf(go)).EndsWith("/" + name)) return go;
+		return null;
+	}
+
+	static string PathOf(GameObject go)
+	{
+		string path = go.name;
+		for (Transform t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+		return path;
+	}
+
 	void Show()
 	{
 		output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+		foreach (GameObject go in Engine.ActiveObjects())
+		{
+			MeshFilter filter = go.GetComponent<MeshFilter>();
+			if (filter != null && filter.sharedMesh != null)
+				output.WriteLine("mesh " + PathOf(go) + ": " + filter.sharedMesh.vertexCount + " vertices, " + filter.sharedMesh.VisibleTriangleCount + " triangles");
+		}
 	}
 }

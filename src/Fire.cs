@@ -127,7 +127,7 @@ public class Fire : EmittingEffect
 			coreTrailPS.Emit(coreTrailParticleRate*Time.timeScale, transform.position, vel, coreW, coreTrailLifeSpan, coreTrailLifeSpan, coreId);
 			
 			if (SingletonPersistent<Performance>.Instance.IsSolidFrameRate)
-				followPS.Emit(followParticleRate*Time.deltaTime, transform.position, 0.8f*vel, followW, followLifeSpanMin, followLifeSpanMax);
+				followPS.Emit(followParticleRate*Time.deltaTime, transform.position, 0.8f*vel, followW, followLifeSpanMin, followLifeSpanMax, 0);
 		}
 		
 		if (SingletonPersistent<Performance>.Instance.IsSolidFrameRate)

@@ -2,12 +2,20 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	/// <summary>GameInitialize, the persistent objects with their inspector values, and a camera.</summary>
+	/// <summary>GameInitialize, the persistent objects and a camera.</summary>
 	static void Boot()
 	{
 		MainCamera();
 		new GameObject("GameInitialize").AddComponent<GameInitialize>();
+		PersistentObjects();
+	}
 
+	/// <summary>
+	/// The persistent objects with their inspector values, as the boot scene holds them; the test
+	/// scenes, started on their own, hold them too.
+	/// </summary>
+	static void PersistentObjects()
+	{
 		Constants constants = new GameObject("Constants").AddComponent<Constants>();
 		constants.magicColors = new[]
 		{

@@ -492,6 +492,7 @@ namespace UnityEngine
 			deltaTime = FrameTime * timeScale;
 			unscaledTime += unscaledDeltaTime;
 			time += deltaTime;
+			Input.NextFrame();
 
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 			{
