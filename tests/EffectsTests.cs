@@ -88,6 +88,7 @@ public class EffectsTests
 		Assert.True(ice.speed > 10f);
 		Assert.True(light.intensity > 0.5f);
 		Assert.True(flare.brightness > 0.5f);
+		Assert.True(ice.GetComponentInChildren<AudioSource>().pitch > 0.85f);
 
 		Singleton<MagicEffectsController>.Instance.activateEffect(MagicColor.Red);
 		Singleton<MagicEffectsController>.Instance.StartEmitting();

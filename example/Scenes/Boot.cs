@@ -34,6 +34,9 @@ public static partial class Scenes
 		};
 		constants.rampColors = new Constants.NamedColor[0];
 
+		AudioController audio = new GameObject("AudioController").AddComponent<AudioController>();
+		audio.loopingSounds = new[] { "Swoosh", "ChimesFlangeLoop", "IncantatemLoop" };
+		audio.Persistent = true;
 		new GameObject("PlayerData").AddComponent<PlayerData>();
 		new GameObject("MusicManager").AddComponent<MusicManager>();
 	}

@@ -24,6 +24,10 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 {
 	/// <summary>How long a sound effect plays; sounds have no clips here.</summary>
 	public float soundLength = 1f;
+	/// <summary>The audio items set to loop: they play until stopped.</summary>
+	public string[] loopingSounds = new string[0];
+	/// <summary>Kept across scene loads.</summary>
+	public bool Persistent;
 
 	readonly Dictionary<string, float> categoryVolumes = new Dictionary<string, float>();
 	readonly List<AudioObject> playing = new List<AudioObject>();
@@ -59,9 +63,15 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 		audio.audioID = audioID;
 		audio.category = music ? "Music" : "SFX";
 		audio.volume = volume;
-		audio.endTime = music ? float.MaxValue : Time.time + delay + soundLength;
+		bool loops = music || System.Array.IndexOf(loopingSounds, audioID) >= 0;
+		audio.endTime = loops ? float.MaxValue : Time.time + delay + soundLength;
 		playing.Add(audio);
 		return audio;
+	}
+
+	void Awake()
+	{
+		if (Persistent) DontDestroyOnLoad(gameObject);
 	}
 
 	void Update()
