@@ -5,7 +5,8 @@ public class DropBonus : SpriteBase
 {
 	public enum BonusType {
 		Coin,
-		Heart
+		Heart,
+		Gold = Coin
 	}
 
     public BonusType bonusType;

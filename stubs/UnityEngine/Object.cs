@@ -72,15 +72,19 @@ namespace UnityEngine
 		public string tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
+		public GameObject(string name) : this(name, Type.EmptyTypes) { }
 
-		public GameObject(string name)
+		/// <summary>A RectTransform among the types makes the object's transform one.</summary>
+		public GameObject(string name, params Type[] componentTypes)
 		{
 			this.name = name;
-			Transform t = new Transform();
+			Transform t = Array.IndexOf(componentTypes, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
 			t.gameObject = this;
 			components.Add(t);
 			transform = t;
 			Engine.Register(this);
+			foreach (Type type in componentTypes)
+				if (!typeof(Transform).IsAssignableFrom(type)) AddComponent(type);
 		}
 
 		public Transform transform { get; private set; }

@@ -42,6 +42,7 @@ public class tk2dBaseSprite : MonoBehaviour
 
 	public Color color { get; set; } = Color.white;
 	public Vector3 scale { get; set; } = Vector3.one;
+	public bool FlipY { get; set; }
 	public tk2dSpriteCollectionData Collection { get { return collection; } }
 	public int spriteId { get { return id; } set { id = value; } }
 
@@ -62,6 +63,17 @@ public class tk2dBaseSprite : MonoBehaviour
 
 public class tk2dSprite : tk2dBaseSprite
 {
+	/// <summary>A sprite of the whole texture in a collection of its own, with its own material.</summary>
+	public static GameObject CreateFromTexture(Texture texture, tk2dSpriteCollectionSize size, Rect region, Vector2 anchor)
+	{
+		GameObject go = new GameObject("Sprite");
+		tk2dSpriteCollectionData data = go.AddComponent<tk2dSpriteCollectionData>();
+		Material material = new Material((Shader)null) { mainTexture = texture };
+		data.materialInsts = new[] { material };
+		data.spriteDefinitions = new[] { new tk2dSpriteDefinition { name = texture != null ? texture.name : "", material = material, materialInst = material } };
+		go.AddComponent<tk2dSprite>().collection = data;
+		return go;
+	}
 }
 
 public class tk2dSpriteAnimationClip
@@ -113,5 +125,62 @@ public class tk2dAnimatedSprite : tk2dSprite
 
 public class tk2dSpriteAnimator : MonoBehaviour
 {
+	public tk2dSpriteAnimationClip DefaultClip = new tk2dSpriteAnimationClip { name = "Default" };
+	public System.Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip> AnimationCompleted;
+	float clipTime;
+	bool playing;
+
 	public tk2dBaseSprite Sprite { get { return GetComponent<tk2dBaseSprite>(); } }
+	public bool Playing { get { return playing; } }
+
+	public void Play() { clipTime = 0f; playing = true; }
+	public void Stop() { playing = false; }
+
+	void Update()
+	{
+		if (!playing) return;
+		clipTime += Time.deltaTime;
+		if (clipTime < DefaultClip.length) return;
+		playing = false;
+		AnimationCompleted?.Invoke(this, DefaultClip);
+	}
+}
+
+public class tk2dSpriteCollection : MonoBehaviour
+{
+	public tk2dSpriteCollectionData spriteCollection;
+}
+
+public class tk2dSpriteCollectionSize
+{
+	public float orthoSize = 1f;
+	public float targetHeight = 640f;
+
+	public static tk2dSpriteCollectionSize Explicit(float orthoSize, float targetHeight)
+	{
+		return new tk2dSpriteCollectionSize { orthoSize = orthoSize, targetHeight = targetHeight };
+	}
+}
+
+public class tk2dBatchedSprite
+{
+	public tk2dSpriteCollectionData spriteCollection;
+	public int spriteId;
+	public Color color = Color.white;
+	public Vector3 baseScale = Vector3.one;
+	public Matrix4x4 relativeMatrix = Matrix4x4.identity;
+}
+
+/// <summary>Holds the sprites it batches; nothing is drawn.</summary>
+public class tk2dStaticSpriteBatcher : MonoBehaviour
+{
+	[System.Flags]
+	public enum Flags { None = 0, GenerateCollider = 1, FlattenDepth = 2 }
+
+	public tk2dBatchedSprite[] batchedSprites = new tk2dBatchedSprite[0];
+	Flags flags;
+	public bool IsBuilt { get; private set; }
+
+	public void SetFlag(Flags mask, bool value) { flags = value ? flags | mask : flags & ~mask; }
+	public void Build() { IsBuilt = true; }
 }
