@@ -22,15 +22,37 @@ public static class Finger
 	/// <summary>Down at the first point, moved evenly through the others, lifted at the last.</summary>
 	public static void Drag(params Vector2[] points)
 	{
-		Input.SetTouch(true, points[0]);
+		Down(points[0]);
+		for (int i = 1; i < points.Length; i++) MoveTo(points[i]);
+		Up();
+	}
+
+	static Vector2 at;
+
+	/// <summary>The finger touches the point for a frame.</summary>
+	public static void Down(Vector2 point)
+	{
+		at = point;
+		Input.SetTouch(true, at);
 		Engine.Step();
-		for (int i = 1; i < points.Length; i++)
-			for (int f = 1; f <= FramesPerSegment; f++)
-			{
-				Input.SetTouch(true, Vector2.Lerp(points[i - 1], points[i], f / (float)FramesPerSegment));
-				Engine.Step();
-			}
-		Input.SetTouch(false, points[points.Length - 1]);
+	}
+
+	/// <summary>The finger, down, moves evenly to the point.</summary>
+	public static void MoveTo(Vector2 point)
+	{
+		Vector2 from = at;
+		for (int f = 1; f <= FramesPerSegment; f++)
+		{
+			at = Vector2.Lerp(from, point, f / (float)FramesPerSegment);
+			Input.SetTouch(true, at);
+			Engine.Step();
+		}
+	}
+
+	/// <summary>The finger lifts where it is.</summary>
+	public static void Up()
+	{
+		Input.SetTouch(false, at);
 		Engine.Step();
 	}
 

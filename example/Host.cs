@@ -11,10 +11,16 @@ public static class Host
 
 	public static void Start(string dataPath, string firstScene)
 	{
+		Prepare(dataPath);
+		Engine.LoadSceneNow(firstScene);
+	}
+
+	/// <summary>A fresh engine with the save folder and every scene registered, nothing loaded yet.</summary>
+	public static void Prepare(string dataPath)
+	{
 		Application.persistentDataPath = dataPath;
 		Engine.Reset();
 		Scenes.RegisterAll();
 		Engine.SceneLoaded += name => Debug.output("Scene loaded: " + name);
-		Engine.LoadSceneNow(firstScene);
 	}
 }

@@ -97,9 +97,10 @@ public class tk2dAnimatedSprite : tk2dSprite
 	public bool Playing { get { return playing; } }
 	public tk2dSpriteAnimationClip CurrentClip { get { return clipId >= 0 && clipId < clips.Length ? clips[clipId] : null; } }
 
-	void OnEnable()
+	/// <summary>Plays its clip once the sprite starts; a pooled sprite handed out again does not replay it.</summary>
+	void Start()
 	{
-		if (playAutomatically) Play(clipId);
+		if (playAutomatically && !playing) Play(clipId);
 	}
 
 	public int GetClipIdByName(string name) { return Array.FindIndex(clips, c => c.name == name); }
