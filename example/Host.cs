@@ -22,5 +22,22 @@ public static class Host
 		Engine.Reset();
 		Scenes.RegisterAll();
 		Engine.SceneLoaded += name => Debug.output("Scene loaded: " + name);
+		Engine.FrameEnded += PrintMessageBoxes;
+	}
+
+	static string shownMessage;
+
+	/// <summary>Prints a message box when it appears, with its buttons.</summary>
+	static void PrintMessageBoxes()
+	{
+		string message = null;
+		foreach (GameObject go in Engine.ActiveObjects())
+		{
+			UIMessageBoxContainer box = go.GetComponent<UIMessageBoxContainer>();
+			if (box == null) continue;
+			message = "Message box: " + box.bodyLabel.text + (box.yesButton.activeSelf ? " [Yes]" : "") + (box.noButton.activeSelf ? " [No]" : "");
+		}
+		if (message != null && message != shownMessage) Debug.output(message);
+		shownMessage = message;
 	}
 }

@@ -36,6 +36,15 @@ public class Shell
 			case "show":
 				Show();
 				break;
+			case "click":
+				GameObject target = Find(words[1]);
+				if (target == null) output.WriteLine("Nothing to click named " + words[1]);
+				else
+				{
+					UICamera.Click(target);
+					Engine.Step();
+				}
+				break;
 			case "tap":
 				Finger.Tap(Point(words[1]));
 				break;
@@ -63,7 +72,8 @@ public class Shell
 			return new Vector2(x, y);
 		GameObject go = Find(word);
 		if (go == null) throw new ArgumentException("No active object named " + word);
-		return Camera.main.WorldToScreenPoint(go.transform.position);
+		Camera camera = NGUITools.FindCameraForLayer(go.layer) ?? Camera.main;
+		return camera.WorldToScreenPoint(go.transform.position);
 	}
 
 	/// <summary>The active object whose name, or path from its root, ends with the given text.</summary>
@@ -86,6 +96,9 @@ public class Shell
 		output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
 		foreach (GameObject go in Engine.ActiveObjects())
 		{
+			UILabel label = go.GetComponent<UILabel>();
+			if (label != null && label.text.Length > 0) output.WriteLine("label " + PathOf(go) + ": " + label.text);
+			if (go.GetComponent<UIButton>() != null) output.WriteLine("button " + PathOf(go));
 			MeshFilter filter = go.GetComponent<MeshFilter>();
 			if (filter != null && filter.sharedMesh != null)
 				output.WriteLine("mesh " + PathOf(go) + ": " + filter.sharedMesh.vertexCount + " vertices, " + filter.sharedMesh.VisibleTriangleCount + " triangles");

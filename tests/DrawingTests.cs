@@ -15,7 +15,7 @@ class Drawing
 	public Drawing(string shape, string panelColors = "rbyg")
 	{
 		Host.Prepare(TestGame.NewSaveFolder());
-		Engine.RegisterScene("Circle", () => Scenes.SpellCircleStage());
+		Engine.RegisterScene("Circle", () => { Scenes.PersistentObjects(); Scenes.SpellCircleStage(); });
 		Engine.LoadSceneNow("Circle");
 		Engine.Run(0.1f);
 		circle = (SpellCircle)Object.FindObjectOfType(typeof(SpellCircle));
@@ -36,7 +36,7 @@ class Drawing
 
 	public static Vector2 Node(int i) { return Shell.Point("Node" + i); }
 
-	public void Draw(params int[] nodes) { Finger.Drag(nodes.Select(Node).ToArray()); }
+	public static void Draw(params int[] nodes) { Finger.Drag(nodes.Select(Node).ToArray()); }
 
 	public int LineCount { get { return gem.spriteParent.GetComponentsInChildrenActive<GemLine>(); } }
 }
@@ -58,7 +58,7 @@ public class DrawingTests
 	public void DrawingTheGemsShapeCompletesItAndThePlaybackRedrawsIt()
 	{
 		Drawing d = new Drawing("7257");
-		d.Draw(7, 2, 5, 7);
+		Drawing.Draw(7, 2, 5, 7);
 		Assert.Equal(new[] { true }, d.ended);
 		Assert.Empty(d.wrongNode);
 		Assert.Equal(0, Engine.ExceptionCount);
@@ -92,7 +92,7 @@ public class DrawingMistakeTests
 	public void ASkippedMiddleNodeIsDrawnAsTwoSegments()
 	{
 		Drawing d = new Drawing("012");
-		d.Draw(0, 2);
+		Drawing.Draw(0, 2);
 		Assert.Equal(new[] { true }, d.ended);
 		Assert.Empty(d.wrongNode);
 	}
@@ -132,9 +132,9 @@ public class ShapeChangeTests
 		d.gem.UpdateGeometry();
 		Assert.Equal(new[] { "GemArrowRotate" }, Symbols(d.gem));
 		Assert.True(d.gem.DisplayShape.HasSegment(0, 3));
-		d.Draw(0, 3, 6, 0);
+		Drawing.Draw(0, 3, 6, 0);
 		Assert.Equal(new[] { false }, d.ended);
-		d.Draw(7, 2, 5, 7);
+		Drawing.Draw(7, 2, 5, 7);
 		Assert.Equal(new[] { false, true }, d.ended);
 	}
 
@@ -145,9 +145,9 @@ public class ShapeChangeTests
 		d.gem.SpellShape.SetDirectional(0, true);
 		d.gem.UpdateGeometry();
 		Assert.Equal(new[] { "GemLineDirection" }, Symbols(d.gem));
-		d.Draw(2, 7);
+		Drawing.Draw(2, 7);
 		Assert.Equal(new[] { false }, d.ended);
-		d.Draw(7, 2);
+		Drawing.Draw(7, 2);
 		Assert.Equal(new[] { false, true }, d.ended);
 	}
 
@@ -159,7 +159,7 @@ public class ShapeChangeTests
 		d.gem.UpdateGeometry();
 		Assert.Equal(new[] { "GemHiddenSegment" }, Symbols(d.gem));
 		Assert.Equal(2, d.LineCount);
-		d.Draw(7, 2, 5, 7);
+		Drawing.Draw(7, 2, 5, 7);
 		Assert.Equal(new[] { true }, d.ended);
 	}
 }
@@ -179,7 +179,7 @@ public class AssistTests
 		Assert.Empty(d.blocking);
 		Finger.Up();
 
-		d.Draw(0, 2, 4);
+		Drawing.Draw(0, 2, 4);
 		Assert.Equal(MagicColor.Red, d.gem.MagicColor);
 		Assert.Equal(new[] { 0, 1, 2 }, d.blocking);
 	}
@@ -196,7 +196,7 @@ public class AssistTests
 		GameObject frozen = ActiveNamed("FrozenSegment(Clone)").Single();
 		Assert.True(frozen.GetComponent<GrowingSegment>().IsGrown);
 
-		d.Draw(3, 4);
+		Drawing.Draw(3, 4);
 		Assert.Equal(new[] { false, true }, d.ended);
 	}
 

@@ -1,4 +1,6 @@
+using SIS;
 using UnityEngine;
+using UnityEngine.Purchasing;
 
 public static partial class Scenes
 {
@@ -14,7 +16,7 @@ public static partial class Scenes
 	/// The persistent objects with their inspector values, as the boot scene holds them; the test
 	/// scenes, started on their own, hold them too.
 	/// </summary>
-	static void PersistentObjects()
+	public static void PersistentObjects()
 	{
 		Constants constants = new GameObject("Constants").AddComponent<Constants>();
 		constants.magicColors = new[]
@@ -39,6 +41,51 @@ public static partial class Scenes
 		audio.Persistent = true;
 		new GameObject("PlayerData").AddComponent<PlayerData>();
 		new GameObject("MusicManager").AddComponent<MusicManager>();
+		Store();
+
+		SaveManager save = new GameObject("SaveManager").AddComponent<SaveManager>();
+		save.wandNames = new[] { "BasicCherry", "Carbon", "Whitebone", "Bamboo", "Iron" };
+		save.stageEssentials = new[] { new SaveManager.StageEssentials { stageName = "Stage1", levelCount = 4 } };
+
+		GameObject levelData = new GameObject("LevelData");
+		levelData.AddComponent<ShapesReader>().shapesFile = Resources.Load<TextAsset>("Shapes");
+		levelData.AddComponent<LevelData>();
+	}
+
+	/// <summary>The store's products, as SIS's inspector holds them, and the player's funds.</summary>
+	static void Store()
+	{
+		GameObject go = new GameObject("IAPManager");
+		DBManager db = go.AddComponent<DBManager>();
+		db.currencies.Add(new IAPCurrency { name = "coins", amount = 0 });
+		db.currencies.Add(new IAPCurrency { name = "gems", amount = 0 });
+		IAPManager iap = go.AddComponent<IAPManager>();
+		string productPrefix = Constants.unlockAllStagesProductId.Substring(0, Constants.unlockAllStagesProductId.LastIndexOf('.') + 1);
+		for (int i = 1; i <= 3; i++)
+		{
+			iap.products.Add(Product(productPrefix + "CoinPack" + i, "Coins", ProductType.Consumable, "$" + (i * 2 - 1) + ".99"));
+			iap.products.Add(Product(productPrefix + "GemPack" + i, "Gems", ProductType.Consumable, "$" + (i * 2 - 1) + ".99"));
+		}
+		iap.products.Add(Product(Constants.unlockAllStagesProductId, "Stages", ProductType.NonConsumable, "$4.99"));
+		foreach (string potion in new[] { "VisionPotion", "HeartPotion", "ReviveStrongPotion", "NoTimerPotion" })
+			iap.products.Add(Product(potion, "Potions", ProductType.Consumable, "gems", 2));
+		foreach (string piece in new[] { Constants.upgradeUncloakedId, Constants.upgradeJewelBeltId, Constants.upgradeFlowerBroochId,
+			Constants.upgradeCharmedSashId, Constants.upgradeMysticCuffsId, Constants.upgradeHeavyTunicId })
+			iap.products.Add(Product(piece, "Character", ProductType.NonConsumable, "coins", 50));
+		foreach (string color in new[] { "AdaGreen", "AdaMagenta", "AdaRed", "AdaBlue", "AdaBrightYellow", "AdaOrange" })
+			iap.products.Add(Product(color, "Colors", ProductType.NonConsumable, "coins", color == "AdaGreen" ? 0 : 20));
+	}
+
+	static IAPObject Product(string id, string group, ProductType type, string realPrice)
+	{
+		return new IAPObject { id = id, group = group, type = type, realPrice = realPrice };
+	}
+
+	static IAPObject Product(string id, string group, ProductType type, string currency, int price)
+	{
+		IAPObject o = new IAPObject { id = id, group = group, type = type, isVirtual = true };
+		o.virtualPrice.Add(new IAPCurrency { name = currency, amount = price });
+		return o;
 	}
 
 	static Constants.NamedColor Named(string name, float r, float g, float b)

@@ -223,14 +223,15 @@ public static partial class Scenes
 public static partial class Scenes
 {
 	/// <summary>
-	/// What a drawing scene holds around its manager: the camera, the services and persistent
-	/// objects, the spell point and light, and the spell circle below the middle of the screen.
+	/// What a drawing scene holds around its manager: the camera, the game manager, the spell point
+	/// and light, and the spell circle below the middle of the screen.
 	/// </summary>
 	public static SpellCircle SpellCircleStage()
 	{
-		MainCamera().orthographicSize = 16f;
+		Camera camera = MainCamera();
+		camera.orthographicSize = 16f;
+		camera.cullingMask = ~(1 << UILayer);
 		new GameObject("GameManager").AddComponent<GameManager>();
-		PersistentObjects();
 		SpellPoint().zDepth = 10f;
 		GameObject circle = Object.Instantiate(SpellCirclePrefab);
 		circle.name = "SpellCircle";

@@ -35,6 +35,9 @@ namespace UnityEngine
 		/// <summary>Raised after every scene load, once the scene's objects are awake.</summary>
 		public static event Action<string> SceneLoaded;
 
+		/// <summary>Raised after every frame, once its destroys and scene load are done.</summary>
+		public static event Action FrameEnded;
+
 		/// <summary>Raised by Reset, for the stand-ins that keep static state.</summary>
 		public static event Action Resetting;
 
@@ -56,6 +59,7 @@ namespace UnityEngine
 			frameCount = 0;
 			ExceptionCount = 0;
 			SceneLoaded = null;
+			FrameEnded = null;
 			Application.ResetQuit();
 			PlayerPrefs.Unload();
 			Resetting?.Invoke();
@@ -226,6 +230,12 @@ namespace UnityEngine
 				if (mb.onEnableDelivered) { mb.onEnableDelivered = false; CallMessage(mb, "OnDisable", null); }
 				if (mb.awoken) CallMessage(mb, "OnDestroy", null);
 			}
+			Remove(c);
+		}
+
+		static void Remove(Component c)
+		{
+			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null) { StopCoroutines(mb); behaviours.Remove(mb); invokes.RemoveAll(i => ReferenceEquals(i.owner, mb)); }
 			c.gameObject.components.Remove(c);
 			c.destroyed = true;
@@ -240,16 +250,28 @@ namespace UnityEngine
 				go.selfActive = false;
 				Refresh(go);
 			}
-			DestroyTree(go, notify);
+			if (notify) NotifyDestroy(go);
+			RemoveTree(go);
 			Transform parent = go.transform.parent;
 			if ((object)parent != null) parent.children.Remove(go.transform);
 		}
 
-		static void DestroyTree(GameObject go, bool notify)
+		/// <summary>OnDestroy on every woken script below go, while all of them can still be reached.</summary>
+		static void NotifyDestroy(GameObject go)
 		{
-			foreach (Transform child in go.transform.children.ToArray()) DestroyTree(child.gameObject, notify);
 			foreach (Component c in go.components.ToArray())
-				if (!(c is Transform)) DestroyComponent(c, notify);
+			{
+				MonoBehaviour mb = c as MonoBehaviour;
+				if (mb != null && !mb.destroyed && mb.awoken) CallMessage(mb, "OnDestroy", null);
+			}
+			foreach (Transform child in go.transform.children.ToArray()) NotifyDestroy(child.gameObject);
+		}
+
+		static void RemoveTree(GameObject go)
+		{
+			foreach (Transform child in go.transform.children.ToArray()) RemoveTree(child.gameObject);
+			foreach (Component c in go.components.ToArray())
+				if (!(c is Transform)) Remove(c);
 			go.transform.destroyed = true;
 			go.destroyed = true;
 			objects.Remove(go);
@@ -511,6 +533,7 @@ namespace UnityEngine
 			RunCoroutines(true);
 			ProcessDestroys();
 			if (pendingScene != null) LoadSceneNow(pendingScene);
+			FrameEnded?.Invoke();
 		}
 
 		/// <summary>Runs frames for the given seconds of game time (real frames while time is paused).</summary>

@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -68,11 +69,13 @@ namespace UnityEngine
 			if (value is Delegate || value is IDictionary || t.IsValueType && t.Namespace == "UnityEngine") return value;
 			if (t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == engine)
 			{
-				if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null && !t.IsValueType) return value;
-				object copy = Activator.CreateInstance(t, true);
+				// A stand-in's own object (an NGUI event delegate, say) is copied whole, read-only fields too.
+				bool whole = t.Assembly == engine;
+				object copy = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+					? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 				for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 					foreach (FieldInfo f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (IsCopied(f)) f.SetValue(copy, CopyValue(f.GetValue(value), map));
+						if (whole ? !f.IsLiteral : IsCopied(f)) f.SetValue(copy, CopyValue(f.GetValue(value), map));
 				return copy;
 			}
 			return value;
