@@ -72,6 +72,12 @@ public class Shell
 			return new Vector2(x, y);
 		GameObject go = Find(word);
 		if (go == null) throw new ArgumentException("No active object named " + word);
+		return ScreenPoint(go);
+	}
+
+	/// <summary>Where the object is on the screen, through the camera that draws its layer.</summary>
+	public static Vector2 ScreenPoint(GameObject go)
+	{
 		Camera camera = NGUITools.FindCameraForLayer(go.layer) ?? Camera.main;
 		return camera.WorldToScreenPoint(go.transform.position);
 	}
@@ -81,6 +87,18 @@ public class Shell
 	{
 		foreach (GameObject go in Engine.ActiveObjects())
 			if (("/" + PathOf(go)).EndsWith("/" + name)) return go;
+		return null;
+	}
+
+	/// <summary>The first object below go (go included) with that name.</summary>
+	public static GameObject FindBelow(GameObject go, string name)
+	{
+		if (go.name == name) return go;
+		foreach (Transform child in go.transform)
+		{
+			GameObject found = FindBelow(child.gameObject, name);
+			if (found != null) return found;
+		}
 		return null;
 	}
 
@@ -98,7 +116,11 @@ public class Shell
 		{
 			UILabel label = go.GetComponent<UILabel>();
 			if (label != null && label.text.Length > 0) output.WriteLine("label " + PathOf(go) + ": " + label.text);
-			if (go.GetComponent<UIButton>() != null) output.WriteLine("button " + PathOf(go));
+			if (go.layer == LayerMask.NameToLayer("NGUI Layer") && go.GetComponent<Collider>() != null && go.GetComponent<UIScrollView>() == null)
+			{
+				Vector2 at = ScreenPoint(go);
+				output.WriteLine("button " + PathOf(go) + " at " + (int)at.x + "," + (int)at.y);
+			}
 			MeshFilter filter = go.GetComponent<MeshFilter>();
 			if (filter != null && filter.sharedMesh != null)
 				output.WriteLine("mesh " + PathOf(go) + ": " + filter.sharedMesh.vertexCount + " vertices, " + filter.sharedMesh.VisibleTriangleCount + " triangles");

@@ -79,3 +79,46 @@ public class StageDataTests
 		Assert.False(stage.LoadNextLevel());
 	}
 }
+
+public class StarsAndLivesTests
+{
+	[Fact]
+	public void StarsAreOneBitAGoal()
+	{
+		SavedLevelStars stars = new SavedLevelStars(0b100);
+		Assert.Equal(1, stars.StarsEarned);
+		Assert.False(stars.GetStar(0));
+		Assert.True(stars.GetStar(2));
+		stars.SetStar(0, true);
+		stars.SetStar(2, false);
+		Assert.Equal(0b001, stars.starBits);
+		stars.SetStar(1, true);
+		Assert.Equal(2, stars.StarsEarned);
+	}
+
+	[Fact]
+	public void ALifeComesBackEveryFifteenMinutesUpToFour()
+	{
+		Host.Start(TestGame.NewSaveFolder(), Host.BootScene);
+		Engine.Run(0.5f);
+		SaveManager save = SingletonPersistent<SaveManager>.Instance;
+		Assert.Equal(4, save.GetLifeCount());
+		Assert.Equal(System.TimeSpan.Zero, save.GetNextLifeTimeSpan());
+
+		save.SubtractLife();
+		save.SubtractLife();
+		Assert.Equal(2, save.GetLifeCount());
+		System.TimeSpan left = save.GetNextLifeTimeSpan();
+		Assert.InRange(left.TotalMinutes, 14.9, 15.0);
+
+		CloudOnce.CloudVariables.lastLifeAddTime = System.DateTime.Now.ToUniversalTime().AddMinutes(-20).ToBinary().ToString();
+		Assert.Equal(3, save.GetLifeCount());
+		Assert.InRange(save.GetNextLifeTimeSpan().TotalMinutes, 9.9, 10.0);
+		CloudOnce.CloudVariables.lastLifeAddTime = System.DateTime.Now.ToUniversalTime().AddMinutes(-40).ToBinary().ToString();
+		Assert.Equal(4, save.GetLifeCount());
+
+		save.SubtractLife();
+		save.FillLives();
+		Assert.Equal(4, save.GetLifeCount());
+	}
+}

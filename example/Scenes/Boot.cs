@@ -45,12 +45,19 @@ public static partial class Scenes
 
 		SaveManager save = new GameObject("SaveManager").AddComponent<SaveManager>();
 		save.wandNames = new[] { "BasicCherry", "Carbon", "Whitebone", "Bamboo", "Iron" };
-		save.stageEssentials = new[] { new SaveManager.StageEssentials { stageName = "Stage1", levelCount = 4 } };
+		save.stageEssentials = new SaveManager.StageEssentials[StageCount];
+		for (int i = 0; i < StageCount; i++)
+			save.stageEssentials[i] = new SaveManager.StageEssentials { stageName = "Stage" + (i + 1), levelCount = Boomlagoon.JSON.JSONObject.Parse(StageFile(i + 1).text).GetArray("levels").Length };
 
 		GameObject levelData = new GameObject("LevelData");
 		levelData.AddComponent<ShapesReader>().shapesFile = Resources.Load<TextAsset>("Shapes");
 		levelData.AddComponent<LevelData>();
 	}
+
+	public const int StageCount = 5;
+
+	/// <summary>The stage file of stage n (1-based) in Resources/Stages.</summary>
+	static TextAsset StageFile(int n) { return Resources.Load<TextAsset>("Stages/Stage" + n); }
 
 	/// <summary>The store's products, as SIS's inspector holds them, and the player's funds.</summary>
 	static void Store()

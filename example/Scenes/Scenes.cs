@@ -10,6 +10,8 @@ public static partial class Scenes
 	{
 		Engine.RegisterScene(Host.BootScene, Boot);
 		Engine.RegisterScene("Intro", Intro);
+		Engine.RegisterScene("StageMenu", StageMenu);
+		Engine.RegisterScene("LevelMenu", LevelMenu);
 		Engine.RegisterScene("Effects", Effects);
 		Engine.RegisterScene("SwooshTest", SwooshTest);
 	}

@@ -84,8 +84,8 @@ public static partial class Scenes
 		return dimmer;
 	}
 
-	/// <summary>The message box, built from its prefab on first use.</summary>
-	static void MessageBox(GameObject parent)
+	/// <summary>The message box, built from its prefab (returned) on first use.</summary>
+	static GameObject MessageBox(GameObject parent)
 	{
 		GameObject prefab = Engine.CreatePrefab("MessageBoxPanel");
 		prefab.layer = UILayer;
@@ -95,5 +95,6 @@ public static partial class Scenes
 		box.yesButton = Button(prefab, "Yes", "Yes", -150f, -100f, box, "OnYes");
 		box.noButton = Button(prefab, "No", "No", 150f, -100f, box, "OnNo");
 		Child(parent, "MessageBox").AddComponent<UIMessageBox>().prefab = prefab;
+		return prefab;
 	}
 }

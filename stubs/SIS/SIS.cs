@@ -189,9 +189,11 @@ namespace SIS
 			Engine.Resetting += () => { purchaseSucceededEvent = null; purchaseFailedEvent = null; inventoryRequestFailedEvent = null; instance = null; };
 		}
 
+		/// <summary>Kept across scene loads, with the DBManager beside it.</summary>
 		void Awake()
 		{
 			instance = this;
+			DontDestroyOnLoad(gameObject);
 		}
 
 		public static IAPManager GetInstance()
