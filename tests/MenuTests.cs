@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>A player past the first play, booted into the stage menu; Draw and UpgradeMenu load as empty scenes.</summary>
+/// <summary>A player past the first play, booted into the stage menu; Draw loads as an empty scene.</summary>
 class ReturningPlayer
 {
 	public readonly List<string> printed = new List<string>();
@@ -18,7 +18,7 @@ class ReturningPlayer
 		new SavedPlayerData { TOSAccepted = true }.SavePlayerPref("PlayerData");
 		PlayerPrefs.SetInt("IntroPlayed", 1);
 		CloudVariables.totalTimesPlayed = 1;
-		foreach (string scene in new[] { "Draw", "UpgradeMenu" }) Engine.RegisterScene(scene, () => { });
+		Engine.RegisterScene("Draw", () => { });
 		Debug.output = printed.Add;
 		Engine.LoadSceneNow(Host.BootScene);
 		Engine.Run(0.5f);

@@ -13,12 +13,14 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// The persistent objects with their inspector values, as the boot scene holds them; the test
-	/// scenes, started on their own, hold them too.
+	/// The persistent objects with their inspector values, under the root PersistentObjects that
+	/// the game keeps across scene loads, as the boot scene holds them; the test scenes, started on
+	/// their own, hold them too.
 	/// </summary>
 	public static void PersistentObjects()
 	{
-		Constants constants = new GameObject("Constants").AddComponent<Constants>();
+		GameObject root = new GameObject("PersistentObjects");
+		Constants constants = Child(root, "Constants").AddComponent<Constants>();
 		constants.magicColors = new[]
 		{
 			new Color(1f, 0.15f, 0f, 1f), new Color(0f, 0.5f, 1f, 1f), new Color(1f, 0.75f, 0f, 1f),
@@ -36,20 +38,22 @@ public static partial class Scenes
 		};
 		constants.rampColors = new Constants.NamedColor[0];
 
-		AudioController audio = new GameObject("AudioController").AddComponent<AudioController>();
+		AudioController audio = Child(root, "AudioController").AddComponent<AudioController>();
 		audio.loopingSounds = new[] { "Swoosh", "ChimesFlangeLoop", "IncantatemLoop" };
 		audio.Persistent = true;
-		new GameObject("PlayerData").AddComponent<PlayerData>();
-		new GameObject("MusicManager").AddComponent<MusicManager>();
-		Store();
+		Child(root, "PlayerData").AddComponent<PlayerData>();
+		Child(root, "MusicManager").AddComponent<MusicManager>();
+		Store(root);
 
-		SaveManager save = new GameObject("SaveManager").AddComponent<SaveManager>();
+		SaveManager save = Child(root, "SaveManager").AddComponent<SaveManager>();
 		save.wandNames = new[] { "BasicCherry", "Carbon", "Whitebone", "Bamboo", "Iron" };
 		save.stageEssentials = new SaveManager.StageEssentials[StageCount];
 		for (int i = 0; i < StageCount; i++)
 			save.stageEssentials[i] = new SaveManager.StageEssentials { stageName = "Stage" + (i + 1), levelCount = Boomlagoon.JSON.JSONObject.Parse(StageFile(i + 1).text).GetArray("levels").Length };
 
-		GameObject levelData = new GameObject("LevelData");
+		Child(root, "UpgradeData").AddComponent<UpgradeData>().upgradeFile = Resources.Load<TextAsset>("Upgrades");
+
+		GameObject levelData = Child(root, "LevelData");
 		levelData.AddComponent<ShapesReader>().shapesFile = Resources.Load<TextAsset>("Shapes");
 		levelData.AddComponent<LevelData>();
 	}
@@ -60,9 +64,9 @@ public static partial class Scenes
 	static TextAsset StageFile(int n) { return Resources.Load<TextAsset>("Stages/Stage" + n); }
 
 	/// <summary>The store's products, as SIS's inspector holds them, and the player's funds.</summary>
-	static void Store()
+	static void Store(GameObject root)
 	{
-		GameObject go = new GameObject("IAPManager");
+		GameObject go = Child(root, "IAPManager");
 		DBManager db = go.AddComponent<DBManager>();
 		db.currencies.Add(new IAPCurrency { name = "coins", amount = 0 });
 		db.currencies.Add(new IAPCurrency { name = "gems", amount = 0 });

@@ -12,6 +12,7 @@ public static partial class Scenes
 		Engine.RegisterScene("Intro", Intro);
 		Engine.RegisterScene("StageMenu", StageMenu);
 		Engine.RegisterScene("LevelMenu", LevelMenu);
+		Engine.RegisterScene("UpgradeMenu", UpgradeMenu);
 		Engine.RegisterScene("Effects", Effects);
 		Engine.RegisterScene("SwooshTest", SwooshTest);
 	}

@@ -259,12 +259,19 @@ namespace SIS
 		}
 	}
 
+	/// <summary>A shop item's button: a click buys the product, or selects it once bought.</summary>
 	public class IAPItem : MonoBehaviour
 	{
 		public string productId;
 		public bool isPurchased;
 
 		public void Purchased(bool state) { isPurchased = state; }
+
+		void OnClick()
+		{
+			if (DBManager.isPurchased(productId)) ShopManager.SelectItem(productId, true);
+			else IAPManager.PurchaseProduct(productId);
+		}
 	}
 
 	public class ShopManager : MonoBehaviour
