@@ -23,6 +23,20 @@ public static class Host
 		Scenes.RegisterAll();
 		Engine.SceneLoaded += name => Debug.output("Scene loaded: " + name);
 		Engine.FrameEnded += PrintMessageBoxes;
+		Engine.FrameEnded += PrintReports;
+		reportsPrinted = 0;
+	}
+
+	/// <summary>The report server replacement the drawing reports go to, when one runs.</summary>
+	public static ReportServer.ReportServer Reports;
+	static int reportsPrinted;
+
+	static void PrintReports()
+	{
+		if (Reports == null) return;
+		var reports = Reports.Reports;
+		for (; reportsPrinted < reports.Count; reportsPrinted++)
+			Debug.output("Report received: " + string.Join(", ", System.Linq.Enumerable.Select(reports[reportsPrinted], kv => kv.Key + "=" + kv.Value)));
 	}
 
 	static string shownMessage;

@@ -12,6 +12,9 @@ public static class Program
 		string dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 		if (string.IsNullOrEmpty(dataPath))
 			dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "spell-duel");
+		string reportHost = Environment.GetEnvironmentVariable("REPORT_HOST");
+		if (!string.IsNullOrEmpty(reportHost) && new Uri(reportHost).IsLoopback)
+			Host.Reports = new ReportServer.ReportServer(reportHost);
 		Host.Start(dataPath, args.Length > 0 ? args[0] : Host.BootScene);
 		new Shell(Console.Out).Run(Console.In);
 		return 0;

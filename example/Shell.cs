@@ -125,5 +125,22 @@ public class Shell
 			if (filter != null && filter.sharedMesh != null)
 				output.WriteLine("mesh " + PathOf(go) + ": " + filter.sharedMesh.vertexCount + " vertices, " + filter.sharedMesh.VisibleTriangleCount + " triangles");
 		}
+		ShowDuel();
+	}
+
+	/// <summary>In a duel: the gem on the circle as the nodes to drag through, the hearts and the beam.</summary>
+	void ShowDuel()
+	{
+		DrawLevelManager draw = (DrawLevelManager)UnityEngine.Object.FindObjectOfType(typeof(DrawLevelManager));
+		MagicFightManager fight = (MagicFightManager)UnityEngine.Object.FindObjectOfType(typeof(MagicFightManager));
+		if (draw == null || fight == null || fight.EnergyBeam == null) return;
+		if (draw.SpellGem != null && draw.SpellCircle.gameObject.activeSelf)
+		{
+			SpellShape shape = draw.SpellGem.SpellShape;
+			string nodes = "Node" + shape.GetSegment(0).begin;
+			for (int i = 0; i < shape.SegmentCount; i++) nodes += " Node" + shape.GetSegment(i).end;
+			output.WriteLine("gem to draw: " + nodes);
+		}
+		output.WriteLine("duel: " + (fight.IsFighting ? "fighting" : "over") + ", hero's life points " + fight.HeroLifePoints + ", beam at " + fight.EnergyBeam.param.ToString("0.00", CultureInfo.InvariantCulture) + " toward the enemy");
 	}
 }

@@ -582,8 +582,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     if (this.spellGemIndex == 0)
     {
       float levelTime = this.GetLevelTime();
-      if (!this.levelData.doTimedLevel)
-        Singleton<MagicFightManager>.Instance.CountdownTimerStart(levelTime, new System.Action(this.EnemyWon));
+      Singleton<MagicFightManager>.Instance.CountdownTimerStart(levelTime, new System.Action(this.EnemyWon));
       if (this.levelData.doTimedLevel && this.levelData.HasGoal(LevelGoal.FastTime))
         Singleton<MagicFightManager>.Instance.CriticalStrikeEnable(this.GetCriticalStrikeTime());
       if (!this.levelData.helpPageShowBeforePotion)

@@ -12,13 +12,13 @@ class ReturningPlayer
 {
 	public readonly List<string> printed = new List<string>();
 
-	public ReturningPlayer(Action<StageStars> stars = null)
+	public ReturningPlayer(Action<StageStars> stars = null, bool emptyDraw = true)
 	{
 		Host.Prepare(TestGame.NewSaveFolder());
 		new SavedPlayerData { TOSAccepted = true }.SavePlayerPref("PlayerData");
 		PlayerPrefs.SetInt("IntroPlayed", 1);
 		CloudVariables.totalTimesPlayed = 1;
-		Engine.RegisterScene("Draw", () => { });
+		if (emptyDraw) Engine.RegisterScene("Draw", () => { });
 		Debug.output = printed.Add;
 		Engine.LoadSceneNow(Host.BootScene);
 		Engine.Run(0.5f);

@@ -34,7 +34,9 @@ public static partial class Scenes
 		constants.namedColors = new[]
 		{
 			Named("green", 0.1f, 0.8f, 0.2f), Named("magenta", 0.9f, 0.1f, 0.8f), Named("red", 0.9f, 0.1f, 0.1f),
-			Named("blue", 0.1f, 0.3f, 0.9f), Named("brightYellow", 1f, 0.95f, 0.2f), Named("orange", 1f, 0.55f, 0.1f)
+			Named("blue", 0.1f, 0.3f, 0.9f), Named("brightYellow", 1f, 0.95f, 0.2f), Named("orange", 1f, 0.55f, 0.1f),
+			Named("redGrad", 0.25f, 0.02f, 0.05f), Named("blueGrad", 0.02f, 0.07f, 0.25f), Named("magentaGrad", 0.22f, 0.02f, 0.2f),
+			Named("greenGrad", 0.02f, 0.2f, 0.05f), Named("orangeGrad", 0.25f, 0.12f, 0.02f)
 		};
 		constants.rampColors = new Constants.NamedColor[0];
 
@@ -61,7 +63,7 @@ public static partial class Scenes
 	public const int StageCount = 5;
 
 	/// <summary>The stage file of stage n (1-based) in Resources/Stages.</summary>
-	static TextAsset StageFile(int n) { return Resources.Load<TextAsset>("Stages/Stage" + n); }
+	public static TextAsset StageFile(int n) { return Resources.Load<TextAsset>("Stages/Stage" + n); }
 
 	/// <summary>The store's products, as SIS's inspector holds them, and the player's funds.</summary>
 	static void Store(GameObject root)

@@ -15,12 +15,8 @@ public static partial class Scenes
 
 		intro.spellGemPrefab = SpellGemPrefab;
 		intro.gemRevealPrefab = GemRevealPrefab();
-		intro.DrawTimeSparklePrefab = Engine.CreatePrefab("DrawTimeSparkles");
-		intro.DrawTimeSparklePrefab.AddComponent<ParticleSystem>();
-		Child(intro.DrawTimeSparklePrefab, "DrawTimeIgnite").AddComponent<ParticleSystem>();
-		intro.swipeHintPrefab = Engine.CreatePrefab("SwipeHint");
-		AddSprite(intro.swipeHintPrefab, "SwipeHint");
-		intro.swipeHintPrefab.AddComponent<SwipeHint>();
+		intro.DrawTimeSparklePrefab = DrawTimeSparklePrefab();
+		intro.swipeHintPrefab = SwipeHintPrefab();
 		intro.gradBgSpritePrefab = GradBackgroundPrefab();
 		intro.rampFgColor = new Color(0.45f, 0.1f, 0.6f, 1f);
 		intro.rampBgColor = new Color(0.1f, 0f, 0.2f, 1f);
@@ -45,6 +41,23 @@ public static partial class Scenes
 
 		MessageBox(ui);
 		Dimmer(ui);
+	}
+
+	/// <summary>The sparkles while drawing, with the ignition burst the managers find by name.</summary>
+	static GameObject DrawTimeSparklePrefab()
+	{
+		GameObject prefab = Engine.CreatePrefab("DrawTimeSparkles");
+		prefab.AddComponent<ParticleSystem>();
+		Child(prefab, "DrawTimeIgnite").AddComponent<ParticleSystem>();
+		return prefab;
+	}
+
+	static GameObject SwipeHintPrefab()
+	{
+		GameObject prefab = Engine.CreatePrefab("SwipeHint");
+		AddSprite(prefab, "SwipeHint");
+		prefab.AddComponent<SwipeHint>();
+		return prefab;
 	}
 
 	static GameObject GemRevealPrefab()

@@ -13,6 +13,7 @@ public static partial class Scenes
 		Engine.RegisterScene("StageMenu", StageMenu);
 		Engine.RegisterScene("LevelMenu", LevelMenu);
 		Engine.RegisterScene("UpgradeMenu", UpgradeMenu);
+		Engine.RegisterScene("Draw", Draw);
 		Engine.RegisterScene("Effects", Effects);
 		Engine.RegisterScene("SwooshTest", SwooshTest);
 	}

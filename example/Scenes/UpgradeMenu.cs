@@ -94,10 +94,13 @@ public static partial class Scenes
 	/// <summary>The coin and gem counter; pressing it opens the store.</summary>
 	static ScoreManager ScoreCounter(GameObject ui)
 	{
-		GameObject go = Child(ui, "Score");
-		go.transform.localPosition = new Vector3(0f, 600f, -1f);
+		// The manager centres itself on the UI camera; its counter is anchored at the top.
+		GameObject root = Child(ui, "ScoreManager");
+		root.transform.localPosition = new Vector3(0f, 0f, -1f);
+		ScoreManager score = root.AddComponent<ScoreManager>();
+		GameObject go = Child(root, "Score");
+		go.transform.localPosition = new Vector3(0f, 600f, 0f);
 		go.AddComponent<BoxCollider>().size = new Vector3(400f, 80f, 1f);
-		ScoreManager score = go.AddComponent<ScoreManager>();
 		score.coinLabel = Label(go, "CoinLabel", "", -100f, 0f);
 		score.coinTransform = score.coinLabel.transform;
 		score.gemLabel = Label(go, "GemLabel", "", 100f, 0f);

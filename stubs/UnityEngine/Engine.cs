@@ -516,11 +516,16 @@ namespace UnityEngine
 			time += deltaTime;
 			Input.NextFrame();
 
-			foreach (MonoBehaviour mb in behaviours.ToArray())
+			// Scripts made while others start are started in the same frame, before any update.
+			for (bool started = true; started; )
 			{
-				if (mb.destroyed || mb.started || !mb.onEnableDelivered) continue;
-				mb.started = true;
-				CallMessage(mb, "Start", null);
+				started = false;
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+				{
+					if (mb.destroyed || mb.started || !mb.onEnableDelivered) continue;
+					mb.started = started = true;
+					CallMessage(mb, "Start", null);
+				}
 			}
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (!mb.destroyed && mb.started && mb.onEnableDelivered) CallMessage(mb, "Update", null);
