@@ -11,13 +11,14 @@ class Duel
 {
 	public readonly ReturningPlayer player;
 
-	public Duel(int stage, int level, System.Action<StageStars> stars = null)
+	/// <summary>With begin false, it stops a second into the level, before the potion choice.</summary>
+	public Duel(int stage, int level, System.Action<StageStars> stars = null, bool begin = true)
 	{
 		player = new ReturningPlayer(stars, false);
 		ReturningPlayer.Click("Stage" + stage);
 		Engine.Run(1f);
 		ReturningPlayer.Click(ReturningPlayer.LevelButtons[level].gameObject);
-		Begin();
+		if (begin) Begin(); else Engine.Run(1f);
 	}
 
 	/// <summary>Runs the level's start, through the potion choice when it opens, to the first gem on the circle.</summary>
@@ -60,6 +61,15 @@ class Duel
 		for (int i = 0; i < 900 && !Shown("ReviveMenu"); i++) Engine.Run(0.1f);
 		ReturningPlayer.Click("ReviveMenu/No");
 		RunToResult();
+	}
+
+	/// <summary>The first level of the first stage, won.</summary>
+	public static Duel FirstLevelWon()
+	{
+		Duel duel = new Duel(1, 0);
+		DrawGem();
+		RunToResult();
+		return duel;
 	}
 
 	public static int Stars(int stage, int level) { return SingletonPersistent<SaveManager>.Instance.GetLevelStars(stage, level).starBits; }
@@ -213,9 +223,7 @@ public class DuelTests
 	[Fact]
 	public void NextRetryAndTheMenuLeaveTheLevel()
 	{
-		new Duel(1, 0);
-		Duel.DrawGem();
-		Duel.RunToResult();
+		Duel.FirstLevelWon();
 		ReturningPlayer.Click("NextButton");
 		Duel.Begin();
 		Assert.Equal(1, SingletonPersistent<StageData>.Instance.CurrentLevelIndex);

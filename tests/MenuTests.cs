@@ -15,7 +15,10 @@ class ReturningPlayer
 	public ReturningPlayer(Action<StageStars> stars = null, bool emptyDraw = true)
 	{
 		Host.Prepare(TestGame.NewSaveFolder());
-		new SavedPlayerData { TOSAccepted = true }.SavePlayerPref("PlayerData");
+		SavedPlayerData settings = new SavedPlayerData();
+		settings.Clear();
+		settings.TOSAccepted = true;
+		settings.SavePlayerPref("PlayerData");
 		PlayerPrefs.SetInt("IntroPlayed", 1);
 		CloudVariables.totalTimesPlayed = 1;
 		if (emptyDraw) Engine.RegisterScene("Draw", () => { });

@@ -90,6 +90,11 @@ public static partial class Scenes
 		manager.dropBonusBounds = new Rect(-12f, 8f, 24f, 6f);
 		manager.expandingCirclePrefab = Engine.CreatePrefab("ExpandingCircle");
 		manager.expandingCirclePrefab.AddComponent<UISprite>().spriteName = "ExpandingCircle";
+		TweenScale expand = manager.expandingCirclePrefab.AddComponent<TweenScale>();
+		expand.from = Vector3.one;
+		expand.to = 4f * Vector3.one;
+		expand.duration = 0.5f;
+		expand.onFinished.Add(new EventDelegate(manager.expandingCirclePrefab.AddComponent<UIDestroy>(), "DestroyMe"));
 
 		GameObject goals = Child(ui, "Goals");
 		goals.transform.localPosition = new Vector3(250f, 550f, 0f);

@@ -46,6 +46,30 @@ public static partial class Scenes
 			manager.stageButtons[i] = button;
 		}
 		BackButton(ui, manager, "OnBackClick");
+		SettingsMenu(ui);
+	}
+
+	/// <summary>The settings menu: sound, music and push toggles, achievements, and the credits.</summary>
+	static void SettingsMenu(GameObject ui)
+	{
+		GameObject go = Child(ui, "Settings");
+		SettingsMenuPanel settings = go.AddComponent<SettingsMenuPanel>();
+		Button(go, "SettingsButton", "Settings", 250f, 550f, settings, "OnMenuClick");
+		GameObject buttons = Child(go, "Buttons");
+		settings.buttonsParent = buttons.transform;
+		settings.sfxButton = Button(buttons, "SfxButton", null, 250f, 430f, settings, "ToggleSFX").transform;
+		settings.musicButton = Button(buttons, "MusicButton", null, 250f, 310f, settings, "ToggleMusic").transform;
+		settings.pushNotificationButton = Button(buttons, "PushButton", null, 250f, 190f, settings, "TogglePushNotification").transform;
+		foreach (Transform button in new[] { settings.sfxButton, settings.musicButton, settings.pushNotificationButton })
+			Sprite(button.gameObject, "Icon", "", 0f, 0f, 60, 60);
+		settings.pushCancelIcon = Sprite(settings.pushNotificationButton.gameObject, "Cancel", "Cancel", 0f, 0f, 60, 60).transform;
+		Button(buttons, "AchievementsButton", "Achievements", 250f, 70f, settings, "OnAchievementClick");
+		Button(buttons, "InfoButton", "Info", 250f, -50f, settings, "OnInfoClick");
+		GameObject credits = Child(go, "Credits");
+		credits.transform.localPosition = new Vector3(0f, 0f, -2f);
+		settings.creditsParent = credits.transform;
+		Label(credits, "Text", "Credits", 0f, 200f);
+		Button(credits, "CloseButton", "Close", 0f, -300f, settings, "OnCreditCloseClick");
 	}
 
 	/// <summary>

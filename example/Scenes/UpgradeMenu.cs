@@ -107,6 +107,8 @@ public static partial class Scenes
 		score.gemTransform = score.gemLabel.transform;
 		score.scoreCoinPrefab = CountPrefab("ScoreCoin");
 		score.scoreGemPrefab = CountPrefab("ScoreGem");
+		score.scoreCoinPrefab.AddComponent<UIScoreItem>();
+		score.scoreGemPrefab.AddComponent<UIScoreItem>();
 		GameObject rotator = Child(go, "SheenRotator");
 		score.circleSheenRotator = rotator.transform;
 		score.circleSheen = Sprite(rotator, "Sheen", "Sheen", 10f, 0f, 60, 60).transform;
