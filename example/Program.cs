@@ -12,6 +12,7 @@ public static class Program
 		string dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 		if (string.IsNullOrEmpty(dataPath))
 			dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "spell-duel");
+		UnityEngine.Debug.isDebugBuild = Environment.GetEnvironmentVariable("DEBUG_BUILD") == "1";
 		string reportHost = Environment.GetEnvironmentVariable("REPORT_HOST");
 		if (!string.IsNullOrEmpty(reportHost) && new Uri(reportHost).IsLoopback)
 			Host.Reports = new ReportServer.ReportServer(reportHost);

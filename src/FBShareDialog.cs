@@ -91,6 +91,7 @@ public class FBShareDialog : MonoBehaviour
 		// With a null screenshot nothing is set up and the dialog keeps any earlier texture.
 		if( screenshot )
 		{
+			SetActive( true );
 			screenshotTex = screenshot;
 			screenshotUITexture.mainTexture = screenshot;
 			// Height follows the screenshot aspect at the fixed widget width, e.g. 1280x720 at

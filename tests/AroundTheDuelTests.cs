@@ -10,7 +10,7 @@ public class AroundTheDuelTests
 	static SavedPlayerData Settings { get { return SingletonPersistent<PlayerData>.Instance.SavedData; } }
 	static string Printed(Duel duel) { return string.Join("\n", duel.player.printed); }
 
-	static void WinTheLevel()
+	internal static void WinTheLevel()
 	{
 		for (int gem = 0; gem < SingletonPersistent<LevelData>.Instance.shapes.Count; gem++)
 		{
@@ -180,7 +180,7 @@ public class AroundTheDuelTests
 	}
 
 	/// <summary>Plays the level, retrying it until the result panel shows the button, which it does at random.</summary>
-	static void PlayUntilShown(string button)
+	internal static void PlayUntilShown(string button)
 	{
 		Duel.Begin();
 		for (int i = 0; i < 40; i++)

@@ -73,6 +73,7 @@ public static partial class Scenes
 		db.currencies.Add(new IAPCurrency { name = "coins", amount = 0 });
 		db.currencies.Add(new IAPCurrency { name = "gems", amount = 0 });
 		IAPManager iap = go.AddComponent<IAPManager>();
+		go.AddComponent<IAPListener>();
 		string productPrefix = Constants.unlockAllStagesProductId.Substring(0, Constants.unlockAllStagesProductId.LastIndexOf('.') + 1);
 		for (int i = 1; i <= 3; i++)
 		{

@@ -47,6 +47,19 @@ public static partial class Scenes
 		}
 		BackButton(ui, manager, "OnBackClick");
 		SettingsMenu(ui);
+		LogInButtons(ui);
+	}
+
+	/// <summary>The Facebook and Google Play log-in buttons; each handles its own click.</summary>
+	static void LogInButtons(GameObject ui)
+	{
+		GameObject fb = Button(ui, "FBLogInButton", null, -250f, -550f, null, null);
+		FBLogInButton fbButton = fb.AddComponent<FBLogInButton>();
+		fbButton.logInLabel = Label(fb, "Label", "", 30f, 0f);
+		fbButton.fbLogoSprite = Sprite(fb, "FBLogo", "FBLogo", -80f, 0f, 60, 60);
+		fbButton.fbProfilePic = Child(fb, "ProfilePic").AddComponent<UITexture>();
+		GameObject google = Button(ui, "GooglePlayLogInButton", null, 250f, -550f, null, null);
+		google.AddComponent<GooglePlayLogInButton>().logInLabel = Label(google, "Label", "", 0f, 0f);
 	}
 
 	/// <summary>The settings menu: sound, music and push toggles, achievements, and the credits.</summary>

@@ -1,5 +1,6 @@
 using SIS;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
@@ -141,21 +142,44 @@ public static partial class Scenes
 		for (int i = 0; i < tabs.Length; i++)
 		{
 			Button(panel, tabs[i] + "Tab", tabs[i], -270f + 180f * i, 400f, shop, handlers[i]);
-			GameObject content = Child(panel, tabs[i] + "Items");
+			// The scroll content: a UI grid that IAPContainer sizes to its items.
+			GameObject content = RectChild(panel, tabs[i] + "Items", 500f, 700f);
+			GridLayoutGroup grid = content.AddComponent<GridLayoutGroup>();
+			grid.startAxis = GridLayoutGroup.Axis.Vertical;
+			grid.spacing = new Vector2(0f, 20f);
+			grid.enabled = false;
+			content.AddComponent<IAPContainer>().maxCellSizeY = 100;
 			shop.tabContents[i] = content;
 			int row = 0;
 			foreach (IAPObject product in IAPManager.GetInstance() != null ? IAPManager.GetInstance().products : new System.Collections.Generic.List<IAPObject>())
 			{
 				if (product.group != tabs[i] && !(tabs[i] == "Gems" && (product.group == "Coins" || product.group == "Stages"))) continue;
 				string name = product.id.Substring(product.id.LastIndexOf('.') + 1);
-				UISprite item = Sprite(content, name, "ShopItem", 0f, 250f - 100f * row++, 500, 80);
-				item.gameObject.AddComponent<BoxCollider>().size = new Vector3(500f, 80f, 1f);
-				item.gameObject.AddComponent<IAPItem>().productId = product.id;
+				GameObject item = RectChild(content, name, 500f, 80f);
+				item.transform.localPosition = new Vector3(0f, 250f - 100f * row++, 0f);
+				item.AddComponent<UISprite>().spriteName = "ShopItem";
+				item.AddComponent<BoxCollider>().size = new Vector3(500f, 80f, 1f);
+				item.AddComponent<IAPItem>().productId = product.id;
 				string price = product.isVirtual ? product.virtualPrice[0].amount + " " + product.virtualPrice[0].name : product.realPrice;
-				Label(item.gameObject, "Label", name + " " + price, 0f, 0f);
+				Label(item, "Label", name + " " + price, 0f, 0f);
 			}
 		}
+		Button(panel, "RestoreButton", "Restore", -250f, 500f, null, null).GetComponent<UIButton>().onClick.Add(new EventDelegate(IAPManager.RestoreTransactions));
+		GameObject debug = Child(panel, "DebugButtons");
+		debug.AddComponent<UIEnableOptional>();
+		DebugCalls calls = debug.AddComponent<DebugCalls>();
+		Button(debug, "ResetButton", "Reset", -150f, -500f, calls, "Reset");
+		Button(debug, "LevelUpButton", "Level up", 150f, -500f, calls, "LevelUp");
 		return shop;
+	}
+
+	static GameObject RectChild(GameObject parent, string name, float width, float height)
+	{
+		GameObject go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent.transform, false);
+		go.layer = parent.layer;
+		((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
+		return go;
 	}
 
 	/// <summary>The help dialog with its page arrows; blank pages are registered under Help/.</summary>

@@ -243,6 +243,13 @@ namespace SIS
 			CompletePurchase(productId);
 		}
 
+		/// <summary>The store's purchases are kept here already; the restore ends as the store's does, with "restore".</summary>
+		public static void RestoreTransactions()
+		{
+			Debug.output("Purchase: restore");
+			purchaseSucceededEvent?.Invoke("restore");
+		}
+
 		static void Fail(string productId, string error)
 		{
 			Debug.output("Purchase: " + productId + " failed: " + error);
