@@ -45,6 +45,10 @@ public class Shell
 					Engine.Step();
 				}
 				break;
+			case "button":
+				GUILayout.Click(line.Substring(line.IndexOf(' ') + 1));
+				Engine.Step();
+				break;
 			case "tap":
 				Finger.Tap(Point(words[1]));
 				break;
@@ -124,6 +128,17 @@ public class Shell
 			MeshFilter filter = go.GetComponent<MeshFilter>();
 			if (filter != null && filter.sharedMesh != null)
 				output.WriteLine("mesh " + PathOf(go) + ": " + filter.sharedMesh.vertexCount + " vertices, " + filter.sharedMesh.VisibleTriangleCount + " triangles");
+			SmoothMoves.BoneAnimation anim = go.GetComponent<SmoothMoves.BoneAnimation>();
+			if (anim != null) output.WriteLine("animation " + PathOf(go) + ": " + anim.CurrentClipName);
+			EnergyBeam beam = go.GetComponent<EnergyBeam>();
+			if (beam != null)
+				output.WriteLine("beam " + PathOf(go) + ": halves meet at " + beam.param.ToString("0.000", CultureInfo.InvariantCulture)
+					+ (beam.CriticalStrikeActive ? ", critical strike marker at x " + beam.GetCriticalSrikePosition().x.ToString("0.00", CultureInfo.InvariantCulture) : ""));
+			WandBarProto bar = go.GetComponent<WandBarProto>();
+			if (bar != null) output.WriteLine("bar " + PathOf(go) + ": charge " + bar.Charge.ToString("0.00", CultureInfo.InvariantCulture));
+			if (go.name == "Sparks") output.WriteLine("bolts meet at x " + go.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture));
+			TextMesh text = go.GetComponent<TextMesh>();
+			if (text != null && text.text.Length > 0) output.WriteLine("text " + PathOf(go) + ": " + text.text);
 		}
 		ShowDuel();
 	}
@@ -141,6 +156,6 @@ public class Shell
 			for (int i = 0; i < shape.SegmentCount; i++) nodes += " Node" + shape.GetSegment(i).end;
 			output.WriteLine("gem to draw: " + nodes);
 		}
-		output.WriteLine("duel: " + (fight.IsFighting ? "fighting" : "over") + ", hero's life points " + fight.HeroLifePoints + ", beam at " + fight.EnergyBeam.param.ToString("0.00", CultureInfo.InvariantCulture) + " toward the enemy");
+		output.WriteLine("duel: " + (fight.IsFighting ? "fighting" : "over") + ", hero's life points " + fight.HeroLifePoints);
 	}
 }

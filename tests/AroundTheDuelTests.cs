@@ -112,13 +112,16 @@ public class AroundTheDuelTests
 		DropBonus bonus = WaitForBonus();
 		int coins = DBManager.GetFunds("coins");
 		float life = Duel.Fight.HeroLifePoints;
+		// A stroke that strays over a wrong node on its way out costs a heart of its own.
+		int wrong = 0;
+		Duel.Manager.SpellCircle.OnReportWrongNode += isWrong => { if (isWrong) wrong++; };
 		Finger.Down(Drawing.Node(Duel.Shape.GetSegment(0).begin));
 		Finger.MoveTo(Shell.ScreenPoint(bonus.gameObject));
 		Assert.False(bonus.gameObject.activeSelf);
 		Finger.Up();
 		Engine.Run(2f);
 		if (bonus.BonusTypeProperty == DropBonus.BonusType.Gold) Assert.Equal(coins + 1, DBManager.GetFunds("coins"));
-		else Assert.Equal(life + 1f, Duel.Fight.HeroLifePoints);
+		else Assert.Equal(life + 1f - wrong, Duel.Fight.HeroLifePoints);
 
 		new Duel(1, 1, stars => stars.Set(1, 0, 1));
 		bonus = WaitForBonus();

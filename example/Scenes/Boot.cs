@@ -44,6 +44,7 @@ public static partial class Scenes
 		audio.loopingSounds = new[] { "Swoosh", "ChimesFlangeLoop", "IncantatemLoop" };
 		audio.Persistent = true;
 		Child(root, "PlayerData").AddComponent<PlayerData>();
+		Child(root, "Performance").AddComponent<Performance>().settings.cobblestoneMaterial = new Material(new Shader()) { name = "Cobblestone" };
 		Child(root, "MusicManager").AddComponent<MusicManager>();
 		Store(root);
 

@@ -39,14 +39,17 @@ public static partial class Scenes
 		GameObject middle = Child(fight.energyBeamPrefab, "Middle");
 		middle.AddComponent<LensFlare>();
 		middle.AddComponent<FlareBrightnessNoise>();
-		fight.cliffLeftTransform = new GameObject("CliffLeft").transform;
-		fight.cliffRightTransform = new GameObject("CliffRight").transform;
+		fight.cliffLeftTransform = Cliff("CliffLeft");
+		fight.cliffRightTransform = Cliff("CliffRight");
 		fight.countdownWarnings = new[] { 4f, 2f };
 		fight.criticalStrikeTimePrefab = SpritePrefab("CriticalStrikeTime", CircleSprites, "Node");
 		fight.criticalStrikeTimePrefab.AddComponent<SpriteAppear>();
 		fight.energyBeamWarningPrefab = AnimatedSprite("EnergyBeamWarning", "ExplodeLineA");
-		GameObject hearts = Child(ui, "Hearts");
-		hearts.transform.localPosition = new Vector3(0f, 500f, 0f);
+		// The hearts stay over the hero's cliff.
+		UIAnchorToWorld heartsAnchor = Child(ui, "HeartsAnchor").AddComponent<UIAnchorToWorld>();
+		heartsAnchor.targetTransform = fight.cliffLeftTransform;
+		GameObject hearts = Child(heartsAnchor.gameObject, "Hearts");
+		hearts.transform.localPosition = new Vector3(0f, 100f, 0f);
 		fight.heartsGrid = Child(hearts, "Grid").AddComponent<UIGrid>();
 		fight.heartsGrid.cellWidth = 50f;
 		fight.heartPrefab = Engine.CreatePrefab("Heart");
@@ -98,6 +101,8 @@ public static partial class Scenes
 
 		GameObject goals = Child(ui, "Goals");
 		goals.transform.localPosition = new Vector3(250f, 550f, 0f);
+		goals.AddComponent<UIAnchor>().side = UIAnchor.Side.Top;
+		goals.AddComponent<UISafeScreenAnchor>();
 		manager.goalIconParent = goals.transform;
 		string[] goalHandlers = { "OnGoal0Clicked", "OnGoal1Clicked", "OnGoal2Clicked" };
 		for (int i = 0; i < 3; i++)
@@ -130,6 +135,19 @@ public static partial class Scenes
 		ScoreCounter(ui);
 		StorePanel(ui);
 		HelpDialog(ui);
+	}
+
+	/// <summary>A cliff under a fighter: a ground mesh shaded by CobbleStoneScript.</summary>
+	static Transform Cliff(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.position = new Vector3(0f, -20f, 90f);
+		Mesh mesh = new Mesh();
+		mesh.vertices = new[] { new Vector3(-10f, -5f, 0f), new Vector3(10f, -5f, 0f), new Vector3(-10f, 5f, 0f), new Vector3(10f, 5f, 0f) };
+		go.AddComponent<MeshFilter>().mesh = mesh;
+		go.AddComponent<MeshRenderer>();
+		go.AddComponent<CobbleStoneScript>();
+		return go.transform;
 	}
 
 	/// <summary>The level-complete panel, with the named children the manager finds, its labels and buttons.</summary>

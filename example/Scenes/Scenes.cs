@@ -9,13 +9,13 @@ public static partial class Scenes
 	public static void RegisterAll()
 	{
 		Engine.RegisterScene(Host.BootScene, Boot);
-		Engine.RegisterScene("Intro", Intro);
-		Engine.RegisterScene("StageMenu", StageMenu);
-		Engine.RegisterScene("LevelMenu", LevelMenu);
-		Engine.RegisterScene("UpgradeMenu", UpgradeMenu);
-		Engine.RegisterScene("Draw", Draw);
-		Engine.RegisterScene("Effects", Effects);
-		Engine.RegisterScene("SwooshTest", SwooshTest);
+		// Each other scene is named as its builder.
+		System.Action[] builders =
+		{
+			Intro, StageMenu, LevelMenu, UpgradeMenu, Draw, Effects, SwooshTest, MagicFightProtoA, MagicFightProtoB,
+			MagicFightProtoC, TestJSON, SkullzTest, EnergyBeamTest
+		};
+		foreach (System.Action build in builders) Engine.RegisterScene(build.Method.Name, build);
 	}
 
 	/// <summary>A main camera, orthographic, looking down +z from z = -10.</summary>

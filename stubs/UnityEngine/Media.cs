@@ -87,6 +87,11 @@ namespace UnityEngine
 		static string clicked;
 		static int clickFrame = -1;
 
+		static GUILayout()
+		{
+			Engine.Resetting += () => { clicked = null; clickFrame = -1; };
+		}
+
 		/// <summary>The host clicks the button with this text; it answers true during the next frame.</summary>
 		public static void Click(string text)
 		{
