@@ -143,6 +143,15 @@ public class Shell
 		ShowDuel();
 	}
 
+	/// <summary>The nodes a stroke passes through to draw the shape: its first node, then each segment's end.</summary>
+	public static int[] ShapePath(SpellShape shape)
+	{
+		int[] nodes = new int[shape.SegmentCount + 1];
+		nodes[0] = shape.GetSegment(0).begin;
+		for (int i = 0; i < shape.SegmentCount; i++) nodes[i + 1] = shape.GetSegment(i).end;
+		return nodes;
+	}
+
 	/// <summary>In a duel: the gem on the circle as the nodes to drag through, the hearts and the beam.</summary>
 	void ShowDuel()
 	{
@@ -151,10 +160,7 @@ public class Shell
 		if (draw == null || fight == null || fight.EnergyBeam == null) return;
 		if (draw.SpellGem != null && draw.SpellCircle.gameObject.activeSelf)
 		{
-			SpellShape shape = draw.SpellGem.SpellShape;
-			string nodes = "Node" + shape.GetSegment(0).begin;
-			for (int i = 0; i < shape.SegmentCount; i++) nodes += " Node" + shape.GetSegment(i).end;
-			output.WriteLine("gem to draw: " + nodes);
+			output.WriteLine("gem to draw: " + string.Join(" ", Array.ConvertAll(ShapePath(draw.SpellGem.SpellShape), n => "Node" + n)));
 		}
 		output.WriteLine("duel: " + (fight.IsFighting ? "fighting" : "over") + ", hero's life points " + fight.HeroLifePoints);
 	}

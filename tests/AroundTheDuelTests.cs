@@ -10,16 +10,6 @@ public class AroundTheDuelTests
 	static SavedPlayerData Settings { get { return SingletonPersistent<PlayerData>.Instance.SavedData; } }
 	static string Printed(Duel duel) { return string.Join("\n", duel.player.printed); }
 
-	internal static void WinTheLevel()
-	{
-		for (int gem = 0; gem < SingletonPersistent<LevelData>.Instance.shapes.Count; gem++)
-		{
-			Duel.DrawGem();
-			Engine.Run(6f);
-		}
-		Duel.RunToResult();
-	}
-
 	static DropBonus WaitForBonus()
 	{
 		DropBonus bonus = null;
@@ -176,30 +166,17 @@ public class AroundTheDuelTests
 	{
 		new Duel(1, 3, stars => { for (int i = 0; i < 3; i++) stars.Set(1, i, 7); });
 		int potions = Save.GetPotionCount(SingletonPersistent<LevelData>.Instance.bossReward);
-		WinTheLevel();
+		Duel.WinTheLevel();
 		Assert.True(Duel.Shown("RewardGemButton/Gem"));
 		Assert.Equal(potions + 1, Save.GetPotionCount(SingletonPersistent<LevelData>.Instance.bossReward));
 		Assert.Equal("+1", Shell.Find("RewardBg/PlusOne(Clone)/Label").GetComponent<UILabel>().text);
-	}
-
-	/// <summary>Plays the level, retrying it until the result panel shows the button, which it does at random.</summary>
-	internal static void PlayUntilShown(string button)
-	{
-		Duel.Begin();
-		for (int i = 0; i < 40; i++)
-		{
-			WinTheLevel();
-			if (Duel.Shown(button)) return;
-			ReturningPlayer.Click("RetryButton");
-			Duel.Begin();
-		}
 	}
 
 	[Fact]
 	public void TheAdPaysWhenItClosesAndTheSpecialOfferEndsUnpaid()
 	{
 		Duel duel = new Duel(1, 2, stars => { stars.Set(1, 0, 1); stars.Set(1, 1, 1); }, false);
-		PlayUntilShown("AdvertiseButton");
+		Duel.PlayUntilShown("AdvertiseButton");
 		int coins = DBManager.GetFunds("coins");
 		ReturningPlayer.Click("AdvertiseButton");
 		Engine.Run(1f);
@@ -210,7 +187,7 @@ public class AroundTheDuelTests
 		Assert.Equal(coins + SingletonPersistent<LevelData>.Instance.adCoinReward, DBManager.GetFunds("coins"));
 
 		ReturningPlayer.Click("RetryButton");
-		PlayUntilShown("SpecialOfferButton");
+		Duel.PlayUntilShown("SpecialOfferButton");
 		ReturningPlayer.Click("SpecialOfferButton");
 		ReturningPlayer.Click("MessageBoxPanel(Clone)/Yes");
 		Engine.Run(1f);
@@ -261,7 +238,7 @@ public class AroundTheDuelTests
 		data.CurrentLevelIndex = 2;
 		SceneManager.LoadScene("Draw");
 		Duel.Begin();
-		WinTheLevel();
+		Duel.WinTheLevel();
 		ReturningPlayer.Click("BossButton");
 		Assert.Contains("Message box: " + Localization.Get("how to unlock boss") + " [Yes]", Printed(duel));
 		Assert.Equal(2, data.CurrentLevelIndex);

@@ -35,11 +35,30 @@ class Duel
 	public static bool Shown(string name) { return Shell.Find(name) != null; }
 
 	/// <summary>Traces the staged gem's shape, segment after segment.</summary>
-	public static void DrawGem()
+	public static void DrawGem() { Drawing.Draw(Shell.ShapePath(Shape)); }
+
+	/// <summary>Draws each gem of the level in turn, then runs to the result.</summary>
+	public static void WinTheLevel()
 	{
-		List<int> nodes = new List<int> { Shape.GetSegment(0).begin };
-		for (int i = 0; i < Shape.SegmentCount; i++) nodes.Add(Shape.GetSegment(i).end);
-		Drawing.Draw(nodes.ToArray());
+		for (int gem = 0; gem < SingletonPersistent<LevelData>.Instance.shapes.Count; gem++)
+		{
+			DrawGem();
+			Engine.Run(6f);
+		}
+		RunToResult();
+	}
+
+	/// <summary>Plays the level, retrying it until the result panel shows the button, which it does at random.</summary>
+	public static void PlayUntilShown(string button)
+	{
+		Begin();
+		for (int i = 0; i < 40; i++)
+		{
+			WinTheLevel();
+			if (Shown(button)) return;
+			ReturningPlayer.Click("RetryButton");
+			Begin();
+		}
 	}
 
 	/// <summary>A stroke from a node that is no vertex of the gem's shape.</summary>
@@ -161,24 +180,14 @@ public class DuelTests
 	{
 		new Duel(1, 3, stars => { for (int i = 0; i < 3; i++) stars.Set(1, i, 7); });
 		Assert.True(SingletonPersistent<LevelData>.Instance.isBoss);
-		for (int gem = 0; gem < 2; gem++)
-		{
-			Duel.DrawGem();
-			Engine.Run(6f);
-		}
-		Duel.RunToResult();
+		Duel.WinTheLevel();
 		Assert.Equal(7, Duel.Stars(1, 3));
 		Assert.Equal(1, DBManager.GetFunds("gems"));
 		Assert.Equal(3, DBManager.GetFunds("coins"));
 
 		ReturningPlayer.Click("RetryButton");
 		Duel.Begin();
-		for (int gem = 0; gem < 2; gem++)
-		{
-			Duel.DrawGem();
-			Engine.Run(6f);
-		}
-		Duel.RunToResult();
+		Duel.WinTheLevel();
 		Assert.Equal(1, DBManager.GetFunds("gems"));
 		Assert.Equal(3, DBManager.GetFunds("coins"));
 	}
@@ -269,12 +278,7 @@ public class DuelTests
 		data.CurrentLevelIndex = 0;
 		SceneManager.LoadScene("Draw");
 		Duel.Begin();
-		for (int gem = 0; gem < SingletonPersistent<LevelData>.Instance.shapes.Count; gem++)
-		{
-			Duel.DrawGem();
-			Engine.Run(6f);
-		}
-		Duel.RunToResult();
+		Duel.WinTheLevel();
 		ReturningPlayer.Click("NextButton");
 		Engine.Run(1f);
 		Assert.Equal("UpgradeMenu", ReturningPlayer.Scene);

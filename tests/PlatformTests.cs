@@ -86,7 +86,7 @@ public class PlatformTests
 		Assert.Equal(Localization.Get("log in fb"), Text("FBLogInButton/Label"));
 
 		Duel duel = new Duel(1, 0, null, false);
-		AroundTheDuelTests.PlayUntilShown("ShareButton");
+		Duel.PlayUntilShown("ShareButton");
 		ReturningPlayer.Click("ShareButton");
 		Engine.Run(0.5f);
 		Assert.True(Duel.Shown("FBShareDialog"));

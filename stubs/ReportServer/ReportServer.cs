@@ -14,9 +14,6 @@ namespace ReportServer
 		readonly HttpListener listener = new HttpListener();
 		readonly List<Dictionary<string, string>> reports = new List<Dictionary<string, string>>();
 
-		/// <summary>Called with each report as it arrives.</summary>
-		public event Action<Dictionary<string, string>> Received;
-
 		/// <summary>Listens at the given address, such as "http://127.0.0.1:5080".</summary>
 		public ReportServer(string host)
 		{
@@ -42,7 +39,6 @@ namespace ReportServer
 				form[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "";
 			}
 			lock (reports) reports.Add(form);
-			Received?.Invoke(form);
 			byte[] ok = Encoding.UTF8.GetBytes("ok");
 			context.Response.OutputStream.Write(ok, 0, ok.Length);
 			context.Response.Close();
