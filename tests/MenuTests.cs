@@ -144,7 +144,13 @@ public class MenuTests
 		Assert.Equal("2", ReturningPlayer.Text(dialog, "CostLabel"));
 		ReturningPlayer.Click("GetMoreLivesDialog/Refill");
 		Assert.Equal("You need more gems. Get some now?", ReturningPlayer.Text(Shell.Find("MessageBoxPanel(Clone)"), "Body"));
-		ReturningPlayer.Click("MessageBoxPanel(Clone)/No");
+		ReturningPlayer.Click("MessageBoxPanel(Clone)/Yes");
+		// The store opens at its gems in front of the dialog; a gem pack is tapped where it shows.
+		Assert.True(Duel.Shown("Shop/Panel/GemsItems"));
+		Finger.Tap(Shell.ScreenPoint(Shell.Find("GemsItems/GemPack3")));
+		Engine.Step();
+		Assert.Contains("Shop message: " + Localization.Get("Billing is not available"), player.printed);
+		ReturningPlayer.Click("Shop/Panel/CloseButton");
 
 		DBManager.IncreaseFunds("gems", 3);
 		ReturningPlayer.Click("GetMoreLivesDialog/Refill");
@@ -166,8 +172,34 @@ public class MenuTests
 		Assert.Equal("Unlock every level of every stage for $4.99?", ReturningPlayer.Text(Shell.Find("MessageBoxPanel(Clone)"), "Body"));
 		ReturningPlayer.Click("MessageBoxPanel(Clone)/Yes");
 		Assert.Contains(player.printed, line => line.StartsWith("Purchase: ") && line.EndsWith("failed: Billing is not available"));
+		Assert.Contains("Shop message: " + Localization.Get("Billing is not available"), player.printed);
 		Assert.False(DBManager.isPurchased(Constants.unlockAllStagesProductId));
 		Assert.Equal("LevelMenu", ReturningPlayer.Scene);
 		Assert.True(ReturningPlayer.LevelButtons[3].isTransparent);
+	}
+
+	[Fact]
+	public void InADebugBuildTheLevelMenuAddsAndTakesCoinsAndRefillsTheLives()
+	{
+		Debug.isDebugBuild = true;
+		try
+		{
+			new ReturningPlayer();
+			ReturningPlayer.Click("Stage1");
+			Engine.Run(1f);
+			CloudVariables.lifeCount = 0;
+			ReturningPlayer.Click("DebugButtons/CoinPlusButton");
+			ReturningPlayer.Click("DebugButtons/CoinPlusButton");
+			ReturningPlayer.Click("DebugButtons/CoinMinusButton");
+			ReturningPlayer.Click("DebugButtons/RefillLivesButton");
+			Engine.Run(3f);
+			Assert.Equal(10, DBManager.GetFunds("coins"));
+			Assert.Equal("10", ReturningPlayer.Text(Shell.Find("ScoreManager"), "CoinLabel"));
+			Assert.Equal(4, CloudVariables.lifeCount);
+		}
+		finally
+		{
+			Debug.isDebugBuild = false;
+		}
 	}
 }

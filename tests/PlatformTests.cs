@@ -104,13 +104,16 @@ public class PlatformTests
 	{
 		ReturningPlayer player = new ReturningPlayer();
 		Assert.Equal(Localization.Get("log out"), Text("GooglePlayLogInButton/Label"));
+		ReturningPlayer.Click("SettingsButton");
+		ReturningPlayer.Click("Settings/Buttons/AchievementsButton");
+		Assert.Contains("Achievements screen shown", Printed(player));
+		player.printed.Clear();
 		ReturningPlayer.Click("GooglePlayLogInButton");
 		ReturningPlayer.Click("MessageBoxPanel(Clone)/Yes");
 		Assert.False(CloudOnce.Cloud.IsSignedIn);
 		Assert.Equal(Localization.Get("log in fb"), Text("GooglePlayLogInButton/Label"));
 		ReturningPlayer.Click("GooglePlayLogInButton");
 		Assert.True(CloudOnce.Cloud.IsSignedIn);
-		ReturningPlayer.Click("SettingsButton");
 		ReturningPlayer.Click("Settings/Buttons/AchievementsButton");
 		Assert.Contains("Achievements screen shown", Printed(player));
 	}

@@ -46,6 +46,7 @@ public static partial class Scenes
 		Child(root, "PlayerData").AddComponent<PlayerData>();
 		Child(root, "Performance").AddComponent<Performance>().settings.cobblestoneMaterial = new Material(new Shader()) { name = "Cobblestone" };
 		Child(root, "MusicManager").AddComponent<MusicManager>();
+		Child(root, "Achievements").AddComponent<Achievements>();
 		Store(root);
 
 		SaveManager save = Child(root, "SaveManager").AddComponent<SaveManager>();

@@ -87,7 +87,8 @@ public static partial class Scenes
 
 	/// <summary>
 	/// The level menu: pages of level buttons in a scroll view that snaps a page at a time, the page
-	/// dots, the lives, the buy-levels buttons, the get-more-lives dialog and the optional debug buttons.
+	/// dots, the lives, the buy-levels buttons, the get-more-lives dialog, the coin counter with the
+	/// store, and the optional debug buttons.
 	/// </summary>
 	static void LevelMenu()
 	{
@@ -131,12 +132,18 @@ public static partial class Scenes
 		manager.resetButton = Button(debug, "ResetButton", "Reset", -250f, -550f, manager, "OnResetPressed").GetComponent<UIButton>();
 		manager.resetLevelButton = Button(debug, "ResetLevelButton", "Level", 0f, -550f, manager, "OnResetLevelClick").GetComponent<UIButton>();
 		Button(debug, "SetLevelButton", "Set level", 250f, -550f, manager, "OnSetLevelPressed");
+		// Unlocking every level without payment (OnFreeLevelsPressed) has no button.
+		Button(debug, "CoinPlusButton", "Coins +", -250f, -200f, manager, "OnCoinPlusClick");
+		Button(debug, "CoinMinusButton", "Coins -", 0f, -200f, manager, "OnCoinMinusClick");
+		Button(debug, "RefillLivesButton", "Lives", 250f, -200f, manager, "OnRefillLivesClick");
 		manager.shapeModifierPopupList = Child(debug, "ShapeModifiers").AddComponent<UIPopupList>();
 
 		Lives(ui);
 		manager.getMoreLivesDialog = GetMoreLivesDialog(ui);
 		Button(ui, "AchievementsButton", "Achievements", 250f, 550f, manager, "OnAchievementClick");
 		BackButton(ui, manager, "OnBackClick");
+		ScoreCounter(ui);
+		StorePanel(ui);
 	}
 
 	/// <summary>A level button with the named children UILevelButton looks for; it forwards drags to the page.</summary>
@@ -183,7 +190,7 @@ public static partial class Scenes
 	static UIGetMoreLivesDialog GetMoreLivesDialog(GameObject ui)
 	{
 		GameObject go = Child(ui, "GetMoreLivesDialog");
-		go.transform.localPosition = new Vector3(0f, 0f, -4f);
+		go.transform.localPosition = new Vector3(0f, 0f, -2.5f);
 		Animation anim = go.AddComponent<Animation>();
 		anim.clips = new[] { new AnimationClip { name = "GetMoreLivesDialogAnim", length = 0.3f } };
 		UIGetMoreLivesDialog dialog = go.AddComponent<UIGetMoreLivesDialog>();
