@@ -16,8 +16,6 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour
 			return instance;
 		}
 	}
-
-	public static T DoesInstanceExist() { return Instance; }
 }
 
 public class AudioController : SingletonMonoBehaviour<AudioController>

@@ -51,11 +51,4 @@ public static class ObjectPoolController
 		obj.SetActive(false);
 		pools[prefab].Add(obj);
 	}
-
-	/// <summary>How many inactive instances of the prefab wait for reuse.</summary>
-	public static int GetAvailableCount(GameObject prefab)
-	{
-		List<GameObject> pool;
-		return pools.TryGetValue(prefab, out pool) ? pool.FindAll(go => go != null).Count : 0;
-	}
 }

@@ -13,7 +13,6 @@ namespace GooglePlayGames.BasicApi
 		public string Id { get; set; }
 		public int CurrentSteps { get; set; }
 		public int TotalSteps { get; set; }
-		public bool IsUnlocked { get { return CurrentSteps >= TotalSteps; } }
 	}
 }
 
@@ -37,12 +36,6 @@ namespace GooglePlayGames
 			public string id { get { return signedIn ? "local-player" : ""; } }
 			public bool authenticated { get { return signedIn; } }
 			public bool underage { get { return false; } }
-		}
-
-		class AchievementView : IAchievement
-		{
-			public string id { get; set; }
-			public double percentCompleted { get; set; }
 		}
 
 		static PlayGamesPlatform instance;

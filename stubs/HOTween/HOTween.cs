@@ -357,9 +357,6 @@ namespace Holoville.HOTween.Core
 		internal TweenDelegate.TweenCallbackWParms onCompleteWParms;
 		internal object[] onCompleteParms;
 
-		public bool isComplete { get { return complete; } }
-		public bool isPaused { get { return paused; } }
-		public float fullDuration { get { return FullDuration; } }
 		internal float FullDuration { get { return loops < 0 ? float.PositiveInfinity : duration * loops; } }
 
 		internal abstract void ApplyAt(int loop, float localTime);

@@ -56,7 +56,6 @@ namespace Boomlagoon.JSON
 
 		public int Length { get { return values.Count; } }
 		public JSONValue this[int index] { get { return values[index]; } set { values[index] = value; } }
-		public void Add(JSONValue value) { values.Add(value); }
 
 		internal static JSONArray From(JsonElement e)
 		{
@@ -97,9 +96,5 @@ namespace Boomlagoon.JSON
 		public JSONValue GetValue(string key) { JSONValue v; return values.TryGetValue(key, out v) ? v : null; }
 		public JSONObject GetObject(string key) { JSONValue v = GetValue(key); return v != null ? v.Obj : null; }
 		public JSONArray GetArray(string key) { JSONValue v = GetValue(key); return v != null ? v.Array : null; }
-		public string GetString(string key) { JSONValue v = GetValue(key); return v != null ? v.Str : string.Empty; }
-		public double GetNumber(string key) { JSONValue v = GetValue(key); return v != null ? v.Number : double.NaN; }
-		public bool GetBoolean(string key) { JSONValue v = GetValue(key); return v != null && v.Boolean; }
-		public IEnumerable<string> Keys { get { return values.Keys; } }
 	}
 }

@@ -16,7 +16,6 @@ namespace SimpleJSON
 
 		public int AsInt { get { int v; return int.TryParse(Value, NumberStyles.Any, CultureInfo.InvariantCulture, out v) ? v : (int)AsFloat; } }
 		public float AsFloat { get { float v; return float.TryParse(Value, NumberStyles.Any, CultureInfo.InvariantCulture, out v) ? v : 0f; } }
-		public bool AsBool { get { bool v; return bool.TryParse(Value, out v) ? v : AsInt != 0; } }
 
 		internal virtual bool IsMissing { get { return false; } }
 		internal virtual void Write(StringBuilder sb) { }
@@ -38,9 +37,6 @@ namespace SimpleJSON
 		public override bool Equals(object o) { return this == o; }
 		public override int GetHashCode() { return base.GetHashCode(); }
 
-		public static implicit operator string(JSONNode d) { return ReferenceEquals(d, null) ? null : d.Value; }
-		public static implicit operator JSONNode(string s) { return new JSONData(s); }
-
 		internal static void Quote(StringBuilder sb, string s) { sb.Append(JsonSerializer.Serialize(s)); }
 	}
 
@@ -56,7 +52,6 @@ namespace SimpleJSON
 
 		public override int Count { get { return dict.Count; } }
 		public IEnumerable<string> Keys { get { return dict.Keys; } }
-		public void Remove(string aKey) { dict.Remove(aKey); }
 
 		internal override void Write(StringBuilder sb)
 		{
@@ -108,8 +103,6 @@ namespace SimpleJSON
 
 		public JSONData(string aData) { data = aData; quoted = true; }
 		public JSONData(int aData) { data = aData.ToString(CultureInfo.InvariantCulture); }
-		public JSONData(float aData) { data = aData.ToString(CultureInfo.InvariantCulture); }
-		public JSONData(bool aData) { data = aData ? "true" : "false"; }
 		internal JSONData(string aData, bool isQuoted) { data = aData; quoted = isQuoted; }
 
 		public override string Value { get { return data; } set { data = value; } }

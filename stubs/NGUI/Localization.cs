@@ -42,8 +42,6 @@ public static class Localization
 			if (rows[i].Length > 0 && rows[i][0].Length > 0) table[rows[i][0]] = rows[i];
 	}
 
-	public static string[] knownLanguages { get { Load(); return languages.Length > 1 ? languages[1..] : new string[0]; } }
-
 	public static string language
 	{
 		get

@@ -40,13 +40,6 @@ public class EventDelegate
 		return d;
 	}
 
-	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
-	{
-		EventDelegate d = new EventDelegate(callback);
-		list.Add(d);
-		return d;
-	}
-
 	public static void Execute(List<EventDelegate> list)
 	{
 		foreach (EventDelegate d in list.ToArray()) d.Execute();
@@ -58,7 +51,6 @@ public class UIWidget : MonoBehaviour
 	public Color mColor = Color.white;
 	public int mWidth = 100;
 	public int mHeight = 100;
-	public int depth;
 
 	public virtual Color color { get { return mColor; } set { mColor = value; } }
 	public float alpha { get { return mColor.a; } set { mColor.a = value; } }
@@ -143,13 +135,10 @@ public class UIEventTrigger : MonoBehaviour
 
 public class UIPopupList : MonoBehaviour
 {
-	public List<string> items = new List<string>();
-	public string value;
 }
 
 public class UIToggle : MonoBehaviour
 {
-	public bool startsActive;
 	bool isOn;
 	public bool value { get { return isOn; } set { isOn = value; } }
 }
@@ -209,8 +198,6 @@ public class UIScrollView : MonoBehaviour
 	public Movement movement = Movement.Horizontal;
 	public float scrollWheelFactor = 0.25f;
 	bool pressed;
-
-	public bool isDragging { get { return pressed; } }
 
 	public void Press(bool pressed)
 	{
@@ -281,7 +268,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void PlayForward() { Play(true); }
-	public void PlayReverse() { Play(false); }
 
 	public void ResetToBeginning()
 	{

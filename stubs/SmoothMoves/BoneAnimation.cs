@@ -55,7 +55,6 @@ namespace SmoothMoves
 		public string CurrentClipName { get { return current >= 0 ? mAnimationClips[current].animationName : ""; } }
 		public bool IsBoneHidden(string boneName) { return hiddenBones.Contains(boneName); }
 		public string GetBoneTexture(string boneName) { string t; return boneTextureSwaps.TryGetValue(boneName, out t) ? t : null; }
-		public string GetSwappedTexture(string atlas, string texture) { string t; return textureSwaps.TryGetValue(atlas + "/" + texture, out t) ? t : texture; }
 
 		void Awake()
 		{

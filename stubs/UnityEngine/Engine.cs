@@ -67,19 +67,10 @@ namespace UnityEngine
 
 		public static void RegisterScene(string name, Action builder) { sceneBuilders[name] = builder; }
 
-		public static bool HasScene(string name) { return sceneBuilders.ContainsKey(name); }
-
 		/// <summary>A template object for Instantiate and the pool: never active in the scene, never unloaded.</summary>
 		public static GameObject CreatePrefab(string name)
 		{
 			GameObject go = new GameObject(name);
-			go.isAsset = true;
-			return go;
-		}
-
-		/// <summary>Marks a template object that the builder made as a prefab.</summary>
-		public static GameObject MakePrefab(GameObject go)
-		{
 			go.isAsset = true;
 			return go;
 		}
@@ -171,8 +162,6 @@ namespace UnityEngine
 			messageCache[(type, name)] = m;
 			return m;
 		}
-
-		internal static bool HasMessage(MonoBehaviour mb, string name) { return FindMethod(mb.GetType(), name) != null; }
 
 		/// <summary>Calls a script's method by name, private ones too; an exception is logged, not thrown.</summary>
 		internal static object CallMessage(MonoBehaviour mb, string name, object value)
@@ -444,11 +433,6 @@ namespace UnityEngine
 			invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return invokes.Exists(i => ReferenceEquals(i.owner, owner) && i.method == method);
-		}
-
 		static void RunInvokes()
 		{
 			foreach (InvokeCall call in invokes.ToArray())
@@ -600,7 +584,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return Engine.deltaTime; } }
 		public static float unscaledDeltaTime { get { return Engine.unscaledDeltaTime; } }
 		public static float time { get { return Engine.time; } }
-		public static float unscaledTime { get { return Engine.unscaledTime; } }
 		/// <summary>Real time of the frames run, whatever the time scale.</summary>
 		public static float realtimeSinceStartup { get { return Engine.unscaledTime; } }
 		public static float timeSinceLevelLoad { get { return Engine.time - Engine.levelLoadTime; } }
@@ -612,8 +595,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
-
 	public struct Scene
 	{
 		public string name { get; internal set; }

@@ -34,8 +34,6 @@ namespace UnityEngine
 		public AnimationClip[] clips = new AnimationClip[0];
 		AnimationClip playing;
 
-		public bool isPlaying { get { return playing != null; } }
-
 		internal AnimationClip FindClip(string name)
 		{
 			if (string.IsNullOrEmpty(name)) return clip;
@@ -49,14 +47,12 @@ namespace UnityEngine
 			return playing != null;
 		}
 
-		public bool Play() { return Play(null); }
 		public void Stop() { playing = null; }
 	}
 
 	public class TextMesh : Component
 	{
 		public string text = "";
-		public Color color = Color.white;
 	}
 
 	public class Rigidbody : Component

@@ -65,13 +65,10 @@ namespace UnityEngine
 		public Collider collider { get; internal set; }
 		public float distance { get; internal set; }
 		public Vector3 point { get; internal set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = ~4;
-
 		/// <summary>The nearest enabled collider of an active object on the mask's layers.</summary>
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
@@ -92,11 +89,6 @@ namespace UnityEngine
 				}
 			}
 			return hitInfo.collider != null;
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-		{
-			return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
 		}
 	}
 }

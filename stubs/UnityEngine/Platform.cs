@@ -17,9 +17,7 @@ namespace UnityEngine
 		public static bool isDebugBuild { get; set; }
 
 		public static void Log(object message) { output("Log: " + message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { output("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { output("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { output("Exception: " + exception); }
@@ -27,15 +25,12 @@ namespace UnityEngine
 
 	public enum SystemLanguage { Chinese, English, Spanish, ChineseSimplified, ChineseTraditional, Unknown }
 
-	public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
-
 	public static class Application
 	{
 		static string dataPath = Path.Combine(Path.GetTempPath(), "unity-standin");
 
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool isQuitting { get; private set; }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
 		/// <summary>Set by the host (the example, a test) before the game starts.</summary>
 		public static string persistentDataPath
@@ -95,7 +90,6 @@ namespace UnityEngine
 		{
 			public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
 			public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
 		}
 
 		static Store store;
@@ -120,23 +114,19 @@ namespace UnityEngine
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
 		}
 
-		public static bool HasKey(string key) { return Data.strings.ContainsKey(key) || Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key); }
+		public static bool HasKey(string key) { return Data.strings.ContainsKey(key) || Data.ints.ContainsKey(key); }
 
 		public static void DeleteKey(string key)
 		{
-			Data.strings.Remove(key); Data.ints.Remove(key); Data.floats.Remove(key);
+			Data.strings.Remove(key); Data.ints.Remove(key);
 			Save();
 		}
 
-		public static void DeleteAll() { store = new Store(); Save(); }
-
 		public static string GetString(string key, string defaultValue = "") { string v; return Data.strings.TryGetValue(key, out v) ? v : defaultValue; }
 		public static int GetInt(string key, int defaultValue = 0) { int v; return Data.ints.TryGetValue(key, out v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { float v; return Data.floats.TryGetValue(key, out v) ? v : defaultValue; }
 
 		public static void SetString(string key, string value) { Data.strings[key] = value; Save(); }
 		public static void SetInt(string key, int value) { Data.ints[key] = value; Save(); }
-		public static void SetFloat(string key, float value) { Data.floats[key] = value; Save(); }
 	}
 
 	public class TextAsset : Object

@@ -78,7 +78,6 @@ namespace UnityEngine
 		}
 
 		public int[] GetIndices(int submesh) { return (int[])meshIndices.Clone(); }
-		public MeshTopology GetTopology(int submesh) { return meshTopology; }
 
 		public void RecalculateBounds() { }
 
@@ -178,7 +177,6 @@ namespace UnityEngine
 		bool ownMaterial;
 
 		public bool enabled { get; set; } = true;
-		public Material sharedMaterial { get { return sharedMat; } set { sharedMat = value; ownMaterial = false; } }
 
 		/// <summary>This renderer's own copy of its material, made on first use, as in the engine.</summary>
 		public Material material
@@ -201,14 +199,10 @@ namespace UnityEngine
 		public Mesh sharedMesh;
 	}
 
-	public enum LightType { Spot, Directional, Point }
-
 	public class Light : Behaviour
 	{
-		public LightType type = LightType.Point;
 		public Color color = Color.white;
 		public float intensity = 1f;
-		public float range = 10f;
 	}
 
 	public class Flare : Object
@@ -229,7 +223,6 @@ namespace UnityEngine
 			public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
 			public float constantMin { get; set; }
 			public float constantMax { get; set; }
-			public float constant { get { return constantMax; } set { constantMin = constantMax = value; } }
 		}
 
 		public struct MinMaxGradient
@@ -253,17 +246,14 @@ namespace UnityEngine
 			readonly ParticleSystem system;
 			internal EmissionModule(ParticleSystem system) { this.system = system; }
 			public MinMaxCurve rateOverTime { get { return system.rateOverTime; } set { system.rateOverTime = value; } }
-			public bool enabled { get { return system.emissionEnabled; } set { system.emissionEnabled = value; } }
 		}
 
 		public MinMaxGradient startColor = new MinMaxGradient(Color.white);
 		public MinMaxCurve rateOverTime = new MinMaxCurve(10f);
-		public bool emissionEnabled = true;
 		bool playing;
 
 		public MainModule main { get { return new MainModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
-		public bool isPlaying { get { return playing; } }
 
 		public void Play() { playing = true; }
 		public void Stop() { playing = false; }

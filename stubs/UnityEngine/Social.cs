@@ -18,8 +18,6 @@ namespace UnityEngine.SocialPlatforms
 
 	public interface IAchievement
 	{
-		string id { get; }
-		double percentCompleted { get; }
 	}
 
 	public interface ISocialPlatform

@@ -23,8 +23,6 @@ namespace UnityEngine
 		readonly Task<string> request;
 		string failure;
 
-		public WWW(string url) : this(url, null) { }
-
 		public WWW(string url, WWWForm form)
 		{
 			this.url = Redirect(url);

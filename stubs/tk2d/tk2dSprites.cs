@@ -94,7 +94,6 @@ public class tk2dAnimatedSprite : tk2dSprite
 	float clipTime;
 	bool playing;
 
-	public bool Playing { get { return playing; } }
 	public tk2dSpriteAnimationClip CurrentClip { get { return clipId >= 0 && clipId < clips.Length ? clips[clipId] : null; } }
 
 	/// <summary>Plays its clip once the sprite starts; a pooled sprite handed out again does not replay it.</summary>
@@ -132,7 +131,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
 	bool playing;
 
 	public tk2dBaseSprite Sprite { get { return GetComponent<tk2dBaseSprite>(); } }
-	public bool Playing { get { return playing; } }
 
 	public void Play() { clipTime = 0f; playing = true; }
 	public void Stop() { playing = false; }
