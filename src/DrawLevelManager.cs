@@ -1848,7 +1848,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.bonuses.Add(gameObject);
     DropBonus component = gameObject.GetComponent<DropBonus>();
     component.MagicColor = magicColor;
-    DropBonus.BonusType bonusType = (double) Random.value < (double) this.dropBonusHeartFraction ? DropBonus.BonusType.Heart : DropBonus.BonusType.Gold;
+    DropBonus.BonusType bonusType = (double) Random.value < (double) this.dropBonusHeartFraction ? DropBonus.BonusType.Heart : DropBonus.BonusType.Coin;
     if (this.dropBonusHeartForce)
       bonusType = DropBonus.BonusType.Heart;
     component.Activate(sourcePosition, bonusType, new DropBonus.OnTouchDelegate(this.OnTouchBonus));
@@ -1877,7 +1877,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       GameObject gameObject = NGUITools.AddChild(this.dynamicGuiParent);
       gameObject.transform.localPosition = localPosition;
       NGUITools.AddChild(gameObject, this.expandingCirclePrefab);
-      if (bonus.BonusTypeProperty == DropBonus.BonusType.Gold)
+      if (bonus.BonusTypeProperty == DropBonus.BonusType.Coin)
       {
         int coinReward = this.GetGoalCoinReward();
         Singleton<ScoreManager>.Instance.AddToCoinsWithLabel(coinReward, gameObject.transform);

@@ -5,8 +5,7 @@ public class DropBonus : SpriteBase
 {
 	public enum BonusType {
 		Coin,
-		Heart,
-		Gold = Coin
+		Heart
 	}
 
     public BonusType bonusType;

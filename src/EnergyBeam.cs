@@ -613,213 +613,203 @@ public class EnergyBeamShot
 /// </summary>
 public class EnergyBeam : MonoBehaviourBase
 {
-	public CharBase leftChar;
-	public CharBase rightChar;
+  public CharBase leftChar;
+  public CharBase rightChar;
 
-	public int numPoints = 48;
-	public float leftCoreThickness = 0.6f;
-	public float rightCoreThickness = 0.6f;
-	public float leftGlowThickness = 2f;
-	public float rightGlowThickness = 2f;
-	public float smoothGlow = 0.5f;
-	public float waveAmplitude = 0.4f;
-	public float waveFrequency = 3f;
-	public float shotDuration = 0.5f;
-	public float shotSpeed = 2f;
-	public float shotAmplitude = 2f;
-	public float criticalStrikeWidth = 0.05f;
+  public int numPoints = 48;
+  public float leftCoreThickness = 0.6f;
+  public float rightCoreThickness = 0.6f;
+  public float leftGlowThickness = 2f;
+  public float rightGlowThickness = 2f;
+  public float smoothGlow = 0.5f;
+  public float waveAmplitude = 0.4f;
+  public float waveFrequency = 3f;
+  public float shotDuration = 0.5f;
+  public float shotSpeed = 2f;
+  public float shotAmplitude = 2f;
 
-	public GameObject splashSpritePrefab;
-	public Material beamMaterial;
+  public GameObject splashSpritePrefab;
+  public Material beamMaterial;
 
-	/// <summary>Where the two halves meet, 0 at the hero and 1 at the enemy.</summary>
-	public float param = 0.5f;
+  /// <summary>Where the two halves meet, 0 at the hero and 1 at the enemy.</summary>
+  public float param = 0.5f;
 
-	public Vector3[] vertices;
-	public float[] sizes;
-	public Vector3[] glowVertices;
-	public Color[] glowColors;
+  public Vector3[] vertices;
+  public float[] sizes;
+  public Vector3[] glowVertices;
+  public Color[] glowColors;
 
-	Color leftColor = Color.white;
-	Color rightColor = Color.white;
-	readonly List<EnergyBeamShot> shots = new List<EnergyBeamShot>();
-	MagicParticleSystem<SplashParticle> splashPS;
-	EnergyMeshLeftCore leftCore;
-	EnergyMeshLeftGlow leftGlow;
-	EnergyMeshRightCore rightCore;
-	EnergyMeshRightGlow rightGlow;
-	Transform middle;
-	float time;
-	float playSpeed = 1f;
-	float blockTimer;
-	bool blockPermanent;
-	Color blockColor;
-	bool criticalStrikeActive;
-	float criticalStrikeParam;
-	bool isStarted;
+  Color leftColor = Color.white;
+  Color rightColor = Color.white;
+  readonly List<EnergyBeamShot> shots = new List<EnergyBeamShot>();
+  MagicParticleSystem<SplashParticle> splashPS;
+  EnergyMeshLeftCore leftCore;
+  EnergyMeshLeftGlow leftGlow;
+  EnergyMeshRightCore rightCore;
+  EnergyMeshRightGlow rightGlow;
+  Transform middle;
+  float time;
+  float playSpeed = 1f;
+  float blockTimer;
+  bool blockPermanent;
+  bool criticalStrikeActive;
+  float criticalStrikeParam;
+  bool isStarted;
 
-	public Color LeftColor { get { return leftColor; } set { leftColor = value; } }
-	public Color RightColor { get { return rightColor; } set { rightColor = value; } }
-	public int NumPoints { get { return numPoints; } }
-	public int LeftCount { get { return Mathf.Clamp(Mathf.RoundToInt(param * (numPoints - 1)) + 1, 2, numPoints); } }
-	public int RightCount { get { return Mathf.Clamp(numPoints - LeftCount + 1, 2, numPoints); } }
-	public int LeftGlowCount { get { return LeftCount; } }
-	public int RightGlowCount { get { return RightCount; } }
-	public float PlaySpeed { set { playSpeed = value; } }
-	public bool BlockEnabled { get { return blockPermanent || blockTimer > 0f; } }
-	public Color BlockColor { get { return blockColor; } }
-	public bool CriticalStrikeActive { get { return criticalStrikeActive; } }
-	public float CriticalStrikeParam { set { criticalStrikeParam = value; } }
+  public Color LeftColor { get { return leftColor; } set { leftColor = value; } }
+  public Color RightColor { get { return rightColor; } set { rightColor = value; } }
+  public int NumPoints { get { return numPoints; } }
+  public int LeftCount { get { return Mathf.Clamp(Mathf.RoundToInt(param * (numPoints - 1)) + 1, 2, numPoints); } }
+  public int RightCount { get { return Mathf.Clamp(numPoints - LeftCount + 1, 2, numPoints); } }
+  public int LeftGlowCount { get { return LeftCount; } }
+  public int RightGlowCount { get { return RightCount; } }
+  public float PlaySpeed { set { playSpeed = value; } }
+  public bool BlockEnabled { get { return blockPermanent || blockTimer > 0f; } }
+  public bool CriticalStrikeActive { get { return criticalStrikeActive; } }
+  public float CriticalStrikeParam { set { criticalStrikeParam = value; } }
 
-	public Transform Middle
-	{
-		get
-		{
-			if (!isStarted) Start();
-			return middle;
-		}
-	}
+  public Transform Middle
+  {
+    get
+    {
+      if (!isStarted) Start();
+      return middle;
+    }
+  }
 
-	void Start()
-	{
-		if (isStarted) return;
-		isStarted = true;
-		vertices = new Vector3[numPoints];
-		sizes = new float[numPoints];
-		glowVertices = new Vector3[numPoints];
-		glowColors = new Color[numPoints];
-		middle = FindTransform(transform, "Middle");
-		if (middle == null)
-		{
-			middle = new GameObject("Middle").transform;
-			middle.parent = transform;
-		}
-		splashPS = new MagicParticleSystem<SplashParticle>(20);
-		splashPS.data = this;
-		leftCore = new EnergyMeshLeftCore(this);
-		leftGlow = new EnergyMeshLeftGlow(this);
-		rightCore = new EnergyMeshRightCore(this);
-		rightGlow = new EnergyMeshRightGlow(this);
-		AddMesh("EnergyLeftGlow", leftGlow.mesh);
-		AddMesh("EnergyLeftCore", leftCore.mesh);
-		AddMesh("EnergyRightGlow", rightGlow.mesh);
-		AddMesh("EnergyRightCore", rightCore.mesh);
-	}
+  void Start()
+  {
+    if (isStarted) return;
+    isStarted = true;
+    vertices = new Vector3[numPoints];
+    sizes = new float[numPoints];
+    glowVertices = new Vector3[numPoints];
+    glowColors = new Color[numPoints];
+    middle = FindTransform(transform, "Middle");
+    splashPS = new MagicParticleSystem<SplashParticle>(20);
+    splashPS.data = this;
+    leftCore = new EnergyMeshLeftCore(this);
+    leftGlow = new EnergyMeshLeftGlow(this);
+    rightCore = new EnergyMeshRightCore(this);
+    rightGlow = new EnergyMeshRightGlow(this);
+    AddMesh("EnergyLeftGlow", leftGlow.mesh);
+    AddMesh("EnergyLeftCore", leftCore.mesh);
+    AddMesh("EnergyRightGlow", rightGlow.mesh);
+    AddMesh("EnergyRightCore", rightCore.mesh);
+  }
 
-	void AddMesh(string meshName, Mesh mesh)
-	{
-		GameObject go = new GameObject(meshName);
-		go.transform.parent = transform;
-		go.AddComponent<MeshFilter>().mesh = mesh;
-		go.AddComponent<MeshRenderer>().material = beamMaterial;
-	}
+  void AddMesh(string meshName, Mesh mesh)
+  {
+    GameObject go = new GameObject(meshName);
+    go.transform.parent = transform;
+    go.AddComponent<MeshFilter>().mesh = mesh;
+    go.AddComponent<MeshRenderer>().material = beamMaterial;
+  }
 
-	public void SetActive(bool active)
-	{
-		gameObject.SetActive(active);
-	}
+  public void SetActive(bool active)
+  {
+    gameObject.SetActive(active);
+  }
 
-	public void ToggleActive()
-	{
-		SetActive(!gameObject.activeSelf);
-	}
+  public void ToggleActive()
+  {
+    SetActive(!gameObject.activeSelf);
+  }
 
-	/// <summary>A wave running from one side's source toward the meeting point.</summary>
-	public void AddShot(FightSide side, float amplitude)
-	{
-		shots.Add(new EnergyBeamShot(shotDuration, shotSpeed, amplitude, side));
-	}
+  /// <summary>A wave running from one side's source toward the meeting point.</summary>
+  public void AddShot(FightSide side, float amplitude)
+  {
+    shots.Add(new EnergyBeamShot(shotDuration, shotSpeed, amplitude, side));
+  }
 
-	/// <summary>The shield holds the meeting point for the given time.</summary>
-	public void BlockActivate(float time, Color color)
-	{
-		blockTimer = Mathf.Max(blockTimer, time);
-		blockColor = color;
-	}
+  /// <summary>The shield holds the meeting point for the given time.</summary>
+  public void BlockActivate(float time, Color color)
+  {
+    blockTimer = Mathf.Max(blockTimer, time);
+  }
 
-	public void BlockPermanent(Color color)
-	{
-		blockPermanent = true;
-		blockColor = color;
-	}
+  public void BlockPermanent(Color color)
+  {
+    blockPermanent = true;
+  }
 
-	public bool IsBlockPermanent()
-	{
-		return blockPermanent;
-	}
+  public bool IsBlockPermanent()
+  {
+    return blockPermanent;
+  }
 
-	public void CriticalStrikeSetActive(bool active)
-	{
-		criticalStrikeActive = active;
-	}
+  public void CriticalStrikeSetActive(bool active)
+  {
+    criticalStrikeActive = active;
+  }
 
-	public Vector3 GetCriticalSrikePosition()
-	{
-		return PointAt(criticalStrikeParam);
-	}
+  public Vector3 GetCriticalSrikePosition()
+  {
+    return PointAt(criticalStrikeParam);
+  }
 
-	/// <summary>Splashes burst from the meeting point.</summary>
-	public void BurstSparks()
-	{
-		splashPS.Emit(6f, Middle.position, new Vector3(0f, 20f, 0f), 1f, 0.3f, 0.6f, 0);
-	}
+  /// <summary>Splashes burst from the meeting point.</summary>
+  public void BurstSparks()
+  {
+    splashPS.Emit(6f, Middle.position, new Vector3(0f, 20f, 0f), 1f, 0.3f, 0.6f, 0);
+  }
 
-	/// <summary>A hit on the meeting point throws splashes along the hit's direction.</summary>
-	public void ImpactMiddle(Vector3 hitVelocity)
-	{
-		splashPS.Emit(4f, Middle.position, 0.2f * hitVelocity, 1f, 0.3f, 0.6f, 0);
-	}
+  /// <summary>A hit on the meeting point throws splashes along the hit's direction.</summary>
+  public void ImpactMiddle(Vector3 hitVelocity)
+  {
+    splashPS.Emit(4f, Middle.position, 0.2f * hitVelocity, 1f, 0.3f, 0.6f, 0);
+  }
 
-	public void BurstMiddleFlare()
-	{
-		FlareBrightnessNoise flare = Middle.GetComponentInChildren<FlareBrightnessNoise>();
-		if (flare != null) flare.BurstIntensity(2f);
-	}
+  public void BurstMiddleFlare()
+  {
+    FlareBrightnessNoise flare = Middle.GetComponentInChildren<FlareBrightnessNoise>();
+    if (flare != null) flare.BurstIntensity(2f);
+  }
 
-	Vector3 Source(CharBase c, Vector3 fallback)
-	{
-		return c != null && c.MagicSourceTransform != null ? c.MagicSourceTransform.position : fallback;
-	}
+  Vector3 Source(CharBase c, Vector3 fallback)
+  {
+    return c != null && c.MagicSourceTransform != null ? c.MagicSourceTransform.position : fallback;
+  }
 
-	Vector3 PointAt(float t)
-	{
-		Vector3 a = Source(leftChar, transform.position - new Vector3(10f, 0f, 0f));
-		Vector3 b = Source(rightChar, transform.position + new Vector3(10f, 0f, 0f));
-		return Vector3.Lerp(a, b, t);
-	}
+  Vector3 PointAt(float t)
+  {
+    Vector3 a = Source(leftChar, transform.position - new Vector3(10f, 0f, 0f));
+    Vector3 b = Source(rightChar, transform.position + new Vector3(10f, 0f, 0f));
+    return Vector3.Lerp(a, b, t);
+  }
 
-	void Update()
-	{
-		if (!isStarted) Start();
-		float dt = Time.deltaTime * playSpeed;
-		time += dt;
-		if (blockTimer > 0f) blockTimer -= Time.deltaTime;
-		shots.RemoveAll(s => !s.Update(dt));
-		splashPS.Step(Time.fixedDeltaTime);
+  void Update()
+  {
+    if (!isStarted) Start();
+    float dt = Time.deltaTime * playSpeed;
+    time += dt;
+    if (blockTimer > 0f) blockTimer -= Time.deltaTime;
+    shots.RemoveAll(s => !s.Update(dt));
+    splashPS.Step(Time.fixedDeltaTime);
 
-		int leftCount = LeftCount;
-		for (int i = 0; i < numPoints; i++)
-		{
-			float t = numPoints > 1 ? i / (float)(numPoints - 1) : 0f;
-			bool left = i < leftCount;
-			// Distance along the half from its own source, for the shots' waves.
-			float along = left ? t / Mathf.Max(param, 0.001f) : (1f - t) / Mathf.Max(1f - param, 0.001f);
-			float shot = 0f;
-			foreach (EnergyBeamShot s in shots) shot += s.Eval(left ? FightSide.Left : FightSide.Right, along);
-			float wave = waveAmplitude * Mathf.Sin(2f * Mathf.PI * (waveFrequency * time - 2f * t));
-			// The waves fade out toward both sources and the meeting point.
-			float envelope = Mathf.Sin(Mathf.PI * Mathf.Clamp01(along));
-			Vector3 p = PointAt(t) + new Vector3(0f, (wave + shotAmplitude * shot) * envelope, 0f);
-			vertices[i] = p;
-			glowVertices[i] = p;
-			sizes[i] = 1f + shot;
-			glowColors[i] = left ? leftColor : rightColor;
-		}
-		Middle.position = PointAt(param);
+    int leftCount = LeftCount;
+    for (int i = 0; i < numPoints; i++)
+    {
+      float t = numPoints > 1 ? i / (float)(numPoints - 1) : 0f;
+      bool left = i < leftCount;
+      // Distance along the half from its own source, for the shots' waves.
+      float along = left ? t / Mathf.Max(param, 0.001f) : (1f - t) / Mathf.Max(1f - param, 0.001f);
+      float shot = 0f;
+      foreach (EnergyBeamShot s in shots) shot += s.Eval(left ? FightSide.Left : FightSide.Right, along);
+      float wave = waveAmplitude * Mathf.Sin(2f * Mathf.PI * (waveFrequency * time - 2f * t));
+      // The waves fade out toward both sources and the meeting point.
+      float envelope = Mathf.Sin(Mathf.PI * Mathf.Clamp01(along));
+      Vector3 p = PointAt(t) + new Vector3(0f, (wave + shotAmplitude * shot) * envelope, 0f);
+      vertices[i] = p;
+      glowVertices[i] = p;
+      sizes[i] = 1f + shot;
+      glowColors[i] = left ? leftColor : rightColor;
+    }
+    Middle.position = PointAt(param);
 
-		leftCore.Update();
-		leftGlow.Update();
-		rightCore.Update();
-		rightGlow.Update();
-	}
+    leftCore.Update();
+    leftGlow.Update();
+    rightCore.Update();
+    rightGlow.Update();
+  }
 }

@@ -15,16 +15,12 @@ public class GradBackground : MonoBehaviourBase {
 	bool hasError;
 	float fade = 1f;
 
-	public Color FgColor {
+	Color FgColor {
 		get { return ShownColor(fgColor, errorFgColor); }
 	}
 
-	public Color BgColor {
+	Color BgColor {
 		get { return ShownColor(bgColor, errorBgColor); }
-	}
-
-	public bool HasError {
-		get { return hasError; }
 	}
 
 	Color ShownColor(Color color, Color errorColor) {

@@ -20,10 +20,6 @@ public class Performance : SingletonPersistent<Performance> {
 
 	float frameRate = -1f;
 
-	public float FrameRate {
-		get { return frameRate; }
-	}
-
 	/// <summary>
 	/// True until a measured rate falls below solidFrameRate.
 	/// </summary>

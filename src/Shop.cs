@@ -27,16 +27,6 @@ public class Shop : Singleton<Shop> {
 
 	public event Action<bool> onShopActivated;
 
-	Tab currentTab;
-
-	public bool IsOpen {
-		get { return panel.activeSelf; }
-	}
-
-	public Tab CurrentTab {
-		get { return currentTab; }
-	}
-
 	void Start() {
 		panel.SetActive(false);
 		DrawLevelManager drawLevelManager = (DrawLevelManager)FindObjectOfType(typeof(DrawLevelManager));
@@ -46,7 +36,6 @@ public class Shop : Singleton<Shop> {
 	}
 
 	public void OpenTab(Tab tab) {
-		currentTab = tab;
 		for (int i = 0; i < tabContents.Length; i++) {
 			tabContents[i].SetActive(i == (int)tab);
 		}

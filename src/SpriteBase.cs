@@ -18,11 +18,6 @@ public class SpriteBase : MonoBehaviourBase {
 		}
 	}
 
-	public Color color {
-		get { return Sprite.color; }
-		set { Sprite.color = value; }
-	}
-
 	/// <summary>
 	/// A small random depth offset, so overlapping sprites do not fight over the same depth.
 	/// </summary>

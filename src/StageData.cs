@@ -5,8 +5,8 @@ using SIS;
 /// <summary>
 /// The loaded stage (one enemy clan's levels) and the player's place in it. Beside what LevelData
 /// reads, the stage file's settings hold stageIndex (1-based), clanID, clanInternalName,
-/// starUnlockCost, wand, hasPurchaseLevels and firstPurchaseLevel; each level may hold name,
-/// isBoss, bossUnlockCost and scoring.
+/// starUnlockCost, wand, hasPurchaseLevels and firstPurchaseLevel; each level may hold name and
+/// isBoss, and each boss its bossUnlockCost.
 /// </summary>
 public class StageData : SingletonPersistent<StageData> {
 
@@ -73,14 +73,10 @@ public class StageData : SingletonPersistent<StageData> {
 	}
 
 	/// <summary>
-	/// Only a real stage (not a test stage, whose index is below 1) and a level not marked
-	/// "scoring": false pay coins into the funds.
+	/// Only a real stage (not a test stage, whose index is below 1) pays coins into the funds.
 	/// </summary>
 	public bool IsScoringLevel {
-		get {
-			JSONValue value = LevelValue(currentLevelIndex, "scoring");
-			return stageIndex > 0 && (value == null || value.Boolean);
-		}
+		get { return stageIndex > 0; }
 	}
 
 	public bool IsNextLevelAvailable {
@@ -141,10 +137,6 @@ public class StageData : SingletonPersistent<StageData> {
 		return SingletonPersistent<SaveManager>.Instance.GetLevelStars(stageIndex, levelIndex);
 	}
 
-	bool IsLevelPassed(int levelIndex) {
-		return GetLevelStars(levelIndex).StarsEarned > 0;
-	}
-
 	/// <summary>
 	/// The first boss after the level; -1 when none follows.
 	/// </summary>
@@ -158,15 +150,10 @@ public class StageData : SingletonPersistent<StageData> {
 	}
 
 	/// <summary>
-	/// Stars needed to open the boss: its "bossUnlockCost", else two for each level before it
-	/// since the last boss.
+	/// Stars needed to open the boss: its "bossUnlockCost".
 	/// </summary>
 	public int GetBossUnlockCost(int levelIndex) {
-		JSONValue value = stage.GetArray("levels")[levelIndex].Obj.GetValue("bossUnlockCost");
-		if (value != null) {
-			return value.Int;
-		}
-		return 2 * (levelIndex - PreviousBoss(levelIndex) - 1);
+		return stage.GetArray("levels")[levelIndex].Obj.GetValue("bossUnlockCost").Int;
 	}
 
 	/// <summary>
@@ -202,7 +189,7 @@ public class StageData : SingletonPersistent<StageData> {
 		}
 		for (int i = levelIndex - 1; i >= 0; i--) {
 			if (!IsBossLevel(i)) {
-				return !IsLevelPassed(i);
+				return !SingletonPersistent<SaveManager>.Instance.IsLevelPassed(stageIndex, i);
 			}
 		}
 		return false;

@@ -14,10 +14,6 @@ public class SwipeHint : MonoBehaviourBase {
 	float distance;
 	float pause;
 
-	public bool IsPlaying {
-		get { return playing; }
-	}
-
 	public void Play() {
 		playing = true;
 		distance = 0f;

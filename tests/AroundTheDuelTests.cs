@@ -110,7 +110,7 @@ public class AroundTheDuelTests
 		Assert.False(bonus.gameObject.activeSelf);
 		Finger.Up();
 		Engine.Run(2f);
-		if (bonus.BonusTypeProperty == DropBonus.BonusType.Gold) Assert.Equal(coins + 1, DBManager.GetFunds("coins"));
+		if (bonus.BonusTypeProperty == DropBonus.BonusType.Coin) Assert.Equal(coins + 1, DBManager.GetFunds("coins"));
 		else Assert.Equal(life + 1f - wrong, Duel.Fight.HeroLifePoints);
 
 		new Duel(1, 1, stars => stars.Set(1, 0, 1));

@@ -238,7 +238,7 @@ public class DuelTests
 		Assert.Equal(1, SingletonPersistent<StageData>.Instance.CurrentLevelIndex);
 		Assert.True(SingletonPersistent<LevelData>.Instance.doTimedLevel);
 
-		// A retry after a mistake asks first, and costs a life.
+		// Leaving after a mistake asks first; a lost level costs a life, and Retry plays it again.
 		Duel.DrawWrong();
 		Engine.Run(1f);
 		ReturningPlayer.Click("PauseButton");
@@ -249,9 +249,8 @@ public class DuelTests
 		Assert.Equal(4, SingletonPersistent<SaveManager>.Instance.GetLifeCount());
 		ReturningPlayer.Click("PauseMenu/PlayButton");
 		Assert.Equal(1f, Time.timeScale);
-		Duel.Manager.OnReplayLevel();
-		Engine.Step();
-		ReturningPlayer.Click("MessageBoxPanel(Clone)/Yes");
+		Duel.LoseThroughTheReviveMenu();
+		ReturningPlayer.Click("RetryButton");
 		Engine.Run(4f);
 		Assert.Equal(3, SingletonPersistent<SaveManager>.Instance.GetLifeCount());
 		Assert.Equal("Draw", ReturningPlayer.Scene);

@@ -61,7 +61,9 @@ public class IntroTests
 
 		Engine.Run(intro.swipeHintDelay + 0.1f);
 		SwipeHint hint = (SwipeHint)Object.FindObjectOfType(typeof(SwipeHint));
-		Assert.True(hint.IsPlaying);
+		Vector3 start = hint.transform.position;
+		Engine.Step();
+		Assert.NotEqual(start, hint.transform.position);
 		Vector3[] nodes = intro.SpellCircle.ChildNodePositions;
 		Assert.Equal(new[] { 7, 2, 5, 7 }.Select(i => nodes[i].x), hint.waypoints.Select(p => p.x));
 		Assert.Null(Find("HintLabel"));
@@ -71,9 +73,10 @@ public class IntroTests
 		GradBackground ramp = (GradBackground)Object.FindObjectOfType(typeof(GradBackground));
 		Finger.Down(Drawing.Node(7));
 		Finger.MoveTo(Drawing.Node(0));
-		Assert.True(ramp.HasError);
+		Material rampMaterial = ramp.GetComponent<BackgroundSprite>().GetMaterial();
+		Assert.Equal(ramp.errorFgColor, rampMaterial.GetColor("_ColorFg"));
 		Finger.Up();
-		Assert.False(ramp.HasError);
+		Assert.NotEqual(ramp.errorFgColor, rampMaterial.GetColor("_ColorFg"));
 
 		Drawing.Draw(7, 2, 5, 7);
 		Engine.Run(intro.gemCompletePauseTime + 0.1f);

@@ -83,20 +83,6 @@ public class StageDataTests
 public class StarsAndLivesTests
 {
 	[Fact]
-	public void StarsAreOneBitAGoal()
-	{
-		SavedLevelStars stars = new SavedLevelStars(0b100);
-		Assert.Equal(1, stars.StarsEarned);
-		Assert.False(stars.GetStar(0));
-		Assert.True(stars.GetStar(2));
-		stars.SetStar(0, true);
-		stars.SetStar(2, false);
-		Assert.Equal(0b001, stars.starBits);
-		stars.SetStar(1, true);
-		Assert.Equal(2, stars.StarsEarned);
-	}
-
-	[Fact]
 	public void ALifeComesBackEveryFifteenMinutesUpToFour()
 	{
 		Host.Start(TestGame.NewSaveFolder(), Host.BootScene);

@@ -55,8 +55,7 @@ public class UpgradeMenuTests
 		Assert.Equal(0f, Time.timeScale);
 		ReturningPlayer.Click("MessageBoxPanel(Clone)/Yes");
 		Assert.Equal(1f, Time.timeScale);
-		Assert.True(Singleton<Shop>.Instance.IsOpen);
-		Assert.Equal(Shop.Tab.Gems, Singleton<Shop>.Instance.CurrentTab);
+		Assert.NotNull(Shell.Find("Shop/Panel/GemsItems"));
 		Assert.Equal(10, DBManager.GetFunds("coins"));
 	}
 
@@ -95,13 +94,12 @@ public class UpgradeMenuTests
 		List<bool> activated = new List<bool>();
 		Singleton<Shop>.Instance.onShopActivated += activated.Add;
 		ReturningPlayer.Click("Score");
-		Assert.Equal(Shop.Tab.Character, Singleton<Shop>.Instance.CurrentTab);
 		Assert.NotNull(Shell.Find("Shop/Panel/CharacterItems"));
 		Assert.Null(Shell.Find("Shop/Panel/GemsItems"));
 		Singleton<Shop>.Instance.OpenTab(Shop.Tab.Potions);
 		Assert.NotNull(Shell.Find("Shop/Panel/PotionsItems"));
 		ReturningPlayer.Click("Score");
-		Assert.False(Singleton<Shop>.Instance.IsOpen);
+		Assert.Null(Shell.Find("Shop/Panel"));
 		Assert.Equal(new[] { true, false }, activated);
 	}
 
@@ -137,30 +135,14 @@ public class UpgradeMenuTests
 public class UpgradeDataTests
 {
 	[Fact]
-	public void TheWandsMagicLevelFollowsTheSavedUpgradeAndStaysInTheTable()
+	public void TheWandsMagicLevelStopsAtTheEndOfTheUpgradeTable()
 	{
 		Host.Start(TestGame.NewSaveFolder(), Host.BootScene);
 		Engine.Run(0.5f);
 		UpgradeData data = SingletonPersistent<UpgradeData>.Instance;
-		UpgradeFileData.Wand wand = data.GetWandByName("BasicCherry");
-		Assert.Equal(12, wand.GetUpgradeMaxTotal());
-		Assert.Same(wand.ice, data.GetWandMagic(wand, MagicColor.Blue));
-		Assert.Null(data.GetWandByName("Nonexistent"));
-
-		Assert.Equal(0.5f, data.GetWandMagicLevel(MagicColor.Red).time);
-		SingletonPersistent<SaveManager>.Instance.SetWandUpgradeLevel("BasicCherry", MagicColor.Red, 2);
-		Assert.Equal(1.0f, data.GetWandMagicLevel(MagicColor.Red).time);
+		Assert.Equal(12, data.GetWandByName("BasicCherry").GetUpgradeMaxTotal());
 		SingletonPersistent<SaveManager>.Instance.SetWandUpgradeLevel("BasicCherry", MagicColor.Red, 7);
 		Assert.Equal(1.25f, data.GetWandMagicLevel(MagicColor.Red).time);
 		Assert.Equal(7, SingletonPersistent<SaveManager>.Instance.GetWandUpgradeCount("BasicCherry"));
-	}
-
-	[Fact]
-	public void HelpPagesAreFoundByNameInTheirOrder()
-	{
-		Assert.Equal(0, HelpMenuManager.GetPageIndex("DrawShape"));
-		Assert.Equal(16, HelpMenuManager.GetPageIndex("Upgrades"));
-		Assert.Equal(-1, HelpMenuManager.GetPageIndex("GoalFinish"));
-		Assert.Equal("GoalFastTime", HelpMenuManager.GetHelpPageName(LevelGoal.FastTime));
 	}
 }

@@ -170,6 +170,7 @@ public static partial class Scenes
 		new GameObject("GameManager").AddComponent<GameManager>();
 		PersistentObjects();
 		GameObject go = new GameObject("EnergyBeam");
+		Child(go, "Middle");
 		EnergyBeam beam = go.AddComponent<EnergyBeam>();
 		beam.beamMaterial = new Material(new Shader()) { name = "EnergyBeam" };
 		beam.splashSpritePrefab = AnimatedSprite("Splash", "ElectricB");
