@@ -50,12 +50,12 @@ public class Shell
 				Engine.Step();
 				break;
 			case "tap":
-				Finger.Tap(Point(words[1]));
-				break;
 			case "drag":
 				Vector2[] points = new Vector2[words.Length - 1];
-				for (int i = 1; i < words.Length; i++) points[i - 1] = Point(words[i]);
-				Finger.Drag(points);
+				try { for (int i = 1; i < words.Length; i++) points[i - 1] = Point(words[i]); }
+				catch (ArgumentException e) { output.WriteLine(e.Message); break; }
+				if (words[0] == "tap") Finger.Tap(points[0]);
+				else Finger.Drag(points);
 				break;
 			case "key":
 				Finger.Key(words[1]);
@@ -116,6 +116,7 @@ public class Shell
 	void Show()
 	{
 		output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+		if (Camera.main != null) output.WriteLine("camera background: " + Camera.main.backgroundColor);
 		foreach (GameObject go in Engine.ActiveObjects())
 		{
 			UILabel label = go.GetComponent<UILabel>();
@@ -152,7 +153,11 @@ public class Shell
 		return nodes;
 	}
 
-	/// <summary>In a duel: the gem on the circle as the nodes to drag through, the hearts and the beam.</summary>
+	/// <summary>The hero's outfit bones that AdaChar shows or hides, and those it gives other textures.</summary>
+	static readonly string[] hideableBones = { "Hood", "HoodBack", "HeadBand", "Sash" };
+	static readonly string[] swappedBones = { "Wand", "LLowArm", "RLowArm", "Brooch", "Belt", "Torso" };
+
+	/// <summary>In a duel: the gem on the circle as the nodes to drag through, the hearts, the beam and the hero's outfit.</summary>
 	void ShowDuel()
 	{
 		DrawLevelManager draw = (DrawLevelManager)UnityEngine.Object.FindObjectOfType(typeof(DrawLevelManager));
@@ -163,5 +168,12 @@ public class Shell
 			output.WriteLine("gem to draw: " + string.Join(" ", Array.ConvertAll(ShapePath(draw.SpellGem.SpellShape), n => "Node" + n)));
 		}
 		output.WriteLine("duel: " + (fight.IsFighting ? "fighting" : "over") + ", hero's life points " + fight.HeroLifePoints);
+		SmoothMoves.BoneAnimation anim = fight.adaChar.GetComponentInChildren<SmoothMoves.BoneAnimation>();
+		string pieces = "";
+		foreach (string bone in hideableBones)
+			if (!anim.IsBoneHidden(bone)) pieces += " " + bone;
+		foreach (string bone in swappedBones)
+			if (anim.GetBoneTexture(bone) != null) pieces += " " + bone + "=" + anim.GetBoneTexture(bone);
+		output.WriteLine("hero: costume colour " + fight.adaChar.newMat.GetColor("_AltColor") + ", shown:" + pieces);
 	}
 }

@@ -276,6 +276,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.spellCircle.ShowActiveNodeOnSpellGem(false);
     this.reviveMenu.SetPotionClickCallback(new PotionButton.OnValidClickDelegate(this.OnRevivePotionValidClick));
     this.reviveMenu.SetPurchaseOpenCallback(new PotionButton.OnPurchaseDelegate(this.OnPotionPurchaseOpen));
+    this.visionPotion.OnValidClick += new PotionButton.OnValidClickDelegate(this.OnVisionPotionClick);
     this.reviveMenu.OnClose += new System.Action(this.OnReviveCancel);
     int potionCount = System.Enum.GetNames(typeof (PotionType)).Length;
     this.potionsUsed = new bool[potionCount];

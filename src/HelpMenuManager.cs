@@ -38,7 +38,11 @@ public class HelpMenuManager : Singleton<HelpMenuManager>
 		"Rotate45",
 		"Rotate90",
 		"Swap2Vertices",
-		"Swap3Vertices"};
+		"Swap3Vertices",
+		"GoalFinish",
+		"GoalFastTime",
+		"GoalNoMistakes",
+		"GoalUseAllMagic"};
 
 	public Transform helpPagesParent;
 
@@ -288,8 +292,6 @@ public class HelpMenuManager : Singleton<HelpMenuManager>
 
 		default:
 			Debug.Log ("Undefined Help Page for goal " + levelGoal);
-			// These goal names are not in helpPageNames, so passing one to GetPageIndex logs an
-			// error.
 			return string.Empty;
 		}
 	}

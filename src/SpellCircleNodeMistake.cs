@@ -42,6 +42,11 @@ public class SpellCircleNodeMistake : MonoBehaviourBase {
 	/// the next frame.
 	/// </summary>
 	public void SetActive( bool active ) {
+		// also set the background to be a warning color
+		if( setBackgroundColor && active != isActivated ) {
+			ActivateErrorBackground( active );
+		}
+
 		if( active ) {
 			if( sound != string.Empty ) {
 				AudioController.Play( sound );
@@ -59,11 +64,6 @@ public class SpellCircleNodeMistake : MonoBehaviourBase {
 			if( activeTimer <= 0.0f ) { 
 				activeTimer = 0.0001f;
 			}
-		}
-
-		// also set the background to be a warning color
-		if( setBackgroundColor && active != isActivated ) {
-			ActivateErrorBackground( active );
 		}
 	}
 

@@ -64,6 +64,16 @@ public class AroundTheDuelTests
 	}
 
 	[Fact]
+	public void AGoalIconOpensThatGoalsHelpPage()
+	{
+		new Duel(1, 0);
+		ReturningPlayer.Click("Goals/Goal1");
+		Engine.Run(0.3f);
+		Assert.True(Duel.Shown("Help/Dialog/Pages/GoalFastTime"));
+		Assert.Equal("Goal: Fast Time", ReturningPlayer.Text(Shell.Find("Help/Dialog"), "HelpLabel"));
+	}
+
+	[Fact]
 	public void ALostDuelRevivesFreeThenByPotionAndTheNoTimerPotionShieldsTheBeam()
 	{
 		new Duel(1, 1, stars =>

@@ -83,6 +83,8 @@ public class DrawingMistakeTests
 		Finger.MoveTo(Drawing.Node(0));
 		Assert.Equal(new[] { true }, d.wrongNode);
 		Assert.Equal(1, ActiveNamed("NodeMistake(Clone)"));
+		Engine.Run(0.2f);
+		Assert.Equal(new Color(0.4f, 0f, 0f, 1f), Camera.main.backgroundColor);
 		Finger.Up();
 		Assert.Equal(new[] { false }, d.ended);
 		Assert.Equal(new[] { true, false }, d.wrongNode);

@@ -94,7 +94,7 @@ public class MenuTests
 		Assert.Equal(new[] { 2, 3, 1 }, buttons.Take(3).Select(b => b.Stars));
 		Assert.Equal("2", ReturningPlayer.Text(buttons[1].gameObject, "LevelLabel"));
 		Assert.True(Shell.FindBelow(buttons[4].gameObject, "BgHighlight").activeSelf);
-		Assert.Equal(new[] { false, false, false, true, true }, buttons.Select(b => b.isTransparent));
+		Assert.Equal(new[] { false, false, false, false, true }, buttons.Select(b => b.isTransparent));
 
 		Transform panel = Shell.Find("Panel").transform;
 		Assert.Equal(0f, panel.localPosition.x);
@@ -166,7 +166,7 @@ public class MenuTests
 		ReturningPlayer player = new ReturningPlayer(stars => { stars.Set(1, 0, 7); stars.Set(1, 1, 7); stars.Set(1, 2, 7); });
 		ReturningPlayer.Click("Stage2");
 		Engine.Run(1f);
-		UILevelButton paid = ReturningPlayer.LevelButtons[3];
+		UILevelButton paid = ReturningPlayer.LevelButtons[4];
 		Assert.True(paid.isTransparent);
 		ReturningPlayer.Click(paid.gameObject);
 		Assert.Equal("Unlock every level of every stage for $4.99?", ReturningPlayer.Text(Shell.Find("MessageBoxPanel(Clone)"), "Body"));
@@ -175,7 +175,7 @@ public class MenuTests
 		Assert.Contains("Shop message: " + Localization.Get("Billing is not available"), player.printed);
 		Assert.False(DBManager.isPurchased(Constants.unlockAllStagesProductId));
 		Assert.Equal("LevelMenu", ReturningPlayer.Scene);
-		Assert.True(ReturningPlayer.LevelButtons[3].isTransparent);
+		Assert.True(ReturningPlayer.LevelButtons[4].isTransparent);
 	}
 
 	[Fact]

@@ -78,6 +78,19 @@ public class StageDataTests
 		Assert.False(stage.IsNextLevelAvailable);
 		Assert.False(stage.LoadNextLevel());
 	}
+
+	[Fact]
+	public void EachStagesBossIsPlayedWithoutTheUnlockAllPurchaseAndTheLevelsAfterItAreNot()
+	{
+		StageData stage = Load();
+		for (int n = 2; n <= 5; n++)
+		{
+			stage.LoadStageFile(Resources.Load<TextAsset>("Stages/Stage" + n));
+			int boss = stage.GetNextBossLevelIndex(0);
+			Assert.True(stage.IsLevelPurchased(boss));
+			Assert.False(stage.IsLevelPurchased(boss + 1));
+		}
+	}
 }
 
 public class StarsAndLivesTests

@@ -100,7 +100,7 @@ public static partial class Scenes
 		expand.onFinished.Add(new EventDelegate(manager.expandingCirclePrefab.AddComponent<UIDestroy>(), "DestroyMe"));
 
 		GameObject goals = Child(ui, "Goals");
-		goals.transform.localPosition = new Vector3(250f, 550f, 0f);
+		goals.transform.localPosition = new Vector3(150f, 550f, 0f);
 		goals.AddComponent<UIAnchor>().side = UIAnchor.Side.Top;
 		goals.AddComponent<UISafeScreenAnchor>();
 		manager.goalIconParent = goals.transform;
@@ -120,7 +120,6 @@ public static partial class Scenes
 		manager.lives = Lives(ui);
 		manager.getMoreLivesDialog = GetMoreLivesDialog(ui);
 		manager.visionPotion = PotionButtonOf(ui, "VisionPotion", PotionType.Vision, -300f, -550f);
-		manager.visionPotion.OnValidClick += manager.OnVisionPotionClick;
 		manager.reviveMenu = ReviveMenu(ui);
 		GameObject select = Child(ui, "SelectPotionDialog");
 		select.transform.localPosition = new Vector3(0f, 0f, -2f);

@@ -15,10 +15,13 @@ public static partial class Scenes
 		}
 	}
 
-	/// <summary>What each prototype duel holds: a wide camera, the services, and the hero's and enemy's bolts meeting in the sparks.</summary>
+	/// <summary>
+	/// What each prototype duel holds: a camera wide enough for the bolts, buttons and bars (x from
+	/// -27 to 27), the services, and the hero's and enemy's bolts meeting in the sparks.
+	/// </summary>
 	static GameObject ProtoStage(out GameObject heroBolt, out GameObject enemyBolt, out GameObject sparks)
 	{
-		MainCamera().orthographicSize = 32f;
+		MainCamera().orthographicSize = 48f;
 		new GameObject("GameManager").AddComponent<GameManager>();
 		PersistentObjects();
 		GameObject bolts = new GameObject("Bolts");

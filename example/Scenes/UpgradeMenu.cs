@@ -9,7 +9,8 @@ public static partial class Scenes
 		"DrawShape", "DrawShapeMistake", "DrawOrientation", "Fighting", "VisionPotion", "HeartPotion", "ReviveStrongPotion",
 		"NoTimerPotion", "ConsumeMagic", "ChooseMagic", "ChooseIce", "IceMagic", "LifeMagic", "ElectricMagic", "FireMagic",
 		"UseAllMagic3Star", "Upgrades", "DrawCompoundShape", "DirectionalSegment", "HiddenSegment", "HiddenSegmentCompound",
-		"HiddenSegmentCompound2", "HiddenShape", "FlipVertical", "FlipHorizontal", "Rotate45", "Rotate90", "Swap2Vertices", "Swap3Vertices"
+		"HiddenSegmentCompound2", "HiddenShape", "FlipVertical", "FlipHorizontal", "Rotate45", "Rotate90", "Swap2Vertices", "Swap3Vertices",
+		"GoalFinish", "GoalFastTime", "GoalNoMistakes", "GoalUseAllMagic"
 	};
 
 	/// <summary>

@@ -13,6 +13,7 @@ namespace UnityEngine
 		public float depth;
 		public int cullingMask = -1;
 		public TransparencySortMode transparencySortMode;
+		public Color backgroundColor;
 		/// <summary>The viewport in normalized screen coordinates.</summary>
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 

@@ -80,7 +80,7 @@ namespace UnityEngine
 	{
 		public static string deviceModel { get { return "Stand-in device"; } }
 		public static string deviceName { get { return Environment.MachineName; } }
-		public static string deviceUniqueIdentifier { get { return Environment.MachineName.GetHashCode().ToString("x8"); } }
+		public static string deviceUniqueIdentifier { get { return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).Substring(0, 16).ToLowerInvariant(); } }
 	}
 
 	/// <summary>Kept in PlayerPrefs.json under Application.persistentDataPath, written at every change.</summary>
