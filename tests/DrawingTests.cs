@@ -107,7 +107,9 @@ public class DrawingMistakeTests
 		Finger.MoveTo(Drawing.Node(1));
 		Assert.Empty(d.wrongNode);
 		Assert.Equal(1, ActiveNamed("NodeWarning(Clone)"));
-		Engine.Run(0.5f);
+		Engine.Run(0.2f);
+		Assert.Equal(new Color(0f, 0f, 0f, 0f), Camera.main.backgroundColor);
+		Engine.Run(0.3f);
 		Finger.MoveTo(Drawing.Node(1) + new Vector2(0, 150));
 		Finger.MoveTo(Drawing.Node(1));
 		Assert.Equal(new[] { true }, d.wrongNode);

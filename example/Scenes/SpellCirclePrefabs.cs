@@ -162,6 +162,7 @@ public static partial class Scenes
 		mistake.color = color;
 		mistake.bgErrorColor = new Color(0.4f, 0f, 0f, 1f);
 		mistake.oneShot = oneShot;
+		mistake.setBackgroundColor = !oneShot;
 		mistake.activeDuration = oneShot ? 0.3f : 0f;
 		return prefab;
 	}
