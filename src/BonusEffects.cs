@@ -125,9 +125,8 @@ public class BonusEffects : MonoBehaviourBase {
 
     IEnumerator ShockButton(Vector3[] targetPositions) {
         for (int arcIndex = 0; arcIndex < electricArcCount; arcIndex++) {
-            // The lower bound 1 skips index 0, so the first position is never shocked, and an
-            // array of one or zero entries throws.
-            int buttonIndex = Random.Range(1, targetPositions.Length);
+            // Any of the target positions, the first included.
+            int buttonIndex = Random.Range(0, targetPositions.Length);
 			// Arcs get one random angle per equal slice of the circle, as with the life rays.
 			Quaternion q = Quaternion.Euler(0, 0, 360 * (arcIndex + Random.value) / electricArcCount);
             Vector3 targetPosition = targetPositions[buttonIndex] + new Vector3(0, 0, effectOffsetZ);

@@ -268,8 +268,9 @@ public class CharBase : MonoBehaviourBase
 			if (castTiredClip >= 0)
 			{
 				// Maps stamina from the threshold to 1 onto weights 0 to 1. With threshold 0.2,
-				// stamina 0.6 gives 0.5 of each clip. Below the threshold w goes negative.
-				float w = (stamina - charData.staminaDepleteThreshold) / (1.0f - charData.staminaDepleteThreshold);
+				// stamina 0.6 gives 0.5 of each clip. At or below the threshold the tired clip has it
+				// all.
+				float w = Mathf.Clamp01((stamina - charData.staminaDepleteThreshold) / (1.0f - charData.staminaDepleteThreshold));
 
 				charAnim[castLoopClip].weight = w;
 				charAnim[castTiredClip].weight = 1 - w;

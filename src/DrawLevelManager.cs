@@ -1637,6 +1637,8 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     // completed UI.
     yield return new WaitForEndOfFrame();
     Rect screenshotRect = MyNGUITools.GetScreenspaceRect(this.screenshotBoundsSprite);
+    if ((Object) this.socialScreenShot != (Object) null)
+      Object.Destroy((Object) this.socialScreenShot);
     this.socialScreenShot = new Texture2D((int) screenshotRect.width, (int) screenshotRect.height, TextureFormat.RGB24, false);
     this.socialScreenShot.ReadPixels(screenshotRect, 0, 0);
     this.socialScreenShot.Apply();

@@ -220,7 +220,7 @@ public class Electricity : EmittingEffect
       vel = new Vector3(0, 0, 0);
       zeroVel = false;
     }
-    else
+    else if (Time.deltaTime > 0f)
     {
       // Velocity in world units per second, derived from the displacement over the last frame.
       vel = (transform.position - lastPos) / Time.deltaTime;

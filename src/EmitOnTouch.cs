@@ -40,12 +40,13 @@ public class EmitOnTouch : MonoBehaviourBase {
 
     void OnTap(Gesture gesture) {
         StartEmitting();
-        // A tap gives a half-second burst; a drag starting inside that window can still be cut off
-        // by this pending stop.
+        // A tap gives a half-second burst; a drag starting inside that window cancels this pending
+        // stop.
         Invoke("StopEmitting", 0.5f);
     }
 
     void OnDragStart(Gesture gesture) {
+        CancelInvoke();
         StartEmitting();
     }
     

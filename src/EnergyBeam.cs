@@ -369,7 +369,7 @@ public class EnergyMeshRightCore : MagicMesh
       // The first u is 0; the rest spread over [0.1, 1]. For example, with rightCount 5 and i 3, u
       // is 0.9 * 2/3 + 0.1 = 0.7.
       if (i == 0) perc = 0;
-      else if (realI == 1) perc = 0.1f;
+      else if (i == 1) perc = 0.1f;
       else perc = 0.9f * ((float)(i - 1) / (float)(rightCount - 2)) + 0.1f;
 
       float rthick = energy.rightCoreThickness * size;
@@ -497,9 +497,9 @@ public class EnergyMeshRightGlow : MagicMesh
         colors[3] = col;
         uvs[3] = new Vector2(0.9f, 1);
 
-        vertices[4] = v0 - n * rightThickness;
+        vertices[4] = v0 + n * rightThickness;
         colors[4] = col;
-        uvs[4] = new Vector2(perc, 1);
+        uvs[4] = new Vector2(perc, 0);
         vertices[5] = v0 - n * rightThickness;
         colors[5] = col;
         uvs[5] = new Vector2(perc, 1);

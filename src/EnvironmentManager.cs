@@ -166,7 +166,7 @@ public class EnvironmentManager : Singleton<EnvironmentManager>
 
 			// Starts the circle in the same darkened colour as the ramp's background colour, so
 			// the fade blends into the ramp.
-			blackCircleMaterial.color = MultiplyColor(gradBgColorMult, drawBgColorA);
+			blackCircleMaterial.color = MultiplyColor(gradBgColorMult, drawBgColorB);
 		
 			blackCircle.gameObject.SetActive(true);
 			// Reset to unit scale each time so a repeated transition grows the circle from the

@@ -114,21 +114,7 @@ public class FBShareDialog : MonoBehaviour
 			descriptionLocalized = descriptionLocalized.Replace( "LLL", SingletonPersistent<LevelData>.Instance.LevelFullNameWithEnemy );
 			uiInput.label.text = descriptionLocalized; 
 			uiInput.defaultText = descriptionLocalized;
-
-			string linkName = Localization.Get( levelSuccess ? "fb linkname success" : "fb linkname fail" );
-			string caption = Localization.Get( "shazap full title" );
-			Uri link = new Uri("https://fb.me/APP_LINK_ID"); //Shazap! Magic war
-			// The feed share starts as soon as the dialog opens and reports through the same
-			// HandleResult as the Yes button.
-			FB.FeedShare( 
-				string.Empty, 
-				link,
-				linkName, 
-				caption, 
-				descriptionLocalized, 
-				new Uri("http://www.game-site.example/uploads/icon150.png"),
-				string.Empty, 
-				HandleResult );
+			// Nothing is shared until Yes; No closes the dialog with nothing posted.
 		}
 		else
 		{

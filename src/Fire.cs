@@ -99,7 +99,7 @@ public class Fire : EmittingEffect
 			vel = new Vector3(0f,0f,0f);
 			zeroVel = false;
 		}
-		else
+		else if (Time.deltaTime > 0f)
 		{
 			vel = (transform.position-lastPos)/Time.deltaTime;
 		}
@@ -119,7 +119,7 @@ public class Fire : EmittingEffect
 			// second or faster, e.g. speed 25 gives half-way widths.
 			float velScale = Mathf.Clamp(speed/50f, 0f, 1f);
 			float idleCoreWidth = 0.01f*coreTrailWidth;
-			float idleFollowWidth = 0.01f*coreTrailWidth;
+			float idleFollowWidth = 0.01f*followTrailWidth;
 			
 			float coreW = coreTrailWidth*velScale + idleCoreWidth*(1f-velScale);
 			float followW = followTrailWidth*velScale + idleFollowWidth*(1f-velScale);

@@ -117,8 +117,7 @@ public class FireMesh : MagicMesh
 			uint lastTrailParentId = 0;
 			foreach (MagicParticle p in followTrailPS)
 			{
-				// Unlike the core loop, lastTrailParentId is not set on the first particle, so the
-				// first follow particle always adds a bridge pair when core particles came first.
+				// The first follow particle adds a bridge pair when core particles came first.
 				if (lastTrailParentId != p.parentid && indIndex > 0)
 				{
 					indices[indIndex] = vertIndex-1;
@@ -126,6 +125,8 @@ public class FireMesh : MagicMesh
 					indIndex += 2;
 					lastTrailParentId = p.parentid;
 				}
+				else if (indIndex == 0)
+					lastTrailParentId = p.parentid;
 
 				Vector3 dir = p.velocity.normalized;
 				

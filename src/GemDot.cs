@@ -46,7 +46,7 @@ public class GemDot : SpriteBase {
 
 			// As the timer runs from glowDuration down to 0, scale grows from 0 to glowStartScale,
 			// so the glow expands while boosted.
-			float scale = glowStartScale*(1.0f - Mathf.SmoothStep( 0.0f, glowDuration, glowTimer ));
+			float scale = glowStartScale*(1.0f - Mathf.SmoothStep( 0.0f, 1.0f, glowTimer / glowDuration ));
 			glowSprite.scale = new Vector3( scale, scale, scale );
 		}
 	}

@@ -79,7 +79,7 @@ public class Ice : EmittingEffect
 			vel = new Vector3(0f,0f,0f);
 			zeroVel = false;
 		}
-		else
+		else if (Time.deltaTime > 0f)
 		{
 			vel = (transform.position-lastPos)/Time.deltaTime;
 		}

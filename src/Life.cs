@@ -116,7 +116,7 @@ public class Life : EmittingEffect
             vel = new Vector3(0, 0, 0);
             zeroVel = false;
         }
-        else
+        else if (Time.deltaTime > 0f)
             vel = (transform.position - lastPos) / Time.deltaTime;
         
         lastPos = transform.position;      

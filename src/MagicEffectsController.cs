@@ -231,8 +231,9 @@ public class MagicEffectsController : Singleton<MagicEffectsController>
         // Linear 0..1 ramp: e.g. with min 0 and max 10, speed 4 gives weight 0.4 and brightness
         // 0.4*max+0.6*min.
         float weight = Mathf.Clamp((speed - brightnessSpeedMin)/(brightnessSpeedMax-brightnessSpeedMin), 0, 1); 
+        float lightWeight = Mathf.Clamp((speed - lightIntensitySpeedMin)/(lightIntensitySpeedMax-lightIntensitySpeedMin), 0, 1);
         float brightness     = weight * brightnessMax + (1.0f - weight) * brightnessMin;
-        float lightIntensity = weight * lightIntensityMax + (1.0f - weight) * lightIntensityMin;        
+        float lightIntensity = lightWeight * lightIntensityMax + (1.0f - lightWeight) * lightIntensityMin;        
 
         if (currentEffect.emitting)
         {

@@ -117,8 +117,8 @@ public class MagicFightButtonProto : MonoBehaviourBase
 		Vector3 p = transform.position;
 		
 		// Box height grows from 0 to boxWidth as charge goes from 0 to chargeDuration, and stays
-		// capped after that.
-		float magicLevel = Mathf.Min(1.0f, chargeTime / chargeDuration) * boxWidth;
+		// capped after that; a charge below 0 after an early shot shows an empty box.
+		float magicLevel = Mathf.Clamp01(chargeTime / chargeDuration) * boxWidth;
 		
 		Vector3 boxPos = p + new Vector3(0, -(boxWidth / 2.0f), boxWidth / 2.0f + 1.0f);
 		// Moving the box up by half its height keeps its bottom at a fixed point as it grows.

@@ -816,7 +816,10 @@ public class MagicFightManager : Singleton<MagicFightManager> {
 		// duration of 35.29 s.
 		countdownDuration = duration / magicBalanceStart;
 		countdownTimer = duration; // magic balance is always enough to let you start from 100% to magicBalanceStart of even balance
-		magicBalance = magicBalanceStart;
+		// A life-point level keeps the balance that its life points set.
+		if (doTimedLevel) {
+			magicBalance = magicBalanceStart;
+		}
 		timerWithoutBlocking = 0f;
 		totalTimer = 0f;
 

@@ -189,8 +189,15 @@ public class MagicFightProtoB : MonoBehaviourBase
 			heroRhythmIndex = 0;
 		}
 		heroBolt.GetComponent<Renderer>().material.color = SingletonPersistent<Constants>.Instance.GetMagicColor(buttonMagicColor[buttonPressedIndex]);
-		// The pressed button is hidden; nothing in this class turns it back on.
+		// The pressed button is hidden. A miss restarts the chain, so every button shows again;
+		// a hit shows the next beat's button, which may be the one just hidden.
 		buttons[buttonPressedIndex].SetActive(false);
+		if (!success) {
+			foreach (GameObject button in buttons) button.SetActive(true);
+		}
+		else if (heroRhythmIndex < magicRhythmItems.Length) {
+			buttons[magicRhythmItems[heroRhythmIndex].buttonId].SetActive(true);
+		}
 	}
 
 	private void SetCombo(int multiplier)

@@ -70,7 +70,7 @@ public class MusicManager : SingletonPersistent<MusicManager> {
 	
 	public void PlayFightMusic(bool isBoss) {
 		// Stopped outright first because another song may still be playing.
-		AudioController.StopMusic(fadeOutDuration); // Stop music immediately, because there might be a song restarting on the rally point (from incomplete backbutton flow)
+		AudioController.StopMusic(0f); // Stop music immediately, because there might be a song restarting on the rally point (from incomplete backbutton flow)
 		isBossMusic = isBoss;
 		string song;
 		if (isBossMusic) {

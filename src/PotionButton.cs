@@ -172,8 +172,11 @@ public class PotionButton : MonoBehaviourBase
 		Color iconColor = MultiplyColor( iconIntensity, baseColor );
 		highlightCircle = UIHighlightCircle.CreateAndShow( highlightCircle, highlightCirclePrefab, gameObject, highlightActive, iconColor );
 
-		// The finger animation starts on every call, including when highlightActive is false.
-		StartCoroutine( PlayFingerCoroutine() );
+		// The finger animation plays only when highlighting, and only with a hand sprite.
+		if( highlightActive && handSprite != null )
+		{
+			StartCoroutine( PlayFingerCoroutine() );
+		}
 	}
 	
 	System.Collections.IEnumerator PlayFingerCoroutine()

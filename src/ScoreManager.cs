@@ -14,6 +14,7 @@ public class ScoreManager : Singleton<ScoreManager> {
 	bool started = false;
 	
 	public float countToDuration = 1.0f;
+	Coroutine countTo;
 	
 	/// <summary>
 	/// Starts at -1 so the first UpdateScore always writes the label, even when the count is 0.
@@ -87,9 +88,11 @@ public class ScoreManager : Singleton<ScoreManager> {
 	}
 	
 	public void UpdateFromSISFunds() {
-		StopCoroutine("CountTo");
+		if (countTo != null) {
+			StopCoroutine(countTo);
+		}
 		if (gameObject.activeInHierarchy) {
-			StartCoroutine(CountTo(SIS.DBManager.GetFunds("coins"), SIS.DBManager.GetFunds("gems")));
+			countTo = StartCoroutine(CountTo(SIS.DBManager.GetFunds("coins"), SIS.DBManager.GetFunds("gems")));
 		}
 	}
 	

@@ -70,7 +70,7 @@ public class ShootEffect : MonoBehaviourBase
             float t = Mathf.Clamp(time / shootTime, 0, 1);
             // Quadratic Bézier with control point p3; it passes through p1 at t=0 and p2 at t=1
             // but peaks at half the control offset.
-            effectTransform.localPosition = (1-t)*(1-t) * p1 + 2*(1-t)*t * p3 + t*t * p2;
+            effectTransform.position = (1-t)*(1-t) * p1 + 2*(1-t)*t * p3 + t*t * p2;
 
             // t is clamped, so this exact comparison holds once time reaches shootTime.
             if (t == 1.0f)

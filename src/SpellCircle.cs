@@ -436,9 +436,8 @@ public class SpellCircle : MonoBehaviourBase {
         }
         // panels become active
         for (int i = 0; i < outerPanelSprites.Length; i++) {
-            // The panels are disabled before colouring. SetPanelSprite disables gray panels and
-            // does not re-enable the others.
-            outerPanelSprites[i].gameObject.SetActive(false);
+            // The panels are enabled before colouring; SetPanelSprite then disables gray panels.
+            outerPanelSprites[i].gameObject.SetActive(true);
             outerPanelSprites[i].color = outer_panel_color;
             HOTween.From(outerPanelSprites[i], colorTransitionDuration, new TweenParms().Prop("color", Color.white));
             SetPanelSprite(outerPanelSprites[i], drawColorId);

@@ -903,9 +903,8 @@ public class SpellGem : MonoBehaviourBase {
         }
 
         if (activeVertexSprite != null) {
-            // The intensity is applied to the current colour on every call, so repeated colour
-            // changes brighten it further.
-            activeVertexSprite.color = MultiplyColor(activeVertexIntensity, activeVertexSprite.color);
+            // The marker takes the gem colour at the same intensity on every call.
+            activeVertexSprite.color = MultiplyColor(activeVertexIntensity, gemColor);
         }
     }
 
@@ -1208,10 +1207,9 @@ public class SpellGem : MonoBehaviourBase {
     }
 
     public void CountdownTimerAddFraction(float fraction) {
-        // The added duration is (1 + fraction) times the current total, not fraction times it.
-        // With a 10 s countdown and fraction 0.5, 15 s is added to both the total and the
-        // remaining time, giving a 25 s total.
-        float duration = (1.0f + fraction) * countdownDuration;
+        // The added duration is fraction times the current total. With a 10 s countdown and
+        // fraction 0.5, 5 s is added to both the total and the remaining time, giving a 15 s total.
+        float duration = fraction * countdownDuration;
         countdownDuration += duration;
         countdownTimer += duration;
         UpdateCountdownWarningTime();

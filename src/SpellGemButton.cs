@@ -164,9 +164,9 @@ public class SpellGemButton : MonoBehaviourBase
         if (showBox)
         {
             Vector3 pos = transform.position;
-            // Fraction of charge clamped to 1, so the bar stops growing at boxWidth except for the
-            // charged scale-up.
-            float size = Mathf.Min(1.0f, chargeTime / chargeDuration) * boxWidth;
+            // Fraction of charge clamped to 0..1, so the bar stops growing at boxWidth except for the
+            // charged scale-up, and is empty while an early shot leaves the charge below 0.
+            float size = Mathf.Clamp01(chargeTime / chargeDuration) * boxWidth;
             if (showCharged)
                 size *= boxChargedScale;
             // Anchor at the back edge of the button

@@ -39,8 +39,7 @@ public class SwooshAudio : MonoBehaviourBase
 			if (audioObject == null)
 			{
 				Debug.LogError("Could not play sound " + audioClipName);
-				// Without an audio object Update would fail on the null reference, so this is
-				// logged loudly.
+				// Without an audio object Update does nothing, so this is logged loudly.
 				return;
 			}
 
@@ -59,6 +58,8 @@ public class SwooshAudio : MonoBehaviourBase
 
 	void Update()
 	{
+		if (audioObject == null)
+			return;
 		float dt = Time.deltaTime;
 		// When inactive, speed stays 0, so the filter decays toward silence instead of cutting
 		// off.
@@ -74,7 +75,7 @@ public class SwooshAudio : MonoBehaviourBase
 		}
 
 		// Only recomputes once the filtered speed differs from the target by more than the
-		// tolerance; otherwise it is treated as settled.
+		// tolerance; otherwise it is treated as settled, and settled at rest is silent.
 		if (Mathf.Abs(speed - speedFilter) > speedFilterTolerance)
 		{
 			speedFilter = StepTowardValue(speedFilter, speed, speedFilterRate, dt);
@@ -89,7 +90,7 @@ public class SwooshAudio : MonoBehaviourBase
 
 			audioSource.pitch = Mathf.Lerp(minPitch, maxPitch, t);
 		}
-		else if (lastVolume > 0)
+		else if (lastVolume > 0 && speed == 0f)
 		{
 			lastVolume = 0f;
 			audioObject.volume = 0f;

@@ -54,7 +54,7 @@ public class TinyXmlReader
 				return false;
 			idx++;
 			// Only "!--" right after '<' counts, and such a comment is skipped whole.
-			int i1 = xmlString.IndexOf("!--", idx, 3);
+			int i1 = xmlString.IndexOf("!--", idx, Mathf.Min(3, xmlString.Length - idx));
 			
 			if(i1 != -1)
 			{

@@ -14,8 +14,11 @@ public class UIHighlightCircle : MonoBehaviourBase {
 	}
 	
 	void StartHighlight() {
-		if(highlightTweener!=null)
+		// The old pulse is killed and forgotten, so a new one starts below.
+		if(highlightTweener!=null) {
 			highlightTweener.Kill();
+			highlightTweener = null;
+		}
 		
 		if(highlightTweener ==null) {
 			// The target is relative to the current scale: 1.2 times, pulsing back and forth

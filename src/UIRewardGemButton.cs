@@ -105,7 +105,7 @@ public class UIRewardGemButton : MonoBehaviourBase {
 
 
 	public void OnPlusOneComplete(TweenEvent tweenEvent) {
-
+		Destroy((GameObject)tweenEvent.parms[0]);
 	}
 
 	void OnClick() {

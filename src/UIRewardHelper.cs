@@ -58,7 +58,7 @@ public class UIRewardHelper : MonoBehaviourBase {
 	}
 
 	public void OnPlusOneComplete(TweenEvent tweenEvent) {
-
+		Destroy((GameObject)tweenEvent.parms[0]);
 	}
 	
 	void Unlock() {

@@ -119,9 +119,8 @@ public class UISnapPageContents : MonoBehaviour {
 			pagePreviousButton.SetActive(page > 0);
 		}
 		if (pageNextButton != null){
-			// The last page is counted from the radio buttons, not the grid, so the two must have
-			// the same number of children; a null radioButtonRoot throws here.
-			pageNextButton.SetActive(page < (radioButtonRoot.childCount-1));
+			// The last page is counted from the grid, as in UpdatePage.
+			pageNextButton.SetActive(page < (pageGrid.transform.childCount-1));
 		}
 	}
 	

@@ -67,10 +67,9 @@ public class UpgradeMagic : MonoBehaviourBase
             anim, pos, rot, emitScale, Color.white);
         // Parent to UpgradeMagic object
         Transform objT = emitSprite.transform;
-        // localPosition is then set to the world position computed above, so the flare ends up
-        // offset relative to this object.
+        // The flare keeps the world position computed above.
         objT.parent = t;
-        objT.localPosition = pos;
+        objT.position = pos;
         emitSprite.gameObject.layer = gameObject.layer;
     }
 

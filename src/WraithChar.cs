@@ -79,8 +79,8 @@ public class WraithChar : Enemy {
 
 		// Spikes are hidden for variation 7 only; smoke is emitted only there, at the rate saved
 		// in Start.
-		charAnim.HideBone("RBackSpike", hasSpike);
-		charAnim.HideBone("LBackSpike", hasSpike);
+		charAnim.HideBone("RBackSpike", !hasSpike);
+		charAnim.HideBone("LBackSpike", !hasSpike);
 		var emission = headSmoke.emission;
 		emission.rateOverTime = new ParticleSystem.MinMaxCurve(hasSmoke ? headSmokeEmissionRate : 0);
 	}

@@ -58,6 +58,7 @@ public class AroundTheDuelTests
 		Duel.Manager.visionPotion.UpdatePotion();
 		ReturningPlayer.Click("VisionPotion");
 		Assert.True(Duel.Manager.SpellCircle.ShowActiveNodeOnSpellGemEnabled);
+		Assert.False(Duel.Shown("VisionPotion/Hand"));
 		Assert.Equal(1, Save.GetPotionCount(PotionType.Vision));
 		ReturningPlayer.Click("VisionPotion");
 		Assert.Equal(1, Save.GetPotionCount(PotionType.Vision));
@@ -103,6 +104,9 @@ public class AroundTheDuelTests
 		Engine.Run(60f);
 		Assert.Equal(balance, Duel.Fight.MagicBalance);
 		Assert.False(Duel.Shown("ReviveMenu"));
+		// The drained enemy casts tired: the clips' weights stay between 0 and 1.
+		foreach (SmoothMoves.AnimationStateSM state in Duel.Fight.EnergyBeam.rightChar.GetComponentInChildren<SmoothMoves.BoneAnimation>())
+			Assert.InRange(state.weight, 0f, 1f);
 	}
 
 	[Fact]
@@ -176,10 +180,12 @@ public class AroundTheDuelTests
 	{
 		new Duel(1, 3, stars => { for (int i = 0; i < 3; i++) stars.Set(1, i, 7); });
 		int potions = Save.GetPotionCount(SingletonPersistent<LevelData>.Instance.bossReward);
-		Duel.WinTheLevel();
+		for (int gem = 0; gem < SingletonPersistent<LevelData>.Instance.shapes.Count; gem++) { Duel.DrawGem(); Engine.Run(6f); }
+		for (int i = 0; i < 600 && !Duel.Shown("RewardBg/PlusOne(Clone)"); i++) Engine.Step();
+		Assert.Equal("+1", Shell.Find("RewardBg/PlusOne(Clone)/Label").GetComponent<UILabel>().text);
+		Duel.RunToResult();
 		Assert.True(Duel.Shown("RewardGemButton/Gem"));
 		Assert.Equal(potions + 1, Save.GetPotionCount(SingletonPersistent<LevelData>.Instance.bossReward));
-		Assert.Equal("+1", Shell.Find("RewardBg/PlusOne(Clone)/Label").GetComponent<UILabel>().text);
 	}
 
 	[Fact]

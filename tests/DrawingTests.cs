@@ -58,7 +58,13 @@ public class DrawingTests
 	public void DrawingTheGemsShapeCompletesItAndThePlaybackRedrawsIt()
 	{
 		Drawing d = new Drawing("7257");
-		Drawing.Draw(7, 2, 5, 7);
+		Finger.Down(Drawing.Node(7));
+		Finger.MoveTo(Drawing.Node(2));
+		// The first node lights the circle's four coloured panels.
+		Assert.Equal(4, Engine.ActiveObjects().Count(go => go.name == "MagicOuter"));
+		Finger.MoveTo(Drawing.Node(5));
+		Finger.MoveTo(Drawing.Node(7));
+		Finger.Up();
 		Assert.Equal(new[] { true }, d.ended);
 		Assert.Empty(d.wrongNode);
 		Assert.Equal(0, Engine.ExceptionCount);

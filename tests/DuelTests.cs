@@ -102,6 +102,8 @@ public class DuelTests
 		new Duel(1, 0);
 		Assert.Equal("Draw", ReturningPlayer.Scene);
 		Assert.Equal(3f, Duel.Fight.HeroLifePoints);
+		// Three hearts against the enemy's three: the beam stands in the middle.
+		Assert.Equal(0.5f, Duel.Fight.MagicBalance);
 		int played = CloudVariables.totalTimesPlayed;
 
 		Duel.DrawGem();
@@ -112,6 +114,7 @@ public class DuelTests
 		Assert.True(Duel.Shown("LevelCompletePanel/Winner"));
 		Assert.False(Duel.Fight.IsFighting);
 		Assert.Equal(1f, Duel.Fight.EnergyBeam.param);
+		Assert.DoesNotContain(Duel.Fight.EnergyBeam.transform.Find("EnergyRightCore").GetComponent<MeshFilter>().sharedMesh.uv, uv => float.IsNaN(uv.x));
 		Assert.Equal(7, Duel.Stars(1, 0));
 		Assert.Equal(3, DBManager.GetFunds("coins"));
 		Assert.Equal(1, CloudVariables.totalShapesDrawn);
@@ -137,6 +140,24 @@ public class DuelTests
 		Assert.False(Duel.Shown("LevelCompletePanel/Winner"));
 		Assert.Equal(0, Duel.Stars(1, 0));
 		Assert.Equal(3, SingletonPersistent<SaveManager>.Instance.GetLifeCount());
+	}
+
+	[Fact]
+	public void OnAnUntimedLevelTheFirstRedStrokeLengthensTheGemsTimerByTheFireUpgrade()
+	{
+		new Duel(1, 0);
+		// Every panel red, so the gem's first node is red whichever way the gem is turned.
+		Duel.Manager.SpellCircle.SetPanelColors("rrrr");
+		int red = Duel.Shape.GetSegment(0).begin;
+		// The gem's 10 s timer, begun as the gem was staged, grows by half (the fire's base level)
+		// to 15 s when the stroke starts on a red node; running out costs a heart.
+		Finger.Down(Drawing.Node(red));
+		Finger.MoveTo(Drawing.Node(red) + new Vector2(20, 20));
+		Engine.Run(10f);
+		Assert.Equal(3f, Duel.Fight.HeroLifePoints);
+		Engine.Run(7f);
+		Assert.Equal(2f, Duel.Fight.HeroLifePoints);
+		Finger.Up();
 	}
 
 	[Fact]
@@ -207,6 +228,8 @@ public class DuelTests
 			Assert.Equal(data.clanInternalName, enemy.GetType().Name);
 			Assert.Equal(SingletonPersistent<Constants>.Instance.GetColor(SingletonPersistent<LevelData>.Instance.enemyColor), enemy.newMat.GetColor("_AltColor"));
 			Assert.True(enemy.MagicOn);
+			// The wraith's standard variations wear their back spikes.
+			if (enemy is WraithChar) Assert.False(enemy.GetComponentInChildren<SmoothMoves.BoneAnimation>().IsBoneHidden("RBackSpike"));
 			Assert.IsType<AdaChar>(Duel.Fight.EnergyBeam.leftChar);
 		}
 	}

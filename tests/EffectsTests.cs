@@ -58,6 +58,38 @@ public class EffectsTests
 		Assert.Equal(0, ice.coreTrailPS.Count);
 		Assert.Equal(0, mesh.VisibleTriangleCount);
 		Assert.Equal(0, Engine.ExceptionCount);
+
+		// The fire's follow trails outlive its core and are drawn alone, a strip each.
+		Fire fire = Shell.Find("FireTouch").GetComponent<Fire>();
+		Finger.Drag(A, B, C, B);
+		while (fire.coreTrailPS.Count > 0) Engine.Step();
+		Assert.True(fire.followTrailPS.Count >= 2);
+		int triangles = fire.followTrailPS.GroupBy(p => p.parentid).Sum(trail => 2 * trail.Count() - 2);
+		Assert.Equal(triangles, MeshAround(fire.followTrailPS.FirstValue()).VisibleTriangleCount);
+	}
+
+	[Fact]
+	public void APausedFrameLeavesTheSpellPointsSpeedAndLightWhole()
+	{
+		TestGame.Boot(TestGame.NewSaveFolder(), "SwooshTest");
+		Engine.Run(1f);
+		Time.timeScale = 0f;
+		Engine.Step();
+		Time.timeScale = 1f;
+		Engine.Run(0.5f);
+		Assert.False(float.IsNaN(Singleton<LightManager>.Instance.SpellLight.intensity));
+		Assert.False(float.IsNaN(Shell.Find("MagicEffects/Flare").GetComponent<LensFlare>().brightness));
+	}
+
+	[Fact]
+	public void ASteadyDragKeepsItsSwooshAudible()
+	{
+		TestGame.Boot(TestGame.NewSaveFolder(), "Effects");
+		Engine.Run(0.1f);
+		Finger.Down(new Vector2(100, 300));
+		for (int i = 1; i <= 50; i++) Finger.MoveTo(new Vector2(100 + 10 * i, 300 + 10 * i));
+		Assert.True(Shell.Find("FireTouch").GetComponentInChildren<AudioObject>().volume > 0f);
+		Finger.Up();
 	}
 
 	[Fact]

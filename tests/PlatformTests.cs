@@ -92,9 +92,12 @@ public class PlatformTests
 		Assert.True(Duel.Shown("FBShareDialog"));
 		string text = Shell.Find("FBShareDialog/Input").GetComponent<UIInput>().label.text;
 		Assert.Equal(Localization.Get("fb description success").Replace("LLL", SingletonPersistent<LevelData>.Instance.LevelFullNameWithEnemy), text);
+		// Nothing is shared before Yes, and Yes shares once.
+		Assert.DoesNotContain(Localization.Get("fb post success"), Printed(duel.player));
 		ReturningPlayer.Click("FBShareDialog/Yes");
 		Engine.Step();
 		Assert.False(Duel.Shown("FBShareDialog"));
+		Assert.Single(duel.player.printed, line => line.StartsWith("Facebook: posted") || line.StartsWith("Facebook: shared"));
 		Assert.Contains("Facebook: posted", Printed(duel.player));
 		Assert.Contains("Message box: " + Localization.Get("fb post success") + " [Yes]", Printed(duel.player));
 	}

@@ -60,6 +60,8 @@ public class PrototypeTests
 		Engine.Run(1.5f);
 		Tap("Button1");
 		Assert.Equal("Late", Text("RhythmText"));
+		// The miss restarts the chain: its first button is there to tap again.
+		Assert.NotNull(Shell.Find("Button0"));
 		Engine.Run(30f);
 		Assert.Equal("Defeat", Text("FightText"));
 	}

@@ -31,6 +31,11 @@ public class UpgradeMenuTests
 		Assert.Null(Shell.Find("GreenUpgrade"));
 
 		ReturningPlayer.Click("RedUpgrade");
+		// The purchase bursts flares around the button's magic.
+		Transform magic = Shell.Find("RedUpgrade/Magic").transform;
+		Assert.True(magic.childCount >= 10);
+		foreach (Transform flare in magic)
+			Assert.InRange((flare.position - magic.position).magnitude, 0f, 60f);
 		Assert.Equal(180, DBManager.GetFunds("coins"));
 		Assert.Equal(1, SingletonPersistent<SaveManager>.Instance.GetWandUpgradeLevel("Carbon", MagicColor.Red));
 		Assert.Equal("Level 1 of 3", Text("RedUpgrade/LevelLabel"));

@@ -21,17 +21,15 @@ namespace Facebook.Unity
 		IDictionary<string, object> ResultDictionary { get; }
 	}
 
-	public interface IShareResult : IResult { string PostId { get; } }
 	public interface ILoginResult : IResult { }
 	public interface IGraphResult : IResult { Texture2D Texture { get; } }
 
-	class Result : IShareResult, ILoginResult, IGraphResult
+	class Result : ILoginResult, IGraphResult
 	{
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
 		public string RawResult { get; set; } = "";
 		public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
-		public string PostId { get; set; }
 		public Texture2D Texture { get; set; }
 	}
 
@@ -76,13 +74,6 @@ namespace Facebook.Unity
 			else if (query.StartsWith("/me/picture")) r.Texture = new Texture2D(128, 128);
 			else { r.ResultDictionary["first_name"] = "Player"; r.ResultDictionary["id"] = "local-user"; }
 			callback?.Invoke(r);
-		}
-
-		public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "",
-			Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
-		{
-			Debug.output("Facebook: shared \"" + linkName + "\" " + link);
-			callback?.Invoke(new Result { PostId = "local-post" });
 		}
 	}
 }

@@ -201,8 +201,8 @@ namespace UnityEngine
 		/// <summary>Runs the routine up to its first yield now, then on later frames.</summary>
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
-		/// <summary>Stops only coroutines started by name, which this game never does: a no-op, as in the engine.</summary>
-		public void StopCoroutine(string methodName) { }
+		/// <summary>Stops that coroutine where it waits.</summary>
+		public void StopCoroutine(Coroutine routine) { routine.done = true; }
 
 		/// <summary>Calls the method of that name on this script after time seconds of game time.</summary>
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
