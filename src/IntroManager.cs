@@ -399,7 +399,7 @@ public class IntroManager : Singleton<IntroManager>
 	{
         // Until the cloud is ready, a message box stays up and AfterCloudInitialized runs from the
         // event; otherwise it runs at once.
-        if (!SingletonPersistent<SaveManager>.Instance.IsCloudInitialized) { Singleton<UIMessageBox>.Instance.Show(Localization.Get("wait for cloud"), false, false, null); SingletonPersistent<SaveManager>.Instance.onCloudInitialized -= AfterCloudInitialized; SingletonPersistent<SaveManager>.Instance.onCloudInitialized += AfterCloudInitialized; }
+        if (!SingletonPersistent<SaveManager>.Instance.IsCloudInitialized) { Singleton<UIMessageBox>.Instance.Show(Localization.Get("wait for cloud"), false, false, null); SingletonPersistent<SaveManager>.Instance.InvokeNowOrOnInitialize(AfterCloudInitialized); }
         else { AfterCloudInitialized(); }
 	}
 

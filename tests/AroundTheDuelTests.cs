@@ -180,7 +180,7 @@ public class AroundTheDuelTests
 	{
 		new Duel(1, 3, stars => { for (int i = 0; i < 3; i++) stars.Set(1, i, 7); });
 		int potions = Save.GetPotionCount(SingletonPersistent<LevelData>.Instance.bossReward);
-		for (int gem = 0; gem < SingletonPersistent<LevelData>.Instance.shapes.Count; gem++) { Duel.DrawGem(); Engine.Run(6f); }
+		Duel.DrawEveryGem();
 		for (int i = 0; i < 600 && !Duel.Shown("RewardBg/PlusOne(Clone)"); i++) Engine.Step();
 		Assert.Equal("+1", Shell.Find("RewardBg/PlusOne(Clone)/Label").GetComponent<UILabel>().text);
 		Duel.RunToResult();

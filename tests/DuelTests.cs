@@ -40,12 +40,18 @@ class Duel
 	/// <summary>Draws each gem of the level in turn, then runs to the result.</summary>
 	public static void WinTheLevel()
 	{
+		DrawEveryGem();
+		RunToResult();
+	}
+
+	/// <summary>Draws each gem of the level in turn, giving each shot its time.</summary>
+	public static void DrawEveryGem()
+	{
 		for (int gem = 0; gem < SingletonPersistent<LevelData>.Instance.shapes.Count; gem++)
 		{
 			DrawGem();
 			Engine.Run(6f);
 		}
-		RunToResult();
 	}
 
 	/// <summary>Plays the level, retrying it until the result panel shows the button, which it does at random.</summary>

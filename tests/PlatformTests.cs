@@ -97,7 +97,7 @@ public class PlatformTests
 		ReturningPlayer.Click("FBShareDialog/Yes");
 		Engine.Step();
 		Assert.False(Duel.Shown("FBShareDialog"));
-		Assert.Single(duel.player.printed, line => line.StartsWith("Facebook: posted") || line.StartsWith("Facebook: shared"));
+		Assert.Single(duel.player.printed, line => line.StartsWith("Facebook: posted"));
 		Assert.Contains("Facebook: posted", Printed(duel.player));
 		Assert.Contains("Message box: " + Localization.Get("fb post success") + " [Yes]", Printed(duel.player));
 	}
