@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 public class DrawLevelManager : Singleton<DrawLevelManager>
 {
   private static int maxSpellGems = 8;
-  private DrawLevelManager.LevelSelection levelSelection;
+  private LevelSelection levelSelection;
   public RecordingPrefabs recordingPrefabs;
   private LevelData levelData;
   private DrawingTimer[] drawingTimers;
@@ -163,7 +163,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     get
     {
-      if ((Object) this.spellCircle == (Object) null)
+      if (this.spellCircle == null)
         this.spellCircle = (SpellCircle) Object.FindObjectOfType(typeof (SpellCircle));
       return this.spellCircle;
     }
@@ -174,8 +174,8 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.levelData = SingletonPersistent<LevelData>.Instance;
     // Singleton guard: a duplicate manager destroys itself. Note that the rest of Start still runs
     // for this frame.
-    if ((Object) Singleton<DrawLevelManager>.Instance != (Object) this)
-      Object.Destroy((Object) ((Component) this).gameObject);
+    if (Singleton<DrawLevelManager>.Instance != this)
+      Object.Destroy(this.gameObject);
     this.SpellCircleStart();
     this.blockLastVertexId = new int[4];
     for (int index = 0; index < 4; ++index)
@@ -185,69 +185,69 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     // The test path fills the gems with fake results, so InitGems must run first.
     if (this.levelData.testLevelComplete)
       this.TestLevelComplete();
-    ((Component) this.lcPanel).gameObject.SetActive(false);
-    ((Component) this.lives).gameObject.SetActive(this.levelData.showLivesOnLevelStart);
+    this.lcPanel.gameObject.SetActive(false);
+    this.lives.gameObject.SetActive(this.levelData.showLivesOnLevelStart);
     if (this.levelData.showLivesOnLevelStart)
     {
       this.lives.PlayLoseLifeAnim();
-      this.Invoke(new MonoBehaviourBase.Task(this.HideLivesDelayed), this.showLivesOnStartDuration);
+      this.Invoke(this.HideLivesDelayed, this.showLivesOnStartDuration);
     }
     this.levelData.showLivesOnLevelStart = false;
-    this.pauseMenuPanel.OnPause += new PauseMenuPanel.OnPauseDelegate(this.OnPauseMenu);
-    ((Component) this.pauseMenuPanel).gameObject.SetActive(true);
-    Singleton<HelpMenuManager>.Instance.onHelpDialogActivated += new HelpMenuManager.OnHelpDialogActivatedDelegate(this.OnHelpDialogActivated);
+    this.pauseMenuPanel.OnPause += this.OnPauseMenu;
+    this.pauseMenuPanel.gameObject.SetActive(true);
+    Singleton<HelpMenuManager>.Instance.onHelpDialogActivated += this.OnHelpDialogActivated;
     // A null or empty help page leaves the HelpMenuManager start page unchanged.
-    if (this.levelData.helpPage != null && this.levelData.helpPage != null && this.levelData.helpPage != string.Empty)
+    if (this.levelData.helpPage != null && this.levelData.helpPage != string.Empty)
       Singleton<HelpMenuManager>.Instance.SetStartPage(this.levelData.helpPage);
     this.helpForceMagicLabel.SetActive(false);
-    ((MonoBehaviour) this).StartCoroutine(this.PotionStart());
+    this.StartCoroutine(this.PotionStart());
     this.reviveMenu.SetActive(false);
     this.GoalsStart();
     this.DropBonusStart();
     SingletonPersistent<MusicManager>.Instance.PlayFightMusic(this.levelData.isBoss);
     Singleton<EnvironmentManager>.Instance.IsBoss = this.levelData.isBoss;
-    string str;
-    Color color;
-    if (SingletonPersistent<Constants>.Instance.HasColor(str = this.levelData.enemyColor + "Grad"))
+    string gradColorName;
+    Color gradColor;
+    if (SingletonPersistent<Constants>.Instance.HasColor(gradColorName = this.levelData.enemyColor + "Grad"))
     {
-      color = SingletonPersistent<Constants>.Instance.GetColor(str);
+      gradColor = SingletonPersistent<Constants>.Instance.GetColor(gradColorName);
     }
     else
     {
-      color = MultiplyColor(0.25f, SingletonPersistent<Constants>.Instance.GetColor(this.levelData.enemyColor));
-      Debug.LogWarning((object) ("enemyGradColor " + str + " not defined in Constants"));
+      gradColor = MultiplyColor(0.25f, SingletonPersistent<Constants>.Instance.GetColor(this.levelData.enemyColor));
+      Debug.LogWarning("enemyGradColor " + gradColorName + " not defined in Constants");
     }
-    Singleton<EnvironmentManager>.Instance.SetDrawBgColor(SingletonPersistent<Constants>.Instance.GetColor(this.levelData.enemyColor), color);
+    Singleton<EnvironmentManager>.Instance.SetDrawBgColor(SingletonPersistent<Constants>.Instance.GetColor(this.levelData.enemyColor), gradColor);
     this.doAnalytics = !Constants.IsInEditor;
     if (SingletonPersistent<StageData>.Instance.stageIndex < 0)
       this.doAnalytics = false;
-    Singleton<BackButtonManager>.Instance.OnBackButtonPressed += new System.Action(this.OnBackButtonPressed);
-    SingletonPersistent<SaveManager>.Instance.InvokeNowOrOnInitialize(new System.Action(this.StartAfterCloud));
+    Singleton<BackButtonManager>.Instance.OnBackButtonPressed += this.OnBackButtonPressed;
+    SingletonPersistent<SaveManager>.Instance.InvokeNowOrOnInitialize(this.StartAfterCloud);
   }
 
   private void OnEnable()
   {
-    SIS.IAPManager.purchaseSucceededEvent += new System.Action<string>(this.HandleSuccessfulPurchase);
+    SIS.IAPManager.purchaseSucceededEvent += this.HandleSuccessfulPurchase;
   }
 
   private void OnDisable()
   {
-    SIS.IAPManager.purchaseSucceededEvent -= new System.Action<string>(this.HandleSuccessfulPurchase);
+    SIS.IAPManager.purchaseSucceededEvent -= this.HandleSuccessfulPurchase;
   }
 
   private void HideLivesDelayed()
   {
-    ((Component) this.lives).gameObject.SetActive(false);
+    this.lives.gameObject.SetActive(false);
   }
 
   private void SpellCircleStart()
   {
     this.spellCircle = this.SpellCircle;
     this.spellCircle.Start();
-    this.spellCircle.OnDrawingStarted += new SpellCircle.DrawStartDelegate(this.OnDrawingStarted);
-    this.spellCircle.OnDrawingEnded += new SpellCircle.DrawEndDelegate(this.OnDrawingEnded);
-    this.spellCircle.OnBlocking += new SpellCircle.BlockCallbackDelegate(this.OnSpellCircleBlocking);
-    this.spellCircle.OnReportWrongNode += new SpellCircle.ReportWrongNodeDelegate(this.OnSpellCircleWrongNode);
+    this.spellCircle.OnDrawingStarted += this.OnDrawingStarted;
+    this.spellCircle.OnDrawingEnded += this.OnDrawingEnded;
+    this.spellCircle.OnBlocking += this.OnSpellCircleBlocking;
+    this.spellCircle.OnReportWrongNode += this.OnSpellCircleWrongNode;
     this.spellCircle.SetPanelColors(SingletonPersistent<LevelData>.Instance.circleColors);
     this.spellCircleActivePanelsStart = this.spellCircle.ActivePanelCount();
     this.spellCircle.MuteCircle();
@@ -274,10 +274,10 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   private IEnumerator PotionStart()
   {
     this.spellCircle.ShowActiveNodeOnSpellGem(false);
-    this.reviveMenu.SetPotionClickCallback(new PotionButton.OnValidClickDelegate(this.OnRevivePotionValidClick));
-    this.reviveMenu.SetPurchaseOpenCallback(new PotionButton.OnPurchaseDelegate(this.OnPotionPurchaseOpen));
-    this.visionPotion.OnValidClick += new PotionButton.OnValidClickDelegate(this.OnVisionPotionClick);
-    this.reviveMenu.OnClose += new System.Action(this.OnReviveCancel);
+    this.reviveMenu.SetPotionClickCallback(this.OnRevivePotionValidClick);
+    this.reviveMenu.SetPurchaseOpenCallback(this.OnPotionPurchaseOpen);
+    this.visionPotion.OnValidClick += this.OnVisionPotionClick;
+    this.reviveMenu.OnClose += this.OnReviveCancel;
     int potionCount = System.Enum.GetNames(typeof (PotionType)).Length;
     this.potionsUsed = new bool[potionCount];
     // The potion choice dialog pauses the game before the first gem. Help can be shown a frame
@@ -298,23 +298,23 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
 
   private void SetPotionHelpPage(PotionType potionType)
   {
-    string str;
+    string helpPage;
     switch (potionType)
     {
       case PotionType.Vision:
-        str = "VisionPotion";
+        helpPage = "VisionPotion";
         break;
       case PotionType.ReviveStrong:
-        str = "ReviveStrongPotion";
+        helpPage = "ReviveStrongPotion";
         break;
       case PotionType.NoTimer:
-        str = "NoTimerPotion";
+        helpPage = "NoTimerPotion";
         break;
       default:
-        str = string.Empty;
+        helpPage = string.Empty;
         break;
     }
-    Singleton<HelpMenuManager>.Instance.SetStartPage(str);
+    Singleton<HelpMenuManager>.Instance.SetStartPage(helpPage);
   }
 
   private void OnPotionPurchaseOpen(PotionButton potion, bool open, bool purchased)
@@ -391,7 +391,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     }
     else
     {
-      Debug.LogError((object) ("OnPotionClick invoked from Invalid potion type " + (object) potion.potionType));
+      Debug.LogError("OnPotionClick invoked from Invalid potion type " + potion.potionType);
       return;
     }
     this.SetPotionHelpPage(potion.potionType);
@@ -404,7 +404,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     // Levels with more than maxSpellGems shapes only use the first eight; every per-gem array is
     // sized to this clamped count.
-    int length = Mathf.Min(this.levelData.shapes.Count, DrawLevelManager.maxSpellGems);
+    int length = Mathf.Min(this.levelData.shapes.Count, maxSpellGems);
     this.untransformedSpellShapes = new SpellShape[length];
     this.spellGems = new SpellGem[length];
     this.spellGemMistakes = new int[length];
@@ -413,20 +413,20 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.lcGemScore = 0;
     this.spellGemEndPositions = new Vector3[length];
     // Four gems or fewer use the larger end layout.
-    Vector3 vector3 = length <= 4 ? this.spellGemsEndCenterBig : this.spellGemsEndCenter;
+    Vector3 endCenter = length <= 4 ? this.spellGemsEndCenterBig : this.spellGemsEndCenter;
     for (int index = 0; index < length; ++index)
     {
-      ShapesReader.Shape byName = this.levelData.ShapesReader.GetByName(this.levelData.shapes[index].name);
+      ShapesReader.Shape shape = this.levelData.ShapesReader.GetByName(this.levelData.shapes[index].name);
       // Centres the row on spellGemsCenter. With 5 gems the offsets are -2, -1, 0, 1, 2.
-      float offsetX = (float) index - 0.5f * (float) (length - 1);
+      float offsetX = index - 0.5f * (length - 1);
       // Depth order puts the middle gem in front, then alternates outward: with 5 gems, indices
       // 0..4 get depths 3, 1, 0, 2, 4. This keeps overlapping neighbours from sharing a z value.
-      int middleIndex = (int) Mathf.Floor((float) length / 2f);
+      int middleIndex = (int) Mathf.Floor(length / 2f);
       int depthOrder = index < middleIndex ? (middleIndex - index) * 2 - 1 : (index - middleIndex) * 2;
-      Vector3 vector2_2 = this.spellGemsCenter + new Vector3(offsetX * this.spellGemSpacingX, 0.0f, SpriteBase.RandOffsetZ + (float) depthOrder * this.spellGemSpacingZ);
-      this.spellGemEndPositions[index] = vector3 + new Vector3(offsetX * this.spellGemEndSpacingX, 0.0f, SpriteBase.RandOffsetZ + (float) depthOrder * this.spellGemEndSpacingZ);
-      this.untransformedSpellShapes[index] = new SpellShape(byName.vertices);
-      this.activeSpellGem = Singleton<GameManager>.Instance.InstantiateDynamic(((Component) this.spellGemPrefab).gameObject, vector2_2, Quaternion.identity).GetComponent<SpellGem>();
+      Vector3 startPosition = this.spellGemsCenter + new Vector3(offsetX * this.spellGemSpacingX, 0.0f, SpriteBase.RandOffsetZ + depthOrder * this.spellGemSpacingZ);
+      this.spellGemEndPositions[index] = endCenter + new Vector3(offsetX * this.spellGemEndSpacingX, 0.0f, SpriteBase.RandOffsetZ + depthOrder * this.spellGemEndSpacingZ);
+      this.untransformedSpellShapes[index] = new SpellShape(shape.vertices);
+      this.activeSpellGem = Singleton<GameManager>.Instance.InstantiateDynamic(this.spellGemPrefab.gameObject, startPosition, Quaternion.identity).GetComponent<SpellGem>();
       this.spellGems[index] = this.activeSpellGem;
       this.activeSpellGem.SpellShape = this.untransformedSpellShapes[index];
       if (this.levelData.doSwapVertices)
@@ -439,7 +439,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       }
       this.activeSpellGem.MagicColor = index == 0 && this.levelData.forceUseMagic ? this.levelData.forceUseMagicColor : MagicColor.Gray;
       this.activeSpellGem.SetDrawStage(true);
-      ((Component) this.activeSpellGem).transform.localScale = new Vector3(this.spellGemIconScale, this.spellGemIconScale, this.spellGemIconScale);
+      this.activeSpellGem.transform.localScale = new Vector3(this.spellGemIconScale, this.spellGemIconScale, this.spellGemIconScale);
       this.spellGems[index].CreateLines(false);
       this.spellGems[index].FlattenSprites(true);
     }
@@ -455,23 +455,23 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     this.activeSpellGem = this.spellGems[gemIndex];
     this.activeSpellGem.FlattenSprites(false);
-    bool flag1 = false;
-    bool flag2 = false;
-    int num1 = 0;
+    bool flippedHorizontally = false;
+    bool flippedVertically = false;
+    int rotated = 0;
     SpellShape untransformedSpellShape = this.untransformedSpellShapes[gemIndex];
     this.spellGems[gemIndex].SpellShape = untransformedSpellShape;
     if (this.levelData.doRotateExplicit)
     {
-      int num2;
+      int rotateSteps;
       if (this.levelData.rotateExplicitBy90Degrees)
-        num2 = 2 * Random.Range(0, untransformedSpellShape.vertexIdCount / 2);
+        rotateSteps = 2 * Random.Range(0, untransformedSpellShape.vertexIdCount / 2);
       else
-        num2 = Random.Range(0, untransformedSpellShape.vertexIdCount);
-      untransformedSpellShape.Rotate(num2);
+        rotateSteps = Random.Range(0, untransformedSpellShape.vertexIdCount);
+      untransformedSpellShape.Rotate(rotateSteps);
     }
-    if (this.levelData.doFlipExplicit && (double) Random.value < (double) this.levelData.flipExplicitChance)
+    if (this.levelData.doFlipExplicit && Random.value < this.levelData.flipExplicitChance)
     {
-      ReflectDirection direction = (double) Random.value < 0.5 ? ReflectDirection.Horizontal : ReflectDirection.Vertical;
+      ReflectDirection direction = Random.value < 0.5f ? ReflectDirection.Horizontal : ReflectDirection.Vertical;
       untransformedSpellShape.Reflect(direction);
     }
     if (this.levelData.doDirectionalSegment)
@@ -484,34 +484,33 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       for (int index = 0; index < 5; ++index)
       {
         // The direction is picked again on each try. rotated records only the last amount applied.
-        int num2 = (double) Random.value < 0.5 ? -1 : 1;
-        int num3 = num2 * this.levelData.rotateImplicitCount;
-        num1 = num3;
-        this.activeSpellGem.RotateImplicit(num3);
+        int direction = Random.value < 0.5f ? -1 : 1;
+        rotated = direction * this.levelData.rotateImplicitCount;
+        this.activeSpellGem.RotateImplicit(rotated);
         if (this.activeSpellGem.IsTransformed())
           break;
       }
     }
     if (this.levelData.doFlipImplicit)
     {
-      if ((double) Random.value < (double) this.levelData.flipDirectionHorizontalRatio)
+      if (Random.value < this.levelData.flipDirectionHorizontalRatio)
       {
         this.activeSpellGem.ReflectImplicit(ReflectDirection.Horizontal);
-        flag1 = true;
+        flippedHorizontally = true;
       }
       else
       {
         this.activeSpellGem.ReflectImplicit(ReflectDirection.Vertical);
-        flag2 = true;
+        flippedVertically = true;
       }
       // If the first reflection left the shape looking the same, the other axis is applied, and
       // the flags then record only that second axis.
       if (!this.activeSpellGem.IsTransformed())
       {
-        ReflectDirection reflectDirection = flag1 ? ReflectDirection.Vertical : ReflectDirection.Horizontal;
+        ReflectDirection reflectDirection = flippedHorizontally ? ReflectDirection.Vertical : ReflectDirection.Horizontal;
         this.activeSpellGem.ReflectImplicit(reflectDirection);
-        flag2 = reflectDirection == ReflectDirection.Vertical;
-        flag1 = !flag2;
+        flippedVertically = reflectDirection == ReflectDirection.Vertical;
+        flippedHorizontally = !flippedVertically;
       }
     }
     if (this.levelData.doSwapVertices)
@@ -523,17 +522,17 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
           break;
       }
     }
-    int num4 = -1;
+    int hiddenSegment = -1;
     if (this.levelData.doMissingSegment)
     {
       // Directional segments are never removed. If all five random picks land on one, no segment
-      // is hidden, but num4 still holds the last pick.
+      // is hidden, but hiddenSegment still holds the last pick.
       for (int index = 0; index < 5; ++index)
       {
-        num4 = Random.Range(0, untransformedSpellShape.SegmentCount);
-        if (!this.activeSpellGem.SpellShape.GetSegment(num4).directional)
+        hiddenSegment = Random.Range(0, untransformedSpellShape.SegmentCount);
+        if (!this.activeSpellGem.SpellShape.GetSegment(hiddenSegment).directional)
         {
-          this.activeSpellGem.RemoveSegmentImplicit(num4);
+          this.activeSpellGem.RemoveSegmentImplicit(hiddenSegment);
           break;
         }
       }
@@ -542,16 +541,16 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       this.activeSpellGem.DoHideWhileDrawing = true;
     if (!this.levelData.doDrawingTimes)
       return;
-    ShapesReader.Shape byName = this.levelData.ShapesReader.GetByName(this.levelData.shapes[gemIndex].name);
+    ShapesReader.Shape shape = this.levelData.ShapesReader.GetByName(this.levelData.shapes[gemIndex].name);
     this.drawingTimers[gemIndex] = new DrawingTimer();
     this.drawingTimers[gemIndex].category = this.levelData.drawTimeCategory;
-    this.drawingTimers[gemIndex].shape = byName;
+    this.drawingTimers[gemIndex].shape = shape;
     this.drawingTimers[gemIndex].startQuadrant = this.spellCircle.ActiveQuadrant();
     this.drawingTimers[gemIndex].implicitTransform = this.activeSpellGem.IsTransformed();
-    this.drawingTimers[gemIndex].rotated = num1;
-    this.drawingTimers[gemIndex].flippedVertically = flag2;
-    this.drawingTimers[gemIndex].flippedHorizontally = flag1;
-    this.drawingTimers[gemIndex].hiddenSegment = num4;
+    this.drawingTimers[gemIndex].rotated = rotated;
+    this.drawingTimers[gemIndex].flippedVertically = flippedVertically;
+    this.drawingTimers[gemIndex].flippedHorizontally = flippedHorizontally;
+    this.drawingTimers[gemIndex].hiddenSegment = hiddenSegment;
     this.drawingTimers[gemIndex].hideWhileDrawing = this.levelData.doHideWhileDrawing;
     if (!this.levelData.doDirectionalSegment)
       return;
@@ -566,9 +565,9 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.GemPrepState(this.spellGemIndex);
     this.activeSpellGem.CreateLines(true);
     this.activeSpellGem.CreateSymbols();
-    this.lastSpellGemPosition = ((Component) this.activeSpellGem).transform.position;
-    HOTween.To((object) ((Component) this.activeSpellGem).transform, this.spellGemMoveTime, new TweenParms().Prop("position", (object) this.spellCircle.GemCenterReferenceTransform.position).Prop("localScale", (object) Vector3.one).Ease(EaseType.EaseInOutCubic).OnComplete(new TweenDelegate.TweenCallback(this.OnGemStaged)));
-    if ((double) this.levelData.swipeHintTimer > 0.0)
+    this.lastSpellGemPosition = this.activeSpellGem.transform.position;
+    HOTween.To(this.activeSpellGem.transform, this.spellGemMoveTime, new TweenParms().Prop("position", this.spellCircle.GemCenterReferenceTransform.position).Prop("localScale", Vector3.one).Ease(EaseType.EaseInOutCubic).OnComplete(this.OnGemStaged));
+    if (this.levelData.swipeHintTimer > 0f)
       this.swipeHintTimer = this.levelData.swipeHintTimer;
     else
       this.swipeHintTimer = 0.0f;
@@ -583,11 +582,11 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     if (this.spellGemIndex == 0)
     {
       float levelTime = this.GetLevelTime();
-      Singleton<MagicFightManager>.Instance.CountdownTimerStart(levelTime, new System.Action(this.EnemyWon));
+      Singleton<MagicFightManager>.Instance.CountdownTimerStart(levelTime, this.EnemyWon);
       if (this.levelData.doTimedLevel && this.levelData.HasGoal(LevelGoal.FastTime))
         Singleton<MagicFightManager>.Instance.CriticalStrikeEnable(this.GetCriticalStrikeTime());
       if (!this.levelData.helpPageShowBeforePotion)
-        this.Invoke(new MonoBehaviourBase.Task(this.ShowHelp), this.showHelpPageDelay);
+        this.Invoke(this.ShowHelp, this.showHelpPageDelay);
       if (this.levelData.forceUseMagic)
       {
         this.spellCircle.ConstrainDrawColor = true;
@@ -607,10 +606,10 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       this.drawingTimer.BeginDrawing();
     }
     this.activeSpellGem.dotAnimate = SingletonPersistent<LevelData>.Instance.doAnimateSpellGemDots;
-    this.activeSpellGem.DotActivated += new SpellGem.DotActivateDelegate(this.SpellGemDotActivated);
+    this.activeSpellGem.DotActivated += this.SpellGemDotActivated;
     this.activeSpellGem.CreateDots();
     if (!this.levelData.doTimedLevel && !Singleton<MagicFightManager>.Instance.IsPermanentBlock())
-      this.activeSpellGem.CountdownTimerStart(this.levelData.drawProgressTimer, new System.Action(this.DrawProgressTimeout));
+      this.activeSpellGem.CountdownTimerStart(this.levelData.drawProgressTimer, this.DrawProgressTimeout);
     this.DropBonusStartGem();
   }
 
@@ -619,7 +618,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     // Splits the level timer so the first shape's countdown plus the time added back by each later
     // hero shot fills levelTimer. For example, levelTimer 60, 4 gems and fraction 0.5 give 60 / (3
     // * 0.5 + 1) = 24 s.
-    return this.levelData.levelTimer / (((float) this.spellGems.Length - 1f) * this.levelData.drawShapeAttackTimeFraction + 1f);
+    return this.levelData.levelTimer / ((this.spellGems.Length - 1f) * this.levelData.drawShapeAttackTimeFraction + 1f);
   }
 
   /// <summary>
@@ -650,10 +649,10 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   public void OnGoalClicked()
   {
     Collider lastHit = UICamera.lastHit.collider;
-    if ((Object) lastHit == (Object) null)
+    if (lastHit == null)
       return;
-    GoalIcon component = ((Component) lastHit).GetComponent<GoalIcon>();
-    if ((Object) component == (Object) null)
+    GoalIcon component = lastHit.GetComponent<GoalIcon>();
+    if (component == null)
       return;
     Singleton<HelpMenuManager>.Instance.ShowHelpPageRestricted(HelpMenuManager.GetHelpPageName(component.Goal), 1);
   }
@@ -687,21 +686,21 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     if (!this.spellCircle.HasActivePanel())
       return;
-    int num1 = (double) Random.value < 0.5 ? -2 : 2;
-    int num2 = spellGem.SpellShape.vertexIdCount / 2;
-    int num3 = 0;
-    for (int index = 0; index < num2; ++index)
+    int step = Random.value < 0.5f ? -2 : 2;
+    int maxTries = spellGem.SpellShape.vertexIdCount / 2;
+    bool foundActivePanel = false;
+    for (int index = 0; index < maxTries; ++index)
     {
       if (this.spellCircle.ShapeHasActivePanelVertex(spellGem.SpellShape))
       {
-        num3 = 1;
+        foundActivePanel = true;
         break;
       }
-      spellGem.RotateDisplayAndBase(num1);
+      spellGem.RotateDisplayAndBase(step);
     }
-    if (num3 != 0)
+    if (foundActivePanel)
       return;
-    Debug.LogError((object) "Could not rotate shape to active panel, even though there is at least one active panel.");
+    Debug.LogError("Could not rotate shape to active panel, even though there is at least one active panel.");
   }
 
   /// <summary>
@@ -731,27 +730,27 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   /// </summary>
   private void AddSpellShapeDirectionality(SpellShape spellShape)
   {
-    int num1 = 1;
-    if ((double) Random.value < 0.5)
+    int sign = 1;
+    if (Random.value < 0.5f)
     {
       spellShape.ReverseDirection();
-      num1 = -1;
+      sign = -1;
     }
     StringBuilder stringBuilder = new StringBuilder();
-    int num2 = Mathf.Min(this.levelData.directionalSegmentMax, spellShape.SegmentCount);
-    int[] numArray = new int[spellShape.SegmentCount];
+    int directionalCount = Mathf.Min(this.levelData.directionalSegmentMax, spellShape.SegmentCount);
+    int[] segmentIds = new int[spellShape.SegmentCount];
     for (int index = 0; index < spellShape.SegmentCount; ++index)
-      numArray[index] = index;
-    ListExtension.Shuffle<int>(numArray);
-    for (int index = 0; index < num2; ++index)
+      segmentIds[index] = index;
+    ListExtension.Shuffle<int>(segmentIds);
+    for (int index = 0; index < directionalCount; ++index)
     {
-      int num3 = numArray[index];
+      int segmentId = segmentIds[index];
       if (index > 0)
         stringBuilder.Append(',');
-      stringBuilder.Append(num1 * num3);
-      spellShape.SetDirectional(num3, true);
+      stringBuilder.Append(sign * segmentId);
+      spellShape.SetDirectional(segmentId, true);
     }
-    this.directionalSegmentStr = ((object) stringBuilder).ToString();
+    this.directionalSegmentStr = stringBuilder.ToString();
   }
 
   private void OnSpellCircleBlocking(int vertexIndex, int panelId, Vector3 startPosition)
@@ -784,7 +783,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     GameObject indicator = this.InstantiateDynamic(this.recordingPrefabs.indicator);
     yield return w;
-    Object.Destroy((Object) indicator);
+    Object.Destroy(indicator);
     if (!string.IsNullOrEmpty(w.error) || w.text != "ok")
       this.InstantiateDynamic(this.recordingPrefabs.errored);
     else
@@ -804,7 +803,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       else
       {
         WWW www = this.drawingTimer.CompleteDrawing();
-        ((MonoBehaviour) this).StartCoroutine(this.ShowRecordingIndicator(www));
+        this.StartCoroutine(this.ShowRecordingIndicator(www));
       }
     }
     // Records the gem's assigned colour, not the colour that was drawn, and on failed attempts as
@@ -824,7 +823,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       ++this.shapesDrawn;
       this.segmentsDrawn += this.activeSpellGem.SpellShape.SegmentCount;
       this.activeSpellGem.CountdownTimerStop();
-      ((MonoBehaviour) this).StartCoroutine(this.CompleteGem());
+      this.StartCoroutine(this.CompleteGem());
     }
   }
 
@@ -840,7 +839,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     // unless the timer is permanently blocked.
     if (this.levelData.doTimedLevel || !isWrong || Singleton<MagicFightManager>.Instance.IsPermanentBlock())
       return;
-    ((MonoBehaviour) this).StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(false, 0.0f, 0.0f, 0.0f, false, false));
+    this.StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(false, 0.0f, 0.0f, 0.0f, false, false));
     this.spellCircle.ResetGemCountdownTimer();
   }
 
@@ -858,7 +857,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       addPoints = this.levelData.heroLifePointsRewardFire;
     this.SwipeHintStop();
     Singleton<MagicFightManager>.Instance.CountdownTimerSetActive(false);
-    if ((double) addPoints > 0.0)
+    if (addPoints > 0f)
     {
       this.StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(true, 0.0f, addTime, addPoints, false, true));
       yield return new WaitForSeconds(this.gemCompleteShootTime);
@@ -869,7 +868,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     Singleton<MagicFightManager>.Instance.CountdownTimerBlock(blockTime, SingletonPersistent<Constants>.Instance.GetMagicColor(this.spellCircle.DrawColorId));
     yield return new WaitForSeconds(this.gemCompletePauseTime);
     Color gemColor = MultiplyColor(this.gemRevealBoostColor, SingletonPersistent<Constants>.Instance.GetMagicColor(this.activeSpellGem.MagicColor));
-    Vector3 revealPosition = ((Component) this.activeSpellGem).transform.position + new Vector3(0.0f, 0.0f, this.gemRevealPrefabOffsetZ);
+    Vector3 revealPosition = this.activeSpellGem.transform.position + new Vector3(0.0f, 0.0f, this.gemRevealPrefabOffsetZ);
     GemReveal gemReveal = Singleton<GameManager>.Instance.InstantiateDynamic(this.gemRevealPrefab, revealPosition, Quaternion.identity).GetComponent<GemReveal>();
     gemReveal.DoReveal(gemColor);
     this.activeSpellGem.BoostLinesAndFlare();
@@ -884,8 +883,8 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     // Spell circle pause is delayed by one Invoke so the countdown callback returns before the
     // circle is paused.
-    this.Invoke(new MonoBehaviourBase.Task(this.DelayPauseSpellCircle), 0.0f);
-    this.Invoke(new MonoBehaviourBase.Task(this.EnemyWonDelayed), this.enemyWonShotDelay);
+    this.Invoke(this.DelayPauseSpellCircle, 0.0f);
+    this.Invoke(this.EnemyWonDelayed, this.enemyWonShotDelay);
   }
 
   private void DelayPauseSpellCircle()
@@ -915,15 +914,15 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
 
   private void ShowHeroRevival(float reviveSeconds, int bonusLifePoints)
   {
-    float amount = this.levelData.heroLifePointsReward + (float) bonusLifePoints;
-    ((MonoBehaviour) this).StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(true, 0.0f, reviveSeconds, amount, true, true));
+    float amount = this.levelData.heroLifePointsReward + bonusLifePoints;
+    this.StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(true, 0.0f, reviveSeconds, amount, true, true));
   }
 
   private void DrawProgressTimeout()
   {
     this.spellCircle.ResetGemCountdownTimer();
     this.playerCommittedToLevel = true;
-    ((MonoBehaviour) this).StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(false, 0.0f, 0.0f, 0.0f, false, false));
+    this.StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(false, 0.0f, 0.0f, 0.0f, false, false));
     this.spellGemMistakes[this.spellGemIndex]++;
   }
 
@@ -939,8 +938,8 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     AudioController.Play("DrawTimeout");
     // Marks the gem in progress as lost, and all later ones too. Because spellGemIndex has not yet
     // been advanced here, index - 1 starts one gem earlier.
-    int num = Mathf.Max(0, this.spellGemIndex - 1);
-    for (int index = num; index < this.spellGems.Length; ++index)
+    int firstLostIndex = Mathf.Max(0, this.spellGemIndex - 1);
+    for (int index = firstLostIndex; index < this.spellGems.Length; ++index)
       this.spellGems[index].LostGem();
   }
 
@@ -953,22 +952,22 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.activeSpellGem.ClearSymbols(true);
     ++this.spellGemIndex;
     this.activeSpellGem.DimLines(1f);
-    ((Component) this.activeSpellGem).transform.position += new Vector3(0.0f, 100f, 0.0f);
+    this.activeSpellGem.transform.position += new Vector3(0.0f, 100f, 0.0f);
     if (this.isGameOver)
     {
       this.spellCircle.MuteCircle();
       Singleton<EnvironmentManager>.Instance.TransitionGame(EnvironmentManager.GameMode.Fight);
       if (!this.heroWon && this.levelData.doTimedLevel)
-        ((MonoBehaviour) this).StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(false, 0.0f, 0.0f, 0.0f, false, false));
+        this.StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(false, 0.0f, 0.0f, 0.0f, false, false));
     }
-    ((MonoBehaviour) this).StartCoroutine(this.GemReturnToLineup(this.activeSpellGem));
+    this.StartCoroutine(this.GemReturnToLineup(this.activeSpellGem));
   }
 
   private IEnumerator GemReturnToLineup(SpellGem completeGem)
   {
     yield return new WaitForSeconds(this.spellGemReturnDelay);
-    ((Component) this.activeSpellGem).transform.position = this.lastSpellGemPosition;
-    ((Component) this.activeSpellGem).transform.localScale = new Vector3(this.spellGemIconScale, this.spellGemIconScale, this.spellGemIconScale);
+    this.activeSpellGem.transform.position = this.lastSpellGemPosition;
+    this.activeSpellGem.transform.localScale = new Vector3(this.spellGemIconScale, this.spellGemIconScale, this.spellGemIconScale);
     this.activeSpellGem.BoostLinesAndFlare();
     if (this.isGameOver)
       this.StartCoroutine(this.DrawLevelComplete());
@@ -980,15 +979,15 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     if (this.levelData.testLevelComplete)
       Singleton<MagicFightManager>.Instance.SetMagicBalance(0.2f);
-    ((Component) this.visionPotion).gameObject.SetActive(false);
+    this.visionPotion.gameObject.SetActive(false);
     if (Constants.IsInEditor)
-      Debug.Log((object) string.Format("Level times: {0} (time excluding blocking), {1} (time with blocking)", (object) Singleton<MagicFightManager>.Instance.GetTimeWithoutBlocking(), (object) Singleton<MagicFightManager>.Instance.GetTotalTime()));
+      Debug.Log(string.Format("Level times: {0} (time excluding blocking), {1} (time with blocking)", Singleton<MagicFightManager>.Instance.GetTimeWithoutBlocking(), Singleton<MagicFightManager>.Instance.GetTotalTime()));
     for (int index = 0; index < this.spellGems.Length; ++index)
     {
       if (this.heroWon)
-        HOTween.To((object) ((Component) this.spellGems[index]).transform, this.lcSpellGemMoveTime, new TweenParms().Prop("position", (object) this.spellGemEndPositions[index]).Prop("localScale", (object) Vector3.one).Ease(EaseType.EaseInOutCubic));
+        HOTween.To(this.spellGems[index].transform, this.lcSpellGemMoveTime, new TweenParms().Prop("position", this.spellGemEndPositions[index]).Prop("localScale", Vector3.one).Ease(EaseType.EaseInOutCubic));
       else
-        ((Component) this.spellGems[index]).gameObject.SetActive(false);
+        this.spellGems[index].gameObject.SetActive(false);
     }
     yield return new WaitForSeconds(this.lcGemPlaybackDelay);
     AudioController.Play("Suck");
@@ -1000,20 +999,20 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       {
         this.spellGems[index].spellGemTimes.startTimeAtFirstEvent = true;
         float totalTime = this.spellGems[index].spellGemTimes.TotalTime();
-        if ((double) totalTime > (double) maxTotalTime)
+        if (totalTime > maxTotalTime)
           maxTotalTime = totalTime;
       }
       float hitFraction;
       // Splits the remaining enemy balance across the replay shots, less a 0.05 margin. One gem
       // gets an overshoot of 0.2, so its single shot finishes the fight.
       if (this.spellGems.Length > 1)
-        hitFraction = (1f - Singleton<MagicFightManager>.Instance.GetMagicBalance() - 0.05f) / (float) (this.spellGems.Length - 1);
+        hitFraction = (1f - Singleton<MagicFightManager>.Instance.GetMagicBalance() - 0.05f) / (this.spellGems.Length - 1);
       else
         hitFraction = 1f - Singleton<MagicFightManager>.Instance.GetMagicBalance() + 0.2f;
       // Replays longer than lcGemPlaybackMax are sped up to fit. With 12 s of drawing and a 5 s
       // max, mult is 2.4 and every gem replays in total/2.4. The 0.0001 floor prevents division by
       // zero.
-      float playbackTimeMult = (double) maxTotalTime > (double) this.lcGemPlaybackMax ? maxTotalTime / this.lcGemPlaybackMax : 1f;
+      float playbackTimeMult = maxTotalTime > this.lcGemPlaybackMax ? maxTotalTime / this.lcGemPlaybackMax : 1f;
       playbackTimeMult = Mathf.Max(playbackTimeMult, 0.0001f);
       this.lcGemHeroIndex = 0;
       for (int index = 0; index < this.spellGems.Length; ++index)
@@ -1056,9 +1055,9 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     {
       this.spellGems[index].MagicColor = (MagicColor) Random.Range(0, 5);
       // Random.value is never below 0, so every test gem is treated as scored.
-      if ((double) Random.value >= 0.0)
+      if (Random.value >= 0f)
       {
-        this.spellGems[index].spellGemTimes.RecordStarEvents(1.5f + 0.4f * (float) index + 1.5f * Random.value, this.spellGems[index].MagicColor);
+        this.spellGems[index].spellGemTimes.RecordStarEvents(1.5f + 0.4f * index + 1.5f * Random.value, this.spellGems[index].MagicColor);
         ++this.lcGemScore;
       }
       else
@@ -1076,41 +1075,38 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
 
   private void DrawTimeSparklesSetActive(bool active)
   {
-    if ((Object) this.drawTimeSparkles == (Object) null)
+    if (this.drawTimeSparkles == null)
       this.drawTimeSparkles = Singleton<GameManager>.Instance.InstantiateDynamic(this.DrawTimeSparklePrefab).GetComponent<ParticleSystem>();
     if (active)
     {
-      ParticleSystem.MainModule main1 = this.drawTimeSparkles.main;
-      Color color = MultiplyColor(10f, SingletonPersistent<Constants>.Instance.GetColor(SingletonPersistent<LevelData>.Instance.enemyColor));
-      main1.startColor = color;
-      ParticleSystem component = ((Component) ((Component) this.drawTimeSparkles).transform.Find("DrawTimeIgnite")).GetComponent<ParticleSystem>();
-      ParticleSystem.MainModule main2 = component.main;
-      Color gemColor = this.activeSpellGem.GemColor;
-      main2.startColor = gemColor;
+      ParticleSystem.MainModule sparklesMain = this.drawTimeSparkles.main;
+      sparklesMain.startColor = MultiplyColor(10f, SingletonPersistent<Constants>.Instance.GetColor(SingletonPersistent<LevelData>.Instance.enemyColor));
+      ParticleSystem.MainModule igniteMain = this.drawTimeSparkles.transform.Find("DrawTimeIgnite").GetComponent<ParticleSystem>().main;
+      igniteMain.startColor = this.activeSpellGem.GemColor;
       this.drawTimeSparkles.Play();
-      if ((Object) this.chimesAudioObject == (Object) null)
+      if (this.chimesAudioObject == null)
         this.chimesAudioObject = AudioController.Play("ChimesFlangeLoop");
     }
     else
     {
       this.drawTimeSparkles.Stop();
-      if ((Object) this.chimesAudioObject == (Object) null)
+      if (this.chimesAudioObject == null)
         return;
       this.chimesAudioObject.Stop();
-      this.chimesAudioObject = (AudioObject) null;
+      this.chimesAudioObject = null;
     }
   }
 
   private void SwipeHintStart()
   {
-    if ((Object) this.activeSpellGem == (Object) null)
+    if (this.activeSpellGem == null)
     {
-      Debug.LogError((object) "SpellGem is not initialized. Disabling SwipeHint.");
+      Debug.LogError("SpellGem is not initialized. Disabling SwipeHint.");
       return;
     }
-    if ((Object) this.swipeHint == (Object) null)
+    if (this.swipeHint == null)
       this.swipeHint = Singleton<GameManager>.Instance.InstantiateDynamic(this.swipeHintPrefab).GetComponent<SwipeHint>();
-    ((Component) this.swipeHint).gameObject.SetActive(true);
+    this.swipeHint.gameObject.SetActive(true);
     int segmentCount = this.activeSpellGem.SpellShape.SegmentCount;
     int length = segmentCount + 1;
     Vector3[] vector3Array = new Vector3[length];
@@ -1128,8 +1124,8 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   private void SwipeHintStop()
   {
     this.swipeHintTimer = 0.0f;
-    if ((Object) this.swipeHint != (Object) null)
-      ((Component) this.swipeHint).gameObject.SetActive(false);
+    if (this.swipeHint != null)
+      this.swipeHint.gameObject.SetActive(false);
     this.HelpForceMagicStop();
   }
 
@@ -1142,7 +1138,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   public void SetActive(bool active)
   {
     this.spellCircle = this.SpellCircle;
-    if ((Object) this.spellCircle != (Object) null)
+    if (this.spellCircle != null)
       this.spellCircle.SetActive(active);
     this.DrawTimeSparklesSetActive(active);
     this.isActive = active;
@@ -1162,7 +1158,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   private void OnPauseMenu(bool pause)
   {
     this.Pause(pause);
-    ((Component) this.lives).gameObject.SetActive(pause);
+    this.lives.gameObject.SetActive(pause);
   }
 
   /// <summary>
@@ -1175,7 +1171,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.pauseStack += !pause ? -1 : 1;
     if (this.pauseStack < 0)
     {
-      Debug.LogError((object) "Unpausing invoked when already unpaused");
+      Debug.LogError("Unpausing invoked when already unpaused");
       this.pauseStack = 0;
     }
     else
@@ -1185,7 +1181,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       if (this.pauseStack > 1 || this.pauseStack == 1 && !pause)
         return;
       if (this.isActive)
-        ((Component) this.activeSpellGem).gameObject.SetActive(!pause);
+        this.activeSpellGem.gameObject.SetActive(!pause);
       this.SpellCircle.OnPause(pause);
       if (pause)
         AudioController.PauseMusic(0.0f);
@@ -1217,7 +1213,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     if (helpOn)
       this.Pause(helpOn);
     else
-      this.Invoke(new MonoBehaviourBase.Task(this.UnPauseDelay), 0.0f);
+      this.Invoke(this.UnPauseDelay, 0.0f);
   }
 
   private void UnPauseDelay()
@@ -1227,7 +1223,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
 
   public void ShopStarted()
   {
-    Singleton<Shop>.Instance.onShopActivated += new System.Action<bool>(this.OnShopActivated);
+    Singleton<Shop>.Instance.onShopActivated += this.OnShopActivated;
   }
 
   private void OnShopActivated(bool shopOn)
@@ -1242,16 +1238,16 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     for (int index = 0; index < this.levelData.goals.Length; ++index)
     {
       LevelGoal goal = this.levelData.goals[index];
-      string name = "Goal" + (object) index;
+      string name = "Goal" + index;
       Transform child = this.goalIconParent.Find(name);
-      if ((Object) child != (Object) null)
+      if (child != null)
       {
-        this.goalIcons[index] = ((Component) child).GetComponent<GoalIcon>();
+        this.goalIcons[index] = child.GetComponent<GoalIcon>();
         bool isStar = currentLevelStars.GetStar(index);
         this.goalIcons[index].Initialize(goal, isStar);
       }
       else
-        Debug.LogError((object) ("Could not find goal icon " + name));
+        Debug.LogError("Could not find goal icon " + name);
     }
     this.magicTypeUsed = new bool[System.Enum.GetNames(typeof (MagicColor)).Length];
     for (int index = 0; index < this.magicTypeUsed.Length; ++index)
@@ -1268,18 +1264,18 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.lcRetryButtonTransform = this.lcPanel.Find("BottomAnchor/Buttons/RetryButton");
     this.achievementButtonTransform.gameObject.SetActive(true);
     this.lcPanel.gameObject.SetActive(true);
-    ((Component) this.pauseMenuPanel).gameObject.SetActive(false);
+    this.pauseMenuPanel.gameObject.SetActive(false);
     this.lcGoalEndParent.gameObject.SetActive(false);
-    ((Component) this.lcStarSpark).gameObject.SetActive(false);
-    ((Component) this.lives).gameObject.SetActive(true);
-    ((Component) this.bossButton).gameObject.SetActive(false);
-    ((Component) this.rewardGemButton).gameObject.SetActive(false);
-    ((Component) this.advertiseButton).gameObject.SetActive(false);
-    ((Component) this.timedGiftButton).gameObject.SetActive(false);
+    this.lcStarSpark.gameObject.SetActive(false);
+    this.lives.gameObject.SetActive(true);
+    this.bossButton.gameObject.SetActive(false);
+    this.rewardGemButton.gameObject.SetActive(false);
+    this.advertiseButton.gameObject.SetActive(false);
+    this.timedGiftButton.gameObject.SetActive(false);
     this.lcFBShareButton.SetActive(false);
     this.lcSpecialOfferButton.SetActive(false);
     this.lcWinnerTransform.gameObject.SetActive(this.heroWon);
-    ((Component) this.fbShareDialog).gameObject.SetActive(false);
+    this.fbShareDialog.gameObject.SetActive(false);
     SavedLevelStars savedLevelStars = SingletonPersistent<StageData>.Instance.CurrentLevelStars;
     this.lcLevelLabel.text = SingletonPersistent<LevelData>.Instance.LevelFullName;
     int goalCount = this.levelData.goals.Length;
@@ -1301,7 +1297,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     int goalCoinReward = this.GetGoalCoinReward();
     for (int index = 0; index < goalCount; ++index)
     {
-      starSprites[index] = ((Component) this.GetChild("Star" + (object) index + "/Icon", this.lcStarParent)).GetComponent<UISprite>();
+      starSprites[index] = this.GetChild("Star" + index + "/Icon", this.lcStarParent).GetComponent<UISprite>();
       // Goals count only on a win. Stars from earlier runs are kept whatever the result.
       bool goalMet = this.heroWon && this.IsGoalMet(index);
       allGoalsMet = allGoalsMet && (goalMet || savedLevelStars.GetStar(index));
@@ -1326,9 +1322,9 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       }
       if (goalMet)
         atLeastOneGoalMet = true;
-      Transform goalEnd = this.GetChild("Goal" + (object) index, this.lcGoalEndParent);
-      if ((Object) goalEnd != (Object) null)
-        HOTween.To((object) ((Component) this.goalIcons[index]).transform, this.lcGoalMoveDuration + 0.1f * (float) index, new TweenParms().Prop("position", (object) goalEnd.position).Prop("localScale", (object) goalEnd.localScale).Ease(EaseType.EaseInOutCubic));
+      Transform goalEnd = this.GetChild("Goal" + index, this.lcGoalEndParent);
+      if (goalEnd != null)
+        HOTween.To(this.goalIcons[index].transform, this.lcGoalMoveDuration + 0.1f * index, new TweenParms().Prop("position", goalEnd.position).Prop("localScale", goalEnd.localScale).Ease(EaseType.EaseInOutCubic));
     }
     bool isFirstWin = this.heroWon && !wasAnyGoalMet;
     Singleton<ScoreManager>.Instance.Show();
@@ -1353,7 +1349,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     Singleton<MagicFightManager>.Instance.HeartEnable(false);
     this.ShowFinishLCButtons(isFirstWin, anyGoalMet, firstTimeAllGoalsMet, newBossUnlocked, nextBossLevelIndex, starCount);
     if (atLeastOneGoalMet)
-      ((Component) this.lcStarSpark).gameObject.SetActive(true);
+      this.lcStarSpark.gameObject.SetActive(true);
     for (int index = 0; index < goalCount; ++index)
     {
       if (!this.heroWon || !this.IsGoalMet(index))
@@ -1362,24 +1358,24 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       if (!wasGoalMet[index])
       {
         if (this.levelData.doTimedLevel)
-          Singleton<ScoreManager>.Instance.AddToCoinsWithLabel(goalCoinReward, ((Component) this.goalIcons[index]).transform);
+          Singleton<ScoreManager>.Instance.AddToCoinsWithLabel(goalCoinReward, this.goalIcons[index].transform);
         else
-          Singleton<ScoreManager>.Instance.AddToCoinsWithLabel(goalCoinReward, ((Component) starSprites[index]).transform);
+          Singleton<ScoreManager>.Instance.AddToCoinsWithLabel(goalCoinReward, starSprites[index].transform);
       }
       // Fans the spark rotation by 10 degrees per goal around the middle icon.
-      float sparkRotationY = -10f * ((float) index - Mathf.Floor((float) this.goalIconParent.childCount / 2f)) - 180f;
-      ((Component) this.lcStarSpark).transform.localRotation = Quaternion.Euler(0.0f, sparkRotationY, 0.0f);
-      ((Component) this.lcStarSpark).transform.position = ((Component) starSprites[index]).transform.position + new Vector3(0.0f, 0.0f, -1f);
+      float sparkRotationY = -10f * (index - Mathf.Floor(this.goalIconParent.childCount / 2f)) - 180f;
+      this.lcStarSpark.transform.localRotation = Quaternion.Euler(0.0f, sparkRotationY, 0.0f);
+      this.lcStarSpark.transform.position = starSprites[index].transform.position + new Vector3(0.0f, 0.0f, -1f);
       this.lcStarSpark.Play();
       AudioObject audioObject = AudioController.Play("Chime_Eb");
-      if ((Object) audioObject == (Object) null)
-        Debug.LogError((object) "Unexpected null audioObject");
-      else if ((Object) ((Component) audioObject).GetComponent<AudioSource>() == (Object) null)
-        Debug.LogError((object) "Unexpected null audioObject.audio");
+      if (audioObject == null)
+        Debug.LogError("Unexpected null audioObject");
+      else if (audioObject.GetComponent<AudioSource>() == null)
+        Debug.LogError("Unexpected null audioObject.audio");
       else
-        ((Component) audioObject).GetComponent<AudioSource>().pitch = Mathf.Pow(2f, this.lcChimePitches[chimeBaseIndex] / 12f);
+        audioObject.GetComponent<AudioSource>().pitch = Mathf.Pow(2f, this.lcChimePitches[chimeBaseIndex] / 12f);
       ++chimeBaseIndex;
-      GemReveal starReveal = Singleton<GameManager>.Instance.InstantiateDynamic(this.StarRevealPrefab, ((Component) starSprites[index]).transform.position + new Vector3(0.0f, 0.0f, -2f), Quaternion.identity).GetComponent<GemReveal>();
+      GemReveal starReveal = Singleton<GameManager>.Instance.InstantiateDynamic(this.StarRevealPrefab, starSprites[index].transform.position + new Vector3(0.0f, 0.0f, -2f), Quaternion.identity).GetComponent<GemReveal>();
       starReveal.DoReveal(SingletonPersistent<Constants>.Instance.GetMagicColor(MagicColor.Yellow));
       yield return new WaitForSeconds(this.lcGoalStarRevealDuration);
     }
@@ -1390,45 +1386,45 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
 
   private int GetGoalCoinReward()
   {
-    int num = SingletonPersistent<LevelData>.Instance.goalCoinReward;
+    int coinReward = SingletonPersistent<LevelData>.Instance.goalCoinReward;
     if (DBManager.isPurchased("CharmedSash"))
-      ++num;
-    return num;
+      ++coinReward;
+    return coinReward;
   }
 
   private void AddLevelAnalytics(int starCount)
   {
     if (!SingletonPersistent<SaveManager>.Instance.IsAnalyticsEnabled || !this.doAnalytics)
       return;
-    string str = "None";
-    int num = 0;
+    string potionName = "None";
+    int potionsUsedCount = 0;
     for (int index = 0; index < this.potionsUsed.Length; ++index)
     {
       if (this.potionsUsed[index])
       {
-        str = System.Enum.GetName(typeof (PotionType), (object) (PotionType) index);
-        ++num;
+        potionName = System.Enum.GetName(typeof (PotionType), (PotionType) index);
+        ++potionsUsedCount;
       }
     }
-    if (num > 1)
-      str = "Multiple";
-    UnityEngine.Analytics.Analytics.CustomEvent("LevelEnd", (IDictionary<string, object>) new Dictionary<string, object>()
+    if (potionsUsedCount > 1)
+      potionName = "Multiple";
+    UnityEngine.Analytics.Analytics.CustomEvent("LevelEnd", new Dictionary<string, object>()
     {
       {
         "levelName",
-        (object) SingletonPersistent<LevelData>.Instance.LevelFullName
+        SingletonPersistent<LevelData>.Instance.LevelFullName
       },
       {
         "complete",
-        (object) this.heroWon
+        this.heroWon
       },
       {
         "stars",
-        (object) starCount
+        starCount
       },
       {
         "potion",
-        (object) str
+        potionName
       }
     });
   }
@@ -1454,10 +1450,10 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   private Transform GetChild(string name, Transform parent)
   {
     Transform transform = parent.Find(name);
-    if ((Object) transform == (Object) null)
+    if (transform == null)
     {
-      Debug.LogError((object) string.Format("Could not find {0} under {1}", (object) name, (object) ((Object) parent).name));
-      return (Transform) null;
+      Debug.LogError(string.Format("Could not find {0} under {1}", name, parent.name));
+      return null;
     }
     return transform;
   }
@@ -1477,9 +1473,9 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
         case LevelGoal.UseAllMagic:
           // A panel is used up each time its colour is drawn, so the goal is met when every panel
           // is spent or when one was used for each gem.
-          int num = this.spellCircle.ActivePanelCount();
-          int panelsUsed = this.spellCircleActivePanelsStart - num;
-          return num == 0 || panelsUsed == this.spellGems.Length;
+          int activePanelCount = this.spellCircle.ActivePanelCount();
+          int panelsUsed = this.spellCircleActivePanelsStart - activePanelCount;
+          return activePanelCount == 0 || panelsUsed == this.spellGems.Length;
         default:
           return false;
       }
@@ -1487,23 +1483,23 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     else
     {
       float heartCapacityBase = Singleton<MagicFightManager>.Instance.HeartCapacityBase;
-      bool flag = false;
+      bool goalMet = false;
       // On untimed levels, goals are judged by their slot index, not their LevelGoal value.
       switch (goalIndex)
       {
         case 0:
-          flag = this.heroWon;
+          goalMet = this.heroWon;
           break;
         case 1:
           // Met when the hero lost at most goalLifePointMistakes1 life points. The 0.01 tolerance
           // absorbs float rounding.
-          flag = Singleton<MagicFightManager>.Instance.HeroLifePoints >= heartCapacityBase - this.levelData.goalLifePointMistakes1 - 0.01f;
+          goalMet = Singleton<MagicFightManager>.Instance.HeroLifePoints >= heartCapacityBase - this.levelData.goalLifePointMistakes1 - 0.01f;
           break;
         case 2:
-          flag = Singleton<MagicFightManager>.Instance.HeroLifePoints >= heartCapacityBase - this.levelData.goalLifePointMistakes2 - 0.01f;
+          goalMet = Singleton<MagicFightManager>.Instance.HeroLifePoints >= heartCapacityBase - this.levelData.goalLifePointMistakes2 - 0.01f;
           break;
       }
-      return flag;
+      return goalMet;
     }
   }
 
@@ -1516,13 +1512,13 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     {
       // Also offers the boss button when the boss is the very next level, even if it is still
       // locked.
-      bool flag = SingletonPersistent<StageData>.Instance.GetNextBossLevelIndex(currentLevelIndex) == currentLevelIndex + 1;
+      bool bossIsNext = SingletonPersistent<StageData>.Instance.GetNextBossLevelIndex(currentLevelIndex) == currentLevelIndex + 1;
       int unlockStarsEarned = SingletonPersistent<StageData>.Instance.GetBossUnlockStarsEarned(bossLevelIndex);
       int bossUnlockCost = SingletonPersistent<StageData>.Instance.GetBossUnlockCost(bossLevelIndex);
-      if (anyGoalMet && (isNewBossUnlocked || flag))
+      if (anyGoalMet && (isNewBossUnlocked || bossIsNext))
       {
-        ((Component) this.bossButton).gameObject.SetActive(true);
-        goList.Add(((Component) this.bossButton).gameObject);
+        this.bossButton.gameObject.SetActive(true);
+        goList.Add(this.bossButton.gameObject);
         bool isLocked = SingletonPersistent<StageData>.Instance.IsLevelLocked(bossLevelIndex);
         bool isNew = isNewBossUnlocked;
         string enemyColor = LevelData.GetEnemyColor(SingletonPersistent<StageData>.Instance.Stage, bossLevelIndex);
@@ -1532,101 +1528,100 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     }
     else
     {
-      bool flag1 = false;
+      bool showRewardButton = false;
       if (firstTimeAllGoalsMet)
       {
-        flag1 = true;
-        this.Invoke(new MonoBehaviourBase.Task(this.CreateRewardGemButton), this.lcFinishButtonDelay + 0.5f);
+        showRewardButton = true;
+        this.Invoke(this.CreateRewardGemButton, this.lcFinishButtonDelay + 0.5f);
       }
       if (isFirstWin)
       {
-        flag1 = true;
-        this.Invoke(new MonoBehaviourBase.Task(this.CreateReward), this.lcFinishButtonDelay);
+        showRewardButton = true;
+        this.Invoke(this.CreateReward, this.lcFinishButtonDelay);
       }
-      if (flag1)
-        goList.Add(((Component) this.rewardGemButton).gameObject);
+      if (showRewardButton)
+        goList.Add(this.rewardGemButton.gameObject);
     }
-    if (!DBManager.isPurchased("com.rennoro.shazap.UnlockAllStages") && currentLevelIndex >= this.levelData.minSpecialOfferLevel && (double) Random.value < (double) this.lcSpecialOfferButtonShowChance)
+    if (!DBManager.isPurchased("com.rennoro.shazap.UnlockAllStages") && currentLevelIndex >= this.levelData.minSpecialOfferLevel && Random.value < this.lcSpecialOfferButtonShowChance)
       goList.Add(this.lcSpecialOfferButton);
-    if (SingletonPersistent<PlayerData>.Instance.IsValidAge && starCount >= 3 && currentLevelIndex >= this.levelData.minShareLevel && ((double) Random.value < (double) this.lcShareButtonShowChance || isBossLevel))
+    if (SingletonPersistent<PlayerData>.Instance.IsValidAge && starCount >= 3 && currentLevelIndex >= this.levelData.minShareLevel && (Random.value < this.lcShareButtonShowChance || isBossLevel))
       goList.Add(this.lcFBShareButton.gameObject);
     ++SingletonPersistent<PlayerData>.Instance.SavedData.levelsPlayedSinceLastAd;
-    bool flag2 = this.advertiseButton.IsAdReady();
-    if ((double) Random.value < (double) this.advertiseShowChance && flag2)
+    bool adReady = this.advertiseButton.IsAdReady();
+    if (Random.value < this.advertiseShowChance && adReady)
     {
-      goList.Add(((Component) this.advertiseButton).gameObject);
+      goList.Add(this.advertiseButton.gameObject);
       this.advertiseButton.RewardCoinCount = this.levelData.adCoinReward;
       SingletonPersistent<PlayerData>.Instance.SavedData.levelsPlayedSinceLastAd = 0;
     }
-    if (this.timedGiftButton.IsGiftReady || (double) Random.value < (double) this.timedGiftButtonShowChance)
+    if (this.timedGiftButton.IsGiftReady || Random.value < this.timedGiftButtonShowChance)
     {
       // The timed gift is added only while fewer than three buttons are listed.
       if (goList.Count < 3)
-        goList.Add(((Component) this.timedGiftButton).gameObject);
+        goList.Add(this.timedGiftButton.gameObject);
     }
     this.ArrangeButtonsInColumn(goList);
-    bool flag3 = SingletonPersistent<StageData>.Instance.IsNextLevelAvailable;
-    ((Component) this.lcNextButtonTransform).gameObject.SetActive(flag3);
+    bool hasNextLevel = SingletonPersistent<StageData>.Instance.IsNextLevelAvailable;
+    this.lcNextButtonTransform.gameObject.SetActive(hasNextLevel);
     // Without a next level the retry button takes the next button's size and colours, so it stands
     // in as the main action.
-    if (flag3)
+    if (hasNextLevel)
       return;
-    Transform lcRetryButtonTransform = this.lcRetryButtonTransform;
-    lcRetryButtonTransform.localScale = this.lcNextButtonTransform.localScale;
-    ((Component) lcRetryButtonTransform.Find("Icon")).GetComponent<UISprite>().color = ((Component) this.lcNextButtonTransform.Find("Icon")).GetComponent<UISprite>().color;
-    ((Component) lcRetryButtonTransform.Find("Background")).GetComponent<UISprite>().color = ((Component) this.lcNextButtonTransform.Find("Background")).GetComponent<UISprite>().color;
+    this.lcRetryButtonTransform.localScale = this.lcNextButtonTransform.localScale;
+    this.lcRetryButtonTransform.Find("Icon").GetComponent<UISprite>().color = this.lcNextButtonTransform.Find("Icon").GetComponent<UISprite>().color;
+    this.lcRetryButtonTransform.Find("Background").GetComponent<UISprite>().color = this.lcNextButtonTransform.Find("Background").GetComponent<UISprite>().color;
   }
 
   private void ArrangeButtonsByCollider(List<GameObject> goList)
   {
     if (goList.Count == 0)
       return;
-    float[] numArray = new float[goList.Count];
-    float num1 = 0.0f;
-    float num2 = 20f;
+    float[] widths = new float[goList.Count];
+    float totalWidth = 0.0f;
+    float spacing = 20f;
     for (int index = 0; index < goList.Count; ++index)
     {
-      numArray[index] = 0.0f;
+      widths[index] = 0.0f;
       BoxCollider component = goList[index].GetComponent<BoxCollider>();
-      if ((Object) component != (Object) null)
-        numArray[index] = component.size.x;
+      if (component != null)
+        widths[index] = component.size.x;
       if (index > 0)
-        num1 += num2;
-      num1 += numArray[index];
+        totalWidth += spacing;
+      totalWidth += widths[index];
     }
-    float num3 = (float) (-(double) num1 / 2.0);
+    float x = -totalWidth / 2f;
     for (int index = 0; index < goList.Count; ++index)
     {
       Transform transform = goList[index].transform;
       Vector3 localPosition = transform.localPosition;
-      transform.localPosition = new Vector3(num3 + numArray[index] / 2f, localPosition.y, localPosition.z);
-      num3 += numArray[index] + num2;
+      transform.localPosition = new Vector3(x + widths[index] / 2f, localPosition.y, localPosition.z);
+      x += widths[index] + spacing;
     }
   }
 
   private void ArrangeButtonsInColumn(List<GameObject> goList)
   {
     UIRoot uiRoot = NGUITools.FindInParents<UIRoot>(this.dynamicGuiParent);
-    float num1 = uiRoot.pixelSizeAdjustment * (float) Camera.main.pixelWidth;
+    float screenWidth = uiRoot.pixelSizeAdjustment * Camera.main.pixelWidth;
     float y = 0.0f;
-    float num2 = 0.0f;
+    float delay = 0.0f;
     // Shows at most five rows. Each button tweens in from just past the left edge of the screen,
     // using its collider width, or 1400 when it has no collider.
-    int num3 = Mathf.Min(goList.Count, 5);
-    for (int index = 0; index < num3; ++index)
+    int rowCount = Mathf.Min(goList.Count, 5);
+    for (int index = 0; index < rowCount; ++index)
     {
       Transform transform = goList[index].transform;
       Vector3 localPosition = transform.localPosition;
       localPosition.y = y;
       transform.localPosition = localPosition;
       y -= this.lcRowButtonSpacing;
-      float num4 = 1400f;
+      float buttonWidth = 1400f;
       BoxCollider component = goList[index].GetComponent<BoxCollider>();
-      if ((Object) component != (Object) null)
-        num4 = component.size.x;
-      Vector3 vector3 = new Vector3(num1 * -0.5f - num4 * 0.5f, 0.0f, 0.0f);
-      HOTween.From((object) transform, this.lcRowButtonDuration, new TweenParms().Prop("localPosition", (object) vector3, true).Ease(EaseType.EaseOutCubic));
-      num2 += 0.1f;
+      if (component != null)
+        buttonWidth = component.size.x;
+      Vector3 offscreenOffset = new Vector3(screenWidth * -0.5f - buttonWidth * 0.5f, 0.0f, 0.0f);
+      HOTween.From(transform, this.lcRowButtonDuration, new TweenParms().Prop("localPosition", offscreenOffset, true).Ease(EaseType.EaseOutCubic));
+      delay += 0.1f;
       goList[index].SetActive(true);
     }
   }
@@ -1637,8 +1632,8 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     // completed UI.
     yield return new WaitForEndOfFrame();
     Rect screenshotRect = MyNGUITools.GetScreenspaceRect(this.screenshotBoundsSprite);
-    if ((Object) this.socialScreenShot != (Object) null)
-      Object.Destroy((Object) this.socialScreenShot);
+    if (this.socialScreenShot != null)
+      Object.Destroy(this.socialScreenShot);
     this.socialScreenShot = new Texture2D((int) screenshotRect.width, (int) screenshotRect.height, TextureFormat.RGB24, false);
     this.socialScreenShot.ReadPixels(screenshotRect, 0, 0);
     this.socialScreenShot.Apply();
@@ -1663,7 +1658,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
 
   public void OnFbClick()
   {
-    ((MonoBehaviour) this).StartCoroutine(this.TakeScreenshot());
+    this.StartCoroutine(this.TakeScreenshot());
   }
 
   /// <summary>
@@ -1681,7 +1676,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     // Leaving after committing counts as a loss once confirmed; before committing it costs
     // nothing.
     if (this.playerCommittedToLevel && !this.isGameOver)
-      Singleton<UIMessageBox>.Instance.Show(Localization.Get("quit"), true, true, new UIMessageBoxContainer.Callback(this.LevelMenuConfirmQuit));
+      Singleton<UIMessageBox>.Instance.Show(Localization.Get("quit"), true, true, this.LevelMenuConfirmQuit);
     else
       this.LoadLevelMenuWithDimmer();
   }
@@ -1698,7 +1693,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   private void LoadLevelMenuWithDimmer()
   {
     Singleton<UIDimmer>.Instance.SetActive(true, true);
-    Singleton<UIDimmer>.Instance.OnActivated += new System.Action(this.LoadLevelMenu);
+    Singleton<UIDimmer>.Instance.OnActivated += this.LoadLevelMenu;
   }
 
   private void LoadLevelMenu()
@@ -1716,38 +1711,38 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     }
     else
     {
-      this.levelSelection = DrawLevelManager.LevelSelection.Next;
+      this.levelSelection = LevelSelection.Next;
       this.LoadLevel();
     }
   }
 
   public void RequestPurchaseLevels()
   {
-    string str1 = IAPManager.GetLocalizedPriceString("com.rennoro.shazap.UnlockAllStages");
-    if (str1 == null)
-      str1 = "---";
-    string text = Localization.Get("buy levels dialog").Replace("NNN", str1);
-    Singleton<UIMessageBoxSale>.Instance.Show(text, true, true, new UIMessageBoxContainer.Callback((bool doPurchase) =>
+    string price = IAPManager.GetLocalizedPriceString("com.rennoro.shazap.UnlockAllStages");
+    if (price == null)
+      price = "---";
+    string text = Localization.Get("buy levels dialog").Replace("NNN", price);
+    Singleton<UIMessageBoxSale>.Instance.Show(text, true, true, doPurchase =>
     {
       if (!doPurchase)
         return;
       IAPManager.PurchaseProduct("com.rennoro.shazap.UnlockAllStages");
-    }));
+    });
   }
 
   public void HandleSuccessfulPurchase(string id)
   {
-    if (!(id == "com.rennoro.shazap.UnlockAllStages"))
+    if (id != "com.rennoro.shazap.UnlockAllStages")
       return;
-    Singleton<UIMessageBox>.Instance.Show(Localization.Get("buy levels purchased"), true, false, (UIMessageBoxContainer.Callback) null);
+    Singleton<UIMessageBox>.Instance.Show(Localization.Get("buy levels purchased"), true, false, null);
   }
 
   public void OnReplayLevel()
   {
     Time.timeScale = 1f;
-    this.levelSelection = DrawLevelManager.LevelSelection.Replay;
+    this.levelSelection = LevelSelection.Replay;
     if (this.playerCommittedToLevel && !this.isGameOver)
-      Singleton<UIMessageBox>.Instance.Show(Localization.Get("quit"), true, true, new UIMessageBoxContainer.Callback(this.ReplayConfirmQuit));
+      Singleton<UIMessageBox>.Instance.Show(Localization.Get("quit"), true, true, this.ReplayConfirmQuit);
     else
       this.LoadLevel();
   }
@@ -1772,13 +1767,13 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     if (SingletonPersistent<SaveManager>.Instance.GetLifeCount() > 0)
     {
-      if (this.levelSelection == DrawLevelManager.LevelSelection.Next)
+      if (this.levelSelection == LevelSelection.Next)
       {
         if (!SingletonPersistent<StageData>.Instance.LoadNextLevel())
           return;
         this.LoadLevelOrUpgrade();
       }
-      else if (this.levelSelection == DrawLevelManager.LevelSelection.Boss)
+      else if (this.levelSelection == LevelSelection.Boss)
       {
         this.LoadLevelOrUpgrade();
       }
@@ -1793,7 +1788,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       }
     }
     else
-      this.getMoreLivesDialog.Show(new UIMessageBoxContainer.Callback(this.RefillLivesClosed));
+      this.getMoreLivesDialog.Show(this.RefillLivesClosed);
   }
 
   private void LoadLevelOrUpgrade()
@@ -1811,11 +1806,11 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     if (!SingletonPersistent<StageData>.Instance.IsLevelLocked(bossLevelIndex))
     {
       SingletonPersistent<StageData>.Instance.CurrentLevelIndex = bossLevelIndex;
-      this.levelSelection = DrawLevelManager.LevelSelection.Boss;
+      this.levelSelection = LevelSelection.Boss;
       this.LoadLevel();
     }
     else
-      Singleton<UIMessageBox>.Instance.Show(Localization.Get("how to unlock boss"), true, false, (UIMessageBoxContainer.Callback) null);
+      Singleton<UIMessageBox>.Instance.Show(Localization.Get("how to unlock boss"), true, false, null);
   }
 
   private void DropBonusStart()
@@ -1830,16 +1825,16 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       for (int index2 = 0; index2 < 20; ++index2)
       {
         this.dropBonusGemIndex[index1] = Random.Range(0, this.spellGems.Length);
-        bool flag = false;
+        bool alreadyChosen = false;
         for (int index3 = 0; index3 < index1; ++index3)
         {
           if (this.dropBonusGemIndex[index3] == this.dropBonusGemIndex[index1])
           {
-            flag = true;
+            alreadyChosen = true;
             break;
           }
         }
-        if (!flag)
+        if (!alreadyChosen)
           break;
       }
     }
@@ -1851,10 +1846,10 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     this.bonuses.Add(gameObject);
     DropBonus component = gameObject.GetComponent<DropBonus>();
     component.MagicColor = magicColor;
-    DropBonus.BonusType bonusType = (double) Random.value < (double) this.dropBonusHeartFraction ? DropBonus.BonusType.Heart : DropBonus.BonusType.Coin;
+    DropBonus.BonusType bonusType = Random.value < this.dropBonusHeartFraction ? DropBonus.BonusType.Heart : DropBonus.BonusType.Coin;
     if (this.dropBonusHeartForce)
       bonusType = DropBonus.BonusType.Heart;
-    component.Activate(sourcePosition, bonusType, new DropBonus.OnTouchDelegate(this.OnTouchBonus));
+    component.Activate(sourcePosition, bonusType, this.OnTouchBonus);
   }
 
   private void OnTouchBonus(DropBonus bonus)
@@ -1868,15 +1863,15 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     else
     {
       bonus.GetComponent<DropBonus>().Finish();
-      this.bonuses.Remove(((Component) bonus).gameObject);
+      this.bonuses.Remove(bonus.gameObject);
       Camera main = Camera.main;
-      Vector3 vector3 = main.WorldToScreenPoint(((Component) bonus).transform.position);
+      Vector3 screenPosition = main.WorldToScreenPoint(bonus.transform.position);
       // Turns screen pixels into NGUI units around the screen centre, so the expanding circle
       // appears where the bonus was touched.
-      float num1 = (float) NGUITools.FindInParents<UIRoot>(this.dynamicGuiParent).activeHeight / (float) main.pixelHeight;
-      vector3.x -= 0.5f * (float) main.pixelWidth;
-      vector3.y -= 0.5f * (float) main.pixelHeight;
-      Vector3 localPosition = new Vector3(vector3.x * num1, vector3.y * num1, this.dropBonusZ);
+      float unitsPerPixel = (float) NGUITools.FindInParents<UIRoot>(this.dynamicGuiParent).activeHeight / (float) main.pixelHeight;
+      screenPosition.x -= 0.5f * main.pixelWidth;
+      screenPosition.y -= 0.5f * main.pixelHeight;
+      Vector3 localPosition = new Vector3(screenPosition.x * unitsPerPixel, screenPosition.y * unitsPerPixel, this.dropBonusZ);
       GameObject gameObject = NGUITools.AddChild(this.dynamicGuiParent);
       gameObject.transform.localPosition = localPosition;
       NGUITools.AddChild(gameObject, this.expandingCirclePrefab);
@@ -1889,7 +1884,7 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
       }
       else
       {
-        ((MonoBehaviour) this).StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(true, 0.0f, 0.0f, 1f, false, false));
+        this.StartCoroutine(Singleton<MagicFightManager>.Instance.ShootMagic(true, 0.0f, 0.0f, 1f, false, false));
         AudioController.Play("WhizQueen");
       }
     }
@@ -1899,12 +1894,12 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     // A bonus that has not dropped yet is released as soon as the next gem starts, so it is not
     // lost.
-    if ((double) this.dropBonusTimer > 0.0)
+    if (this.dropBonusTimer > 0f)
     {
       this.CreateBonus(MagicColor.Yellow, Vector3.zero);
       this.dropBonusTimer = 0.0f;
     }
-    if (System.Array.Exists<int>(this.dropBonusGemIndex, new System.Predicate<int>(element => element == this.spellGemIndex)))
+    if (System.Array.Exists(this.dropBonusGemIndex, element => element == this.spellGemIndex))
     {
       this.dropBonusTimer = this.dropBonusDelayMax * Random.Range(0.1f, 1f);
       // On the last gem the delay is cut to a quarter, so the bonus drops before the level ends.
@@ -1916,10 +1911,10 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
 
   private void DropBonusUpdate()
   {
-    if ((double) this.dropBonusTimer <= 0.0)
+    if (this.dropBonusTimer <= 0f)
       return;
     this.dropBonusTimer -= Time.deltaTime;
-    if ((double) this.dropBonusTimer > 0.0)
+    if (this.dropBonusTimer > 0f)
       return;
     this.CreateBonus(MagicColor.Yellow, Vector3.zero);
   }
@@ -1928,19 +1923,19 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
   {
     if (!this.isGameOver)
       this.DropBonusUpdate();
-    if ((double) this.swipeHintTimer > 0.0)
+    if (this.swipeHintTimer > 0f)
     {
       this.swipeHintTimer -= Time.deltaTime;
-      if ((double) this.swipeHintTimer <= 0.0)
+      if (this.swipeHintTimer <= 0f)
       {
         this.swipeHintTimer = 0.0f;
         this.SwipeHintStart();
       }
     }
-    if ((double) this.helpForceMagicTimer <= 0.0)
+    if (this.helpForceMagicTimer <= 0f)
       return;
     this.helpForceMagicTimer -= Time.deltaTime;
-    if ((double) this.helpForceMagicTimer > 0.0)
+    if (this.helpForceMagicTimer > 0f)
       return;
     this.helpForceMagicLabel.SetActive(true);
   }
