@@ -19,9 +19,7 @@ public class AdaChar : CharBase
 		
 		base.Start();
 
-		// Local shadows the field; the wand bone is looked up here only to parent the magic
-		// source.
-		Transform wandTransform = charAnim.GetSpriteTransform("Wand");
+		wandTransform = charAnim.GetSpriteTransform("Wand");
 
 		// Replaces the MagicSource bone chosen in base.Start with a point offset along the wand,
 		// so magic comes from the wand tip.
@@ -47,12 +45,12 @@ public class AdaChar : CharBase
 	/// <summary>
 	/// True shows the headband and hides both hood parts; false does the reverse.
 	/// </summary>
-	public void SetUncloaked(bool unDisguised)
+	public void SetUncloaked(bool uncloaked)
 	{
 		if (!isStarted) Start();
-		charAnim.HideBone("Hood", unDisguised);
-		charAnim.HideBone("HoodBack", unDisguised);
-		charAnim.HideBone("HeadBand", !unDisguised);
+		charAnim.HideBone("Hood", uncloaked);
+		charAnim.HideBone("HoodBack", uncloaked);
+		charAnim.HideBone("HeadBand", !uncloaked);
 	}
 
 	public void SetCuffs(bool cuffsOn)

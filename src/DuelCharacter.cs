@@ -94,8 +94,7 @@ public class DuelCharacter : MonoBehaviourBase {
         // Waits until the cast animation reaches the release point; a revive waits longer.
         yield return new WaitForSeconds(GetShootDelay(revive));
 
-        if (side == FightSide.Right) {
-        } else {
+        if (side != FightSide.Right) {
             AudioController.Play("FightSwish");
         }
         // Needs energyBeam to be set, since the shot is aimed at its middle; colours not listed

@@ -145,7 +145,7 @@ public class MagicFightManager : Singleton<MagicFightManager> {
 	public float HeroLifePoints {
 		get { return heroLifePoints; }
 	}
-	public float heroLifePointsLost {
+	public float HeroLifePointsLost {
 		// Measured from heartCapacity rather than the starting points, so a half-filled heart
 		// counts its empty half as lost.
 		get { return heartCapacity - heroLifePoints; } // this counts the heart allocation beyond current life points, for hearts that are half filled
