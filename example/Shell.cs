@@ -134,7 +134,7 @@ public class Shell
 			EnergyBeam beam = go.GetComponent<EnergyBeam>();
 			if (beam != null)
 				output.WriteLine("beam " + PathOf(go) + ": halves meet at " + beam.param.ToString("0.000", CultureInfo.InvariantCulture)
-					+ (beam.CriticalStrikeActive ? ", critical strike marker at x " + beam.GetCriticalSrikePosition().x.ToString("0.00", CultureInfo.InvariantCulture) : ""));
+					+ (beam.CriticalStrikeActive ? ", critical strike marker at x " + beam.GetCriticalStrikePosition().x.ToString("0.00", CultureInfo.InvariantCulture) : ""));
 			WandBarProto bar = go.GetComponent<WandBarProto>();
 			if (bar != null) output.WriteLine("bar " + PathOf(go) + ": charge " + bar.Charge.ToString("0.00", CultureInfo.InvariantCulture));
 			if (go.name == "Sparks") output.WriteLine("bolts meet at x " + go.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture));

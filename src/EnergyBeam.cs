@@ -743,7 +743,7 @@ public class EnergyBeam : MonoBehaviourBase
     criticalStrikeActive = active;
   }
 
-  public Vector3 GetCriticalSrikePosition()
+  public Vector3 GetCriticalStrikePosition()
   {
     return PointAt(criticalStrikeParam);
   }

@@ -511,7 +511,7 @@ public class MagicFightManager : Singleton<MagicFightManager> {
 			GameObject sprite = Singleton<GameManager>.Instance.InstantiateDynamic(criticalStrikeTimePrefab);
 			criticalStrikeTimeSprite = sprite.GetComponent<SpriteAppear>();
 		}
-		criticalStrikeTimeSprite.transform.position = energyBeam.GetCriticalSrikePosition() + criticalStrikeTimeSpriteOffset;
+		criticalStrikeTimeSprite.transform.position = energyBeam.GetCriticalStrikePosition() + criticalStrikeTimeSpriteOffset;
 		if (appear) {
 			criticalStrikeTimeSprite.PlayForward();
 		}

@@ -52,7 +52,7 @@ public class ShootEffect : MonoBehaviourBase
         effect.StartEmitting();
 
         // Apex offset is uniform in ±maxHeight, so the arc bends up or down at random.
-        height = 2.0f * maxHeight * ((float)Random.value - 0.5f);
+        height = 2.0f * maxHeight * (Random.value - 0.5f);
         time = 0.0f;
     }
 

@@ -64,10 +64,10 @@ public class SpellCircle : MonoBehaviourBase {
     private Vector3                      lastDragDir = Vector3.zero;
     public float dragTolerance = 0.5f;
     public float dragTurnAttachMaxProximity = 15.0f;
-    public float dragTurnTolernaceSpeed = 70.0f;
+    public float dragTurnToleranceSpeed = 70.0f;
     public float dragTurnToleranceDegrees = 45.0f;
     public float dragTurnAttachCloseProximity = 5.0f;
-    public float dragTurnTolernaceDegreesClose = 20.0f;
+    public float dragTurnToleranceDegreesClose = 20.0f;
     private int                          dragDirSteps = 0;
 
     private MagicColor                   drawColorId;
@@ -902,12 +902,12 @@ public class SpellCircle : MonoBehaviourBase {
             float drag_speed = (pos - lastTouchPosImmediate).magnitude / Time.deltaTime;
             new_drag_dir = new_drag_dir / new_magnitude;
             // Corner snapping only starts after four steps above the tolerance and at speeds above
-            // dragTurnTolernaceSpeed. Slow or short drags rely only on the raycast below.
-            if(dragDirSteps > 3 && drag_speed > dragTurnTolernaceSpeed) {
+            // dragTurnToleranceSpeed. Slow or short drags rely only on the raycast below.
+            if(dragDirSteps > 3 && drag_speed > dragTurnToleranceSpeed) {
                 int closest_node = GetClosestChildNodeIndex(pos, dragTurnAttachMaxProximity);
                 float tolerance_degrees;
                 if(closestChildDistance < dragTurnAttachCloseProximity) {
-                    tolerance_degrees = dragTurnTolernaceDegreesClose;
+                    tolerance_degrees = dragTurnToleranceDegreesClose;
                 }
                 else {
                     tolerance_degrees = dragTurnToleranceDegrees;

@@ -68,7 +68,7 @@ public class SpellGem : MonoBehaviourBase {
     private bool causticVisible;
 
     public Color baseDrawColor;
-    public Color nuetralGemLineColor;
+    public Color neutralGemLineColor;
 
     public float boostGlowWidthMultiplier = 4;
     public float boostDuration = 1;
@@ -88,7 +88,7 @@ public class SpellGem : MonoBehaviourBase {
     private Action buttonCallback;
     private Vector3 buttonResetScale;
 
-    public float causticBasetOffsetZ = -0.6f;
+    public float causticBaseOffsetZ = -0.6f;
     public tk2dSprite causticBaseSprite;
     public float causticSourceRadius = 80f;
     public float causticScaleVariation = 0.1f;
@@ -663,7 +663,7 @@ public class SpellGem : MonoBehaviourBase {
         // with warnings {2, 2}, the thresholds fall at about 1.0 s and 2.0 s, and the next warning
         // is the largest threshold still below the current timer.
         float prev = -.001f; //super corner case, if you have NO time left still want NO warning
-        float baseline = 60 / (float)Singleton<EnvironmentManager>.Instance.MusicBPM;
+        float baseline = 60 / Singleton<EnvironmentManager>.Instance.MusicBPM;
         for (int i = 0; i < countdownWarnings.Length; i++) {
             float warn = countdownWarnings[i];
             // The loop stops at the first threshold the timer has not passed, so prev stays at the

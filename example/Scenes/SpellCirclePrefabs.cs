@@ -194,7 +194,7 @@ public static partial class Scenes
 		gem.iceMesh = new Mesh { name = "GemBorderIce" };
 		gem.ashMesh = new Mesh { name = "GemBorderAsh" };
 		gem.baseDrawColor = new Color(0.6f, 0.6f, 0.6f, 1f);
-		gem.nuetralGemLineColor = Color.white;
+		gem.neutralGemLineColor = Color.white;
 		gem.countdownWarnings = new[] { 4f, 4f, 4f };
 		gem.defaultMagicColor = MagicColor.Red;
 		gem.defaultTotalTime = 3f;
