@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 using Boomlagoon.JSON;
 
-using HoloToolkit.Unity;
 using SIS;
 
 using Holoville.HOTween;
@@ -46,10 +45,10 @@ public class UpgradeMenuManager : Singleton<UpgradeMenuManager>
 
 	public float pageDotSpacingWidth = 60;
 	
-	public float wandMesssageAnimDuration = 2.0f;
+	public float wandMessageAnimDuration = 2.0f;
 	public float wandMessageDuration = 5.0f;
 	
-	public float updgradeLabelDelay = 2.0f;
+	public float upgradeLabelDelay = 2.0f;
 	public float upgradeLabelDuration = 2.0f;
 	
 	public float playLabelDelay = 3.0f;
@@ -111,12 +110,12 @@ public class UpgradeMenuManager : Singleton<UpgradeMenuManager>
 			// wandMessageDuration with a zero relative move, then slides it back down before
 			// OnComplete hides it.
 			wandTweenSequence = new Sequence(new SequenceParms().OnComplete(OnCompleteWandMessage));
-			wandTweenSequence.Append(HOTween.From(wandMessageParent, wandMesssageAnimDuration, new TweenParms()
+			wandTweenSequence.Append(HOTween.From(wandMessageParent, wandMessageAnimDuration, new TweenParms()
 				.Prop("localPosition", new Vector3(0, -320, 0))
 				.Ease(EaseType.EaseOutCubic)));
 			wandTweenSequence.Append(HOTween.To(wandMessageParent, wandMessageDuration, new TweenParms()
 			                                    .Prop("localPosition", Vector3.zero, true)));
-			wandTweenSequence.Append(HOTween.To(wandMessageParent, wandMesssageAnimDuration, new TweenParms()
+			wandTweenSequence.Append(HOTween.To(wandMessageParent, wandMessageAnimDuration, new TweenParms()
 				.Prop("localPosition", new Vector3(0, -320, 0))
 				.Ease(EaseType.EaseInCubic)));
 			wandTweenSequence.Play();
@@ -192,7 +191,7 @@ public class UpgradeMenuManager : Singleton<UpgradeMenuManager>
 		if(anyButtonActive)
 		{
 			upgradeLabelActive = true;
-			yield return new WaitForSeconds(updgradeLabelDelay);
+			yield return new WaitForSeconds(upgradeLabelDelay);
 			HOTween.To(tapToUpgradeLabel, 0.2f, new TweenParms().Prop("localScale", tapToUpgradeLabel.transform.localScale * 1.1f, false).Loops(3, LoopType.Yoyo).Ease(EaseType.EaseInOutQuad));
 			UpgradeLabelUpdate(true);
 			yield return new WaitForSeconds(upgradeLabelDuration);
