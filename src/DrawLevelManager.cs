@@ -1604,7 +1604,6 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
     UIRoot uiRoot = NGUITools.FindInParents<UIRoot>(this.dynamicGuiParent);
     float screenWidth = uiRoot.pixelSizeAdjustment * Camera.main.pixelWidth;
     float y = 0.0f;
-    float delay = 0.0f;
     // Shows at most five rows. Each button tweens in from just past the left edge of the screen,
     // using its collider width, or 1400 when it has no collider.
     int rowCount = Mathf.Min(goList.Count, 5);
@@ -1621,7 +1620,6 @@ public class DrawLevelManager : Singleton<DrawLevelManager>
         buttonWidth = component.size.x;
       Vector3 offscreenOffset = new Vector3(screenWidth * -0.5f - buttonWidth * 0.5f, 0.0f, 0.0f);
       HOTween.From(transform, this.lcRowButtonDuration, new TweenParms().Prop("localPosition", offscreenOffset, true).Ease(EaseType.EaseOutCubic));
-      delay += 0.1f;
       goList[index].SetActive(true);
     }
   }
